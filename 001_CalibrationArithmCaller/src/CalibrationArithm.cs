@@ -20,7 +20,7 @@ namespace CalibrationArithmCaller
     /// Every member is static, so the one piece of state shared between calls is LastError. All
     /// imports use the cdecl convention.
     /// </summary>
-    public class CalibrationArithm
+    public partial class CalibrationArithm
     {
         #region 外部调用自定义入口
         /// <summary>
@@ -67,14 +67,18 @@ namespace CalibrationArithmCaller
         [DllImport("CalibrationArithm.dll", EntryPoint = "countPhyPosForMergedCCD", CallingConvention = CallingConvention.Cdecl)]
         [return: MarshalAs(UnmanagedType.I1)]
         protected static extern bool countPhyPosForMergedCCDDll(IntPtr szCalibrationString, Double dX, Double dY, IntPtr pdReturn);
+
         /// <summary>
-        /// With no EntryPoint given, the method name itself is the export name. The public wrapper
-        /// has the same name but takes a string as its first argument, so overload resolution on
-        /// that argument picks this declaration.
+        /// 根据标定字符串用联合标定法获取影射表
         /// </summary>
-        [DllImport("CalibrationArithm.dll", CallingConvention = CallingConvention.Cdecl)]
+        /// <param name="szCalibrationString">输入,标定字符串(xxxxxxxxxxxxxxxxxxxx,xxxxxxxxxxxxxxxxxxxxx)</param>
+        /// <param name="pfMap">输出,影射表pfMap=[X0Y0,X0Y1,...,X0Yn,X1Y0,X1Y1,...,X1Yn,...,XmY0,XmY1,...XmYn].</param>
+        /// <param name="nWidth">输入,输入的图像宽.</param>
+        /// <param name="nHeight">输入,输入的图像高.</param>
+        /// <returns>采用联合标定法并且计算成功返回True,否则返回False.</returns>
+        [DllImport("CalibrationArithm.dll", EntryPoint = "countMapForMergedCCD", CallingConvention = CallingConvention.Cdecl)]
         [return: MarshalAs(UnmanagedType.I1)]
-        protected static extern bool  countMapForMergedCCD(IntPtr szCalibrationString, IntPtr pfMap, Int32 nWidth, Int32 nHeight);
+        protected static extern bool countMapForMergedCCD(IntPtr szCalibrationString, IntPtr pfMap, int nWidth, int nHeight);
         /// <summary>
         /// Takes four corner points and a ratio and writes two floats through pdReturn.
         /// ProjectCorrect backs pdReturn with a two-element float array.
@@ -315,10 +319,10 @@ namespace CalibrationArithmCaller
         /// </summary>
         [DllImport("CalibrationArithm.dll", EntryPoint = "findMarkWithSmallAngle", CallingConvention = CallingConvention.Cdecl)]
         protected static extern float findMarkWithSmallAngleDll(IntPtr puchGray, Int32 nWidth, Int32 nHeight, IntPtr puchMark, Int32 nMarkWidth, Int32 nMarkHeight, Int32 nScaleAccDeg, Int32 nSampleAccDeg, IntPtr pnPosition, [MarshalAs(UnmanagedType.I1)] bool bUseSrcMask, [MarshalAs(UnmanagedType.I1)] bool bUseTmplMask, IntPtr pfAngle);
-        [DllImport("ntdll.dll")]
-        protected static extern IntPtr memset(IntPtr _Dst, Int32 _Val, UInt32 _Size);
-        [DllImport("ntdll.dll")]
-        protected static extern IntPtr memcpy(IntPtr dest, IntPtr src, UInt32 _Size);
+        [DllImport("ntdll.dll", EntryPoint = "memset")]
+        protected static extern IntPtr memset(IntPtr _Dst, int _Val, uint _Size);
+        [DllImport("ntdll.dll", EntryPoint = "memcpy")]
+        protected static extern IntPtr memcpy(System.IntPtr dest, System.IntPtr src, uint _Size);
 
         /// <summary>
         /// Three pixel values go in and three physical values come out through ref doubles, which
@@ -335,111 +339,153 @@ namespace CalibrationArithmCaller
         /// never clear it, so it can still show an older failure after a later call succeeds.
         /// </summary>
         public static string LastError { get; set; }
+
         /// <summary>
-        /// Copies the text as ANSI; the native pointer is not freed here.
+        /// Reads the native error text. It is only meaningful right after a native call has failed,
+        /// so call it before any other native call.
         /// </summary>
-        static string getLastError() => Marshal.PtrToStringAnsi(getLastErrorDll());
+        private static string getLastError()
+        {
+            // The native buffer is copied into a managed string at once, so later native calls
+            // cannot change the returned value.
+            return Marshal.PtrToStringAnsi(getLastErrorDll());
+        }
         #region 基本操作
         /// <summary>
-        /// Returns null for any format other than 24bpp RGB and leaves LastError untouched. The
-        /// result is 8bpp indexed, the format that getSmallPoints, findMark and the QR methods
-        /// require.
+        /// 由原彩色图像获取灰度图
         /// </summary>
+        /// <param name="pcBmp">输入,彩色bitmap图片,至此格式:PixelFormat.Format24bppRgb</param>
+        /// <returns>转换为灰度后的图像,如果出错返回Null</returns>
         public static Bitmap DIB2Gray(Bitmap pcBmp)
         {
+            // Only 24-bit RGB input is accepted. Any other format returns null without setting
+            // LastError.
+            if (pcBmp.PixelFormat != System.Drawing.Imaging.PixelFormat.Format24bppRgb)
+                return null;
 
-            if (pcBmp.PixelFormat != PixelFormat.Format24bppRgb) return null;
-
-            // The new bitmap has the same size as the source. GDI+ pads each of its rows to a
-            // multiple of four bytes.
-            Bitmap pcGray = new Bitmap(pcBmp.Width, pcBmp.Height, PixelFormat.Format8bppIndexed);
-            // Both bitmaps stay locked for the whole conversion and are unlocked in reverse order
-            // at the end.
-            BitmapData bmpSrc = pcBmp.LockBits(new Rectangle(0, 0, pcBmp.Width, pcBmp.Height), ImageLockMode.ReadWrite, pcBmp.PixelFormat);
-            BitmapData bmpDst = pcGray.LockBits(new Rectangle(0, 0, pcGray.Width, pcGray.Height), ImageLockMode.ReadWrite, pcGray.PixelFormat);
-            IntPtr src = bmpSrc.Scan0;
-            IntPtr dst = bmpDst.Scan0;
-
-            // Compares the width with the width rounded up to four. For width 641, (644>>2)<<2
-            // gives 644, so each output row has three pad bytes and the conversion goes through a
-            // packed temporary. For width 640 the test is false and native code writes straight
-            // into the bitmap.
-            if(((pcBmp.Width+3)>>2<<2) != pcBmp.Width)
+            // The grey result is an 8-bit indexed bitmap of the same size. Its rows are padded to
+            // a 4-byte stride by GDI+, so its Scan0 buffer can be larger than Width*Height.
+            Bitmap ret = new Bitmap(pcBmp.Width, pcBmp.Height, System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
+            // The source is locked in its own 24bpp format, so Scan0 holds 3 bytes per pixel with
+            // each row padded to a multiple of 4 bytes.
+            System.Drawing.Imaging.BitmapData oData = pcBmp.LockBits(
+                new System.Drawing.Rectangle(0, 0, pcBmp.Width, pcBmp.Height),
+                System.Drawing.Imaging.ImageLockMode.ReadWrite,
+                pcBmp.PixelFormat);
+            // Both bitmaps must stay locked for the whole conversion because their Scan0 pointers
+            // go straight to native code.
+            System.Drawing.Imaging.BitmapData gData = ret.LockBits(
+                new System.Drawing.Rectangle(0, 0, ret.Width, ret.Height),
+                System.Drawing.Imaging.ImageLockMode.ReadWrite,
+                ret.PixelFormat);
+            // Scan0 is only valid until UnlockBits on oData.
+            IntPtr pDIB = oData.Scan0;
+            // Scan0 is only valid until UnlockBits on gData.
+            IntPtr pGray = gData.Scan0;
+            //如果宽度不4对齐,获取的时候需要4对齐并且转换为非4对齐的灰度图
+            if (((pcBmp.Width * 3 + 3) >> 2) << 2 != pcBmp.Width * 3)
             {
-                // The temporary buffer holds exactly one byte per pixel, width*height. It is freed
-                // right after the pad-inserting copy has filled the bitmap.
-                IntPtr dst2 = Marshal.AllocHGlobal(pcBmp.Width * pcBmp.Height);
-                DIB2GrayDll(src, dst2, pcBmp.Width, pcBmp.Height);
-                Gray2GrayAlignedDll(dst2, dst, pcBmp.Width, pcBmp.Height);
-                Marshal.FreeHGlobal(dst2);
+                // The temporary buffer holds exactly Width*Height grey bytes with no row padding.
+                // For example, 10x5 gives 50 bytes.
+                IntPtr gray = Marshal.AllocHGlobal(pcBmp.Width * pcBmp.Height);
+                // DIB2Gray writes into the temporary buffer first. It is then re-laid out into the
+                // padded rows of the output bitmap.
+                DIB2GrayDll(pDIB, gray, pcBmp.Width, pcBmp.Height);
+                // Gray2GrayAligned copies the unpadded rows into the bitmap rows, which are padded
+                // to 4 bytes. For a width of 10, each 10-byte row goes into a 12-byte stride.
+                Gray2GrayAlignedDll(gray, pGray, pcBmp.Width, pcBmp.Height);
+                // The temporary buffer is freed before the bitmaps are unlocked. Nothing reads it
+                // after the copy above.
+                Marshal.FreeHGlobal(gray);
             }
             else
-            {
-                // With no padding, the locked output rows are already contiguous, so they serve
-                // directly as the destination buffer.
-                DIB2GrayDll(src, dst, pcBmp.Width, pcBmp.Height);
-            }                
-            pcGray.UnlockBits(bmpDst);
-            pcBmp.UnlockBits(bmpSrc);
-            return pcGray;
+                DIB2GrayDll(pDIB, pGray, pcBmp.Width, pcBmp.Height);
 
+            // The output is unlocked before it is returned. Pixel data written through Scan0 is
+            // only committed to the Bitmap on UnlockBits.
+            ret.UnlockBits(gData);
+            // The source must be unlocked as well, or the caller's bitmap stays locked and later
+            // LockBits calls on it fail.
+            pcBmp.UnlockBits(oData);
+
+            // The caller owns the returned Bitmap and is responsible for disposing it.
+            return ret;
         }
+
         /// <summary>
-        /// Returns an empty array and sets LastError for a null, zero-size or non-8-bit image.
-        /// Otherwise it hands a packed view of the pixels and a large float buffer to native code,
-        /// takes back a point count, and builds one PointF per counted point.
+        /// 获取一个图片的若干个未着色点位置
         /// </summary>
-        public unsafe static PointF[] getSmallPoints(Bitmap pcGray,Int32 nPointWidth,Int32 nThreshold)
+        /// <param name="pcGray">灰度图片,格式必须为PixelFormat.Format8bpp.</param>
+        /// <param name="nPointWidth">点宽,建议为腐蚀掉多出来的噪音点和标记点后的图像里面的最大单点面积开平方根</param>
+        /// <param name="nThreshold">二值化阈值,小于此值认定为白色,大于等于此值认为黑色</param>
+        /// <returns>返回计算到的点坐标</returns>
+        public static unsafe PointF[] getSmallPoints(Bitmap pcGray, int nPointWidth, int nThreshold)
         {
-            PointF[] pcPoints = new PointF[0];
-            if (pcGray == null || pcGray.Width <= 0 || pcGray.Height <= 0 || pcGray.PixelFormat != PixelFormat.Format8bppIndexed)
-            {                
+            // Starts as an empty array, so a rejected image returns zero points rather than null.
+            PointF[] ret = new PointF[0];
+            // A null, zero-sized or non-8-bit image skips all native work and only sets LastError.
+            if (pcGray != null && pcGray.Width > 0 && pcGray.Height > 0 && pcGray.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
+            {
+                //=============获取图像数据
+                //Buff
+                float[] result = new float[1000000];
+                // This count is the capacity passed to native code. It equals the float array
+                // length, so the native side can write at most that many floats.
+                int nBuffLen = 1000000;
+                // The bitmap stays locked until after the native call and the copy-out, because
+                // pGray may point straight into its pixel memory.
+                System.Drawing.Imaging.BitmapData gray = pcGray.LockBits(
+                    new System.Drawing.Rectangle(0, 0, pcGray.Width, pcGray.Height),
+                    System.Drawing.Imaging.ImageLockMode.ReadWrite, pcGray.PixelFormat);
+                // When the width is a multiple of 4, the stride equals the width and Scan0 can be
+                // passed unchanged.
+                IntPtr pGray = gray.Scan0;
+                //如果宽度不4对齐,获取的时候需要4对齐并且转换为非4对齐的灰度图
+                if (((pcGray.Width + 3) >> 2) << 2 != pcGray.Width)
+                {
+                    // Otherwise a packed Width*Height copy is made. For example, width 10 and
+                    // height 4 give 40 bytes instead of the 48 bytes of a 12-byte stride.
+                    pGray = Marshal.AllocHGlobal(pcGray.Width * pcGray.Height);
+                    // The padded bitmap rows are compacted into the packed buffer, so native code
+                    // sees contiguous rows of exactly Width bytes.
+                    GrayAligned2GrayDll(gray.Scan0, pGray, pcGray.Width, pcGray.Height);
+                }
+                //==========计算找到的数量
+                int nRealLen = 0;
+                // Pins the result array so the GC cannot move it while native code writes into it.
+                fixed (float* pfBuff = &result[0])
+                {
+                    // The pointer is valid only inside this fixed block. The native call must
+                    // finish before the block ends.
+                    IntPtr pBuff = new IntPtr(pfBuff);
+                    // The return value is the number of points found. Each point takes two
+                    // consecutive floats in the buffer, x first, then y.
+                    nRealLen = getSmallPointsDll(pGray, pcGray.Width, pcGray.Height, nPointWidth, nThreshold, pBuff, nBuffLen);
+                }
+
+                //=============读取坐标
+                ret = new PointF[nRealLen];
+                // Point i is read from floats 2i and 2i+1. For example, point 3 comes from
+                // result[6] and result[7].
+                for (int i = 0; i < nRealLen; i++)
+                {
+                    // x value of point i.
+                    ret[i].X = result[i * 2];
+                    // y value of point i.
+                    ret[i].Y = result[i * 2 + 1];
+                }
+
+                //=============释放资源
+                if (((pcGray.Width + 3) >> 2) << 2 != pcGray.Width)
+                    Marshal.FreeHGlobal(pGray);
+                // Unlocked after the packed copy is freed. The same width test as the allocation
+                // decides whether a free is needed.
+                pcGray.UnlockBits(gray);
+            }
+            else
                 LastError = "图片只支持8位灰度格式.";
-                return pcPoints;
-            }
-
-            // The buffer holds interleaved X,Y pairs, so 1,000,000 floats fit at most 500,000
-            // points. nbufsize passes the same length to native code.
-            float[] afpoints = new float[1000000];
-            int nbufsize = 1000000 ;
-            BitmapData source = pcGray.LockBits(new Rectangle(0, 0, pcGray.Width, pcGray.Height), ImageLockMode.ReadWrite, pcGray.PixelFormat);
-
-            IntPtr scansrc = source.Scan0;
-            // For an unaligned width, scansrc is switched to a freshly allocated packed copy. The
-            // matching test at the end frees that copy only in this case, because Scan0 belongs to
-            // the bitmap.
-            if (((pcGray.Width + 3) >> 2 << 2) != pcGray.Width)
-            {
-                scansrc = Marshal.AllocHGlobal(pcGray.Width * pcGray.Height);
-                GrayAligned2GrayDll(source.Scan0, scansrc, pcGray.Width, pcGray.Height);
-            }
-            int nptNum = 0;
-            // fixed pins the array, so the garbage collector cannot move it while native code
-            // writes into it.
-            fixed (float* pfbuff = &afpoints[0])
-            {
-                IntPtr pfIpbuff = new IntPtr(pfbuff);
-                nptNum = getSmallPointsDll(scansrc, pcGray.Width, pcGray.Height, nPointWidth, nThreshold, pfIpbuff, nbufsize);
-
-
-            }
-            // Point i is read from floats 2i and 2i+1. A count of 3, for example, reads floats 0
-            // through 5. A count of 0 yields an empty array.
-            pcPoints = new PointF[nptNum];
-            for (int i = 0; i < nptNum; i++)
-            {
-                pcPoints[i].X = afpoints[i * 2];
-                pcPoints[i].Y = afpoints[i * 2 + 1];
-            }
-            
-            // This repeats the allocation test so that FreeHGlobal only ever receives memory from
-            // AllocHGlobal and never the bitmap's own Scan0.
-            if (((pcGray.Width + 3) >> 2 << 2) != pcGray.Width)
-            {
-                Marshal.FreeHGlobal(scansrc);
-            }
-            pcGray.UnlockBits(source);
-            return pcPoints;
+            // Returns an empty array on rejection and the converted points on success.
+            return ret;
         }
         #endregion
 
@@ -483,132 +529,213 @@ namespace CalibrationArithmCaller
             fPosY = fy;
         }
         #endregion
-
         #region 模板匹配
         /// <summary>
-        /// Returns -1 and sets LastError when either bitmap is not 8-bit gray; fPosX and fPosY are
-        /// then left unchanged. Otherwise it returns the native float result. Each image is
-        /// repacked on its own width test, so a 641-wide source with a 64-wide mark repacks only
-        /// the source.
+        /// MATCH3X匹配算法,寻找模板在图像中的位置
         /// </summary>
-        public unsafe static float findMark(Bitmap pcGray, Bitmap pcMark, Int32 nScaleAccDeg, Int32 nSampleAcc, ref float fPosX, ref float fPosY,bool bUseSrcMask,bool bUseTmplMask)
+        /// <param name="pcGray">原图像,8bit灰度</param>
+        /// <param name="pcMark">模板,8bit灰度</param>
+        /// <param name="nScaleAccDeg">角度查找精度,0-3,0要求最高</param>
+        /// <param name="nSampleAcc">图像均分,2-255,移动匹配时图像分块大小(分块越小将能先匹配出来准确匹配的区域,但是有可能不是真正的匹配区域,考虑到图像变形需要设置1-2.)</param>
+        /// <param name="fPosX">输出匹配的位置x</param>
+        /// <param name="fPosY">输出匹配的位置y</param>
+        /// <param name="bUseSrcMask">图像是否使用mask</param>
+        /// <param name="bUseTmplMask">模板是否使用mask</param>
+        /// <returns>匹配度(整个原图像为分母),没有找到返回-1</returns>
+        public static unsafe float findMark(Bitmap pcGray, Bitmap pcMark, int nScaleAccDeg, int nSampleAcc, ref float fPosX, ref float fPosY, bool bUseSrcMask, bool bUseTmplMask)
         {
-            if (pcGray.PixelFormat != PixelFormat.Format8bppIndexed)
+            //判断格式是否合法
+            if (pcGray.PixelFormat != System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
             {
+                // Format errors return -1, the same value the native search uses for "not found".
+                // LastError tells the two apart.
                 LastError = "Src bitmap must be 8 bit gray.";
-                return -1.0f;
+                // Neither bitmap has been locked yet, so an early return needs no cleanup.
+                return -1;
             }
-            if (pcMark.PixelFormat != PixelFormat.Format8bppIndexed)
+            // The template is checked before anything is locked, so a bad template also leaves
+            // both bitmaps untouched.
+            if (pcMark.PixelFormat != System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
             {
+                // This message names the template, so the caller can tell which input was
+                // rejected.
                 LastError = "Mark bitmap must be 8 bit gray.";
-                return -1.0f;
-            }
-            BitmapData scansrc = pcGray.LockBits(new Rectangle(0, 0, pcGray.Width, pcGray.Height), ImageLockMode.ReadWrite, pcGray.PixelFormat);
-            IntPtr src = scansrc.Scan0;
-            if (((pcGray.Width + 3) >> 2 << 2) != pcGray.Width)
-            {
-                src = Marshal.AllocHGlobal(pcGray.Width * pcGray.Height);
-                GrayAligned2GrayDll(scansrc.Scan0, src, pcGray.Width, pcGray.Height);
-            }
-            // The mark is locked separately from the source and gets its own packed copy when its
-            // width needs one.
-            BitmapData scanobj = pcMark.LockBits(new Rectangle(0, 0, pcMark.Width, pcMark.Height), ImageLockMode.ReadWrite, pcMark.PixelFormat);
-            IntPtr obj = scanobj.Scan0;
-            if (((pcMark.Width + 3) >> 2 << 2) != pcMark.Width)
-            {
-                obj = Marshal.AllocHGlobal(pcMark.Width * pcMark.Height);
-                GrayAligned2GrayDll(scanobj.Scan0, obj, pcMark.Width, pcMark.Height);
-            }
-            float  nFit = 0;
-            int[] pnpos;
-            int[] pn = { 0, 0 };
-            pnpos = pn;
-            // The two-int array stays pinned while native code writes X at index 0 and Y at index
-            // 1. Those ints are then widened into the float ref parameters.
-            fixed(int* pippos  = &pnpos[0])
-            {
-                IntPtr pipos = new IntPtr(pippos);
-                nFit = findMarkDll(src, pcGray.Width, pcGray.Height, obj, pcMark.Width, pcMark.Height, nScaleAccDeg, nSampleAcc, pipos, bUseSrcMask, bUseTmplMask);
-                fPosX = pnpos[0];
-                fPosY = pnpos[1];
+                // fPosX and fPosY are left unchanged on this path.
+                return -1;
             }
 
-            // Each packed copy is freed on its own width test, and its bitmap is unlocked
-            // afterwards, so neither pointer is released while still in use.
-            if (((pcGray.Width + 3) >> 2 << 2) != pcGray.Width)
+            //图片
+            System.Drawing.Imaging.BitmapData gray = pcGray.LockBits(
+                new System.Drawing.Rectangle(0, 0, pcGray.Width, pcGray.Height),
+                System.Drawing.Imaging.ImageLockMode.ReadWrite, pcGray.PixelFormat);
+            // When the width is a multiple of 4, Scan0 is used directly. The doc comment on the
+            // native side asks for 4-byte-aligned data.
+            IntPtr puchGray = gray.Scan0;
+
+            //如果宽度不4对齐,获取的时候需要4对齐并且转换为非4对齐的灰度图
+            if (((pcGray.Width + 3) >> 2) << 2 != pcGray.Width)
             {
-                Marshal.FreeHGlobal(src);
+                // For other widths a packed Width*Height copy is made. The same width test decides
+                // the free below, so the two must stay in step.
+                puchGray = Marshal.AllocHGlobal(pcGray.Width * pcGray.Height);
+                // The padded rows are compacted. Width 13 has a 16-byte stride, and 13 bytes of
+                // each row are kept.
+                GrayAligned2GrayDll(gray.Scan0, puchGray, pcGray.Width, pcGray.Height);
             }
-            pcGray.UnlockBits(scansrc);
-            if (((pcMark.Width + 3) >> 2 << 2) != pcMark.Width)
+
+            //模板
+            System.Drawing.Imaging.BitmapData mark = pcMark.LockBits(
+                new System.Drawing.Rectangle(0, 0, pcMark.Width, pcMark.Height),
+                System.Drawing.Imaging.ImageLockMode.ReadWrite, pcMark.PixelFormat);
+            // The template follows the same alignment rule as the source image.
+            IntPtr puchMark = mark.Scan0;
+
+            //如果宽度不4对齐,获取的时候需要4对齐并且转换为非4对齐的灰度图
+            if (((pcMark.Width + 3) >> 2) << 2 != pcMark.Width)
             {
-                Marshal.FreeHGlobal(obj);
+                // The packed template copy has its own allocation, freed separately from the image
+                // copy.
+                puchMark = Marshal.AllocHGlobal(pcMark.Width * pcMark.Height);
+                // The template rows are compacted the same way as the image rows.
+                GrayAligned2GrayDll(mark.Scan0, puchMark, pcMark.Width, pcMark.Height);
             }
-            pcMark.UnlockBits(scanobj);
-            return nFit;
+
+            //结果
+            int[] rt = new int[2];
+            // Holds the native match score. A result of -1 means no match.
+            float fProgress;
+            // Pins the two-int position array during the native call.
+            fixed (int* pnrt = rt)
+            {
+                // Native code writes the match x into element 0 and y into element 1.
+                IntPtr pnResult = new IntPtr(pnrt);
+                //寻找模板
+                fProgress = findMarkDll(puchGray, pcGray.Width, pcGray.Height, puchMark,
+                        pcMark.Width, pcMark.Height, nScaleAccDeg, nSampleAcc, pnResult, bUseSrcMask, bUseTmplMask);
+                // The position comes back as integer pixels and is widened to float. It is written
+                // even when no match is found.
+                fPosX = rt[0];
+                // y of the match position.
+                fPosY = rt[1];
+            }
+
+            //释放资源
+            if (((pcGray.Width + 3) >> 2) << 2 != pcGray.Width)
+                Marshal.FreeHGlobal(puchGray);
+            // The source is unlocked only after the packed copy is freed and the native call is
+            // done.
+            pcGray.UnlockBits(gray);
+            if (((pcMark.Width + 3) >> 2) << 2 != pcMark.Width)
+                Marshal.FreeHGlobal(puchMark);
+            // The template is unlocked last. Both bitmaps are locked for the whole search.
+            pcMark.UnlockBits(mark);
+            // Returns the score unchanged. The caller should check for -1 before trusting fPosX
+            // and fPosY.
+            return fProgress;
         }
-        /// <summary>
-        /// Follows the same flow as findMark but also returns an angle. The native side receives a
-        /// pointer to the caller's fAngle variable itself and overwrites it in place. On a format
-        /// error, fAngle, fPosX and fPosY are all left as passed.
-        /// </summary>
-        public unsafe static float findMarkWithSmallAngle(Bitmap pcGray, Bitmap pcMark, Int32 nScaleAccDeg, Int32 nSampleAcc, ref float fPosX, ref float fPosY, bool bUseSrcMask, bool bUseTmplMask, ref float fAngle)
-        {
-            if (pcGray.PixelFormat != PixelFormat.Format8bppIndexed)
-            {
-                LastError = "Src bitmap must be 8 bit gray.";
-                return -1.0f;
-            }
-            if (pcMark.PixelFormat != PixelFormat.Format8bppIndexed)
-            {
-                LastError = "Mark bitmap must be 8 bit gray.";
-                return -1.0f;
-            }
-            BitmapData scansrc = pcGray.LockBits(new Rectangle(0, 0, pcGray.Width, pcGray.Height), ImageLockMode.ReadWrite, pcGray.PixelFormat);
-            IntPtr src = scansrc.Scan0;
-            if (((pcGray.Width + 3) >> 2 << 2) != pcGray.Width)
-            {
-                src = Marshal.AllocHGlobal(pcGray.Width * pcGray.Height);
-                GrayAligned2GrayDll(scansrc.Scan0, src, pcGray.Width, pcGray.Height);
-            }
-            BitmapData scanobj = pcMark.LockBits(new Rectangle(0, 0, pcMark.Width, pcMark.Height), ImageLockMode.ReadWrite, pcMark.PixelFormat);
-            IntPtr obj = scanobj.Scan0;
-            if (((pcMark.Width + 3) >> 2 << 2) != pcMark.Width)
-            {
-                obj = Marshal.AllocHGlobal(pcMark.Width * pcMark.Height);
-                GrayAligned2GrayDll(scanobj.Scan0, obj, pcMark.Width, pcMark.Height);
-            }
-            float nFit = 0;
-            int[] pnpos;
-            int[] pn = { 0, 0 };
-            pnpos = pn;
 
-            // Nested fixed blocks keep both the caller's float and the position array pinned for
-            // the single native call.
-            fixed (float*pfangle = &fAngle)
+        /// <summary>
+        /// 匹配时同时计算角度
+        /// </summary>
+        /// <param name="pcGray">原图像,8bit灰度</param>
+        /// <param name="pcMark">模板,8bit灰度</param>
+        /// <param name="nScaleAccDeg">角度查找精度,0-3,0要求最高</param>
+        /// <param name="nSampleAcc">图像均分,2-255,移动匹配时图像分块大小(分块越小将能先匹配出来准确匹配的区域,但是有可能不是真正的匹配区域,考虑到图像变形需要设置1-2.)</param>
+        /// <param name="fPosX">输出匹配的位置x</param>
+        /// <param name="fPosY">输出匹配的位置y</param>
+        /// <param name="bUseSrcMask">图像是否使用mask</param>
+        /// <param name="bUseTmplMask">模板是否使用mask</param>
+        /// <param name="fAngle">输出匹配角度</param>
+        /// <returns>匹配度(整个原图像为分母),没有找到返回-1</returns>
+        public static unsafe float findMarkWithSmallAngle(Bitmap pcGray, Bitmap pcMark, int nScaleAccDeg, int nSampleAcc, ref float fPosX, ref float fPosY, bool bUseSrcMask, bool bUseTmplMask, ref float fAngle)
+        {
+            //判断格式是否合法
+            if (pcGray.PixelFormat != System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
             {
-                fixed (int* pippos = &pnpos[0])
+                // Format checks come before any lock, so no cleanup is needed when returning here.
+                LastError = "Src bitmap must be 8 bit gray.";
+                // Same -1 value as "not found". LastError distinguishes the cases.
+                return -1;
+            }
+            if (pcMark.PixelFormat != System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
+            {
+                // The template format is checked separately from the source format.
+                LastError = "Mark bitmap must be 8 bit gray.";
+                // fAngle, fPosX and fPosY are left untouched on this path.
+                return -1;
+            }
+
+            //图片
+            System.Drawing.Imaging.BitmapData gray = pcGray.LockBits(
+                new System.Drawing.Rectangle(0, 0, pcGray.Width, pcGray.Height),
+                System.Drawing.Imaging.ImageLockMode.ReadWrite, pcGray.PixelFormat);
+            // Aligned widths pass Scan0 directly.
+            IntPtr puchGray = gray.Scan0;
+
+            //如果宽度不4对齐,获取的时候需要4对齐并且转换为非4对齐的灰度图
+            if (((pcGray.Width + 3) >> 2) << 2 != pcGray.Width)
+            {
+                // Unaligned widths get a packed copy. It is freed below under the identical width
+                // test.
+                puchGray = Marshal.AllocHGlobal(pcGray.Width * pcGray.Height);
+                // Compacts the padded source rows.
+                GrayAligned2GrayDll(gray.Scan0, puchGray, pcGray.Width, pcGray.Height);
+            }
+
+            //模板
+            System.Drawing.Imaging.BitmapData mark = pcMark.LockBits(
+                new System.Drawing.Rectangle(0, 0, pcMark.Width, pcMark.Height),
+                System.Drawing.Imaging.ImageLockMode.ReadWrite, pcMark.PixelFormat);
+            // The template follows the same alignment rule.
+            IntPtr puchMark = mark.Scan0;
+
+            //如果宽度不4对齐,获取的时候需要4对齐并且转换为非4对齐的灰度图
+            if (((pcMark.Width + 3) >> 2) << 2 != pcMark.Width)
+            {
+                // The packed template copy is freed below under the same width test.
+                puchMark = Marshal.AllocHGlobal(pcMark.Width * pcMark.Height);
+                // Compacts the padded template rows.
+                GrayAligned2GrayDll(mark.Scan0, puchMark, pcMark.Width, pcMark.Height);
+            }
+
+            //结果
+            int[] rt = new int[2];
+            // Score returned by the native search.
+            float fProgress;
+            // Pins the caller's ref float, so native code writes the angle straight into the
+            // caller's variable.
+            fixed (float* pfgrid = &fAngle)
+            {
+                // The inner fixed pins the position array. Both pointers are live only while the
+                // call runs.
+                fixed (int* pnrt = rt)
                 {
-                    IntPtr pipos = new IntPtr(pippos);
-                    IntPtr pfip = new IntPtr(pfangle);
-                    nFit = findMarkWithSmallAngleDll(src, pcGray.Width, pcGray.Height, obj, pcMark.Width, pcMark.Height, nScaleAccDeg, nSampleAcc, pipos, bUseSrcMask, bUseTmplMask, pfip);
-                    fPosX = pnpos[0];
-                    fPosY = pnpos[1];
+                    // Native code writes x and y into rt[0] and rt[1].
+                    IntPtr pnResult = new IntPtr(pnrt);
+                    // The angle output points into the caller's fAngle, so no copy-back is needed
+                    // afterwards.
+                    IntPtr pfAngle = new IntPtr(pfgrid);
+                    //寻找模板
+                    fProgress = findMarkWithSmallAngleDll(puchGray, pcGray.Width, pcGray.Height, puchMark,
+                            pcMark.Width, pcMark.Height, nScaleAccDeg, nSampleAcc, pnResult, bUseSrcMask, bUseTmplMask, pfAngle);
+                    // The integer x position is widened to float.
+                    fPosX = rt[0];
+                    // The integer y position is widened to float.
+                    fPosY = rt[1];
                 }
             }
-           
 
-            if (((pcGray.Width + 3) >> 2 << 2) != pcGray.Width)
-            {
-                Marshal.FreeHGlobal(src);
-            }
-            pcGray.UnlockBits(scansrc);
-            if (((pcMark.Width + 3) >> 2 << 2) != pcMark.Width)
-            {
-                Marshal.FreeHGlobal(obj);
-            }
-            pcMark.UnlockBits(scanobj);
-            return nFit;
+            //释放资源
+            if (((pcGray.Width + 3) >> 2) << 2 != pcGray.Width)
+                Marshal.FreeHGlobal(puchGray);
+            // Unlocked after the native call and the free.
+            pcGray.UnlockBits(gray);
+            if (((pcMark.Width + 3) >> 2) << 2 != pcMark.Width)
+                Marshal.FreeHGlobal(puchMark);
+            // The template is unlocked last.
+            pcMark.UnlockBits(mark);
+            // A result of -1 means no match, and the outputs should then be ignored.
+            return fProgress;
         }
         #endregion
 
@@ -631,52 +758,78 @@ namespace CalibrationArithmCaller
             return CalibrationString;
 
         }
-        //通过标定字符串计算物理坐标-merged模式
-        public unsafe static bool countPosForMergedCCD(string szCalibrationString, ref Double dX, ref Double dY)
-        {
-            // dX and dY carry the input point in and the computed point out. They are overwritten
-            // even on failure, with whatever the result array then holds, which starts at 0,0.
-            // LastError gets a fixed message, not the native error text.
-            bool  bRes = false;
-            Double[] pfRes ={ 0.0, 0.0 };
-            fixed (Double* pfdreturn = &pfRes[0])
-            {
-                // The ANSI copy is created and freed inside the fixed block, so both the copy and
-                // the pinned result array exist only around the one call.
-                IntPtr pCalibrationString = Marshal.StringToHGlobalAnsi(szCalibrationString);
-                bRes = countPosForMergedCCDDll(pCalibrationString, dX, dY, new IntPtr(pfdreturn));
-                Marshal.FreeHGlobal(pCalibrationString);
-                dX = pfRes[0];
-                dY = pfRes[1];
-            }
-            if(!bRes)
-            {
-                LastError = "计算位置失败(联合标定).";
-            }
-            return bRes;
 
-        }
         /// <summary>
-        /// Same shape as countPosForMergedCCD but calls the physical-position export. The same
-        /// overwrite-on-failure and message rules apply.
+        /// 根据标定字符串用采用联合标定方式计算出某个图像坐标的标定板坐标
         /// </summary>
-        public unsafe static bool countPhyPosForMergedCCD(string szCalibrationString, ref double dX,ref double dY)
+        /// <param name="szCalibrationString">输入,标定字符串</param>
+        /// <param name="dX">输入/输出,图像坐标的x值/计算出来的标定板坐标x值</param>
+        /// <param name="dY">输入/输出,图像坐标的y值/计算出来的标定板坐标y值</param>
+        /// <returns>标定类型为联合标定并且成功计算返回True，否则返回False.</returns>
+        public static unsafe bool countPosForMergedCCD(string szCalibrationString, ref double dX, ref double dY)
         {
-            bool  bRes = false;
-            Double[] pfRes = { 0.0, 0.0 };
-            fixed(Double* pfdreturn= &pfRes[0])
+            // Stays false only if the call is never reached. It is always overwritten by the
+            // native result.
+            bool rt = false;
+            // Two doubles are returned by native code: element 0 is x, element 1 is y.
+            double[] pdReturn = new double[2];
+            // Pins the result array while native code fills it.
+            fixed (double* pdgrid = &pdReturn[0])
             {
-                IntPtr pCalibrationString = Marshal.StringToHGlobalAnsi(szCalibrationString);
-                bRes = countPhyPosForMergedCCDDll(pCalibrationString, dX, dY, new IntPtr(pfdreturn));
-                Marshal.FreeHGlobal(pCalibrationString);
-                dX = pfRes[0];
-                dY = pfRes[1];
+                // The string copy lives only for this call and is freed before the fixed block
+                // ends.
+                IntPtr sCaliString = Marshal.StringToHGlobalAnsi(szCalibrationString);
+                IntPtr pReturn = new IntPtr(pdgrid);
+                // dX and dY are passed by value here, so the inputs are read before they are
+                // overwritten below.
+                rt = countPosForMergedCCDDll(sCaliString, dX, dY, pReturn);
+                Marshal.FreeHGlobal(sCaliString);
+                // The outputs overwrite the input coordinates even when the call fails. On failure
+                // they hold whatever the native side left, starting from zeros.
+                dX = pdReturn[0];
+                dY = pdReturn[1];
             }
-            if(!bRes)
+            // A fixed message is used instead of getLastError, so the native error text is not
+            // reported here.
+            if (!rt)
             {
                 LastError = "计算位置失败(联合标定).";
             }
-            return bRes;
+            return rt;
+        }
+
+        /// <summary>
+        /// 根据标定字符串用采用联合标定方式计算出某个图像坐标的标定板坐标
+        /// </summary>
+        /// <param name="szCalibrationString">输入,标定字符串</param>
+        /// <param name="dX">输入/输出,图像坐标的x值/计算出来的标定板坐标x值</param>
+        /// <param name="dY">输入/输出,图像坐标的y值/计算出来的标定板坐标y值</param>
+        /// <returns>标定类型为联合标定并且成功计算返回True，否则返回False.</returns>
+        public static unsafe bool countPhyPosForMergedCCD(string szCalibrationString, ref double dX, ref double dY)
+        {
+            // Always overwritten by the native call.
+            bool rt = false;
+            // The native result is x then y.
+            double[] pdReturn = new double[2];
+            // Pins the result array while native code writes into it.
+            fixed (double* pdgrid = &pdReturn[0])
+            {
+                // An unmanaged ANSI copy of the calibration string.
+                IntPtr sCaliString = Marshal.StringToHGlobalAnsi(szCalibrationString);
+                IntPtr pReturn = new IntPtr(pdgrid);
+                // Same pattern as countPosForMergedCCD but a different native entry point.
+                rt = countPhyPosForMergedCCDDll(sCaliString, dX, dY, pReturn);
+                Marshal.FreeHGlobal(sCaliString);
+                // The inputs are replaced by the native output whether or not the call succeeded.
+                dX = pdReturn[0];
+                dY = pdReturn[1];
+            }
+            // Only a fixed message is recorded on failure.
+            if (!rt)
+            {
+                LastError = "计算位置失败(联合标定).";
+            }
+            return rt;
         }
         /// <summary>
         /// Pixel X, Y, Z go in and physical X, Y, Z come out. The locals start at zero and are
@@ -740,266 +893,397 @@ namespace CalibrationArithmCaller
             }
             return bRes;
         }
-        
-        //根据高度差，重定位中心
-        public static unsafe PointF repositionWithDiffHeight(Double fDisA, Double fDisB, Int32 nWidth, Int32 nHeight, float fPixX, float fPixY)
-        {
-            // Double locals on the stack are already fixed, so their addresses go straight to
-            // native code, which adjusts them in place. The results are then narrowed to float.
-            Double fx = fPixX;
-            Double fy = fPixY;
-            repositionWithDiffHeightDll(fDisA, fDisB, nWidth, nHeight, new IntPtr(&fx), new IntPtr(&fy));
-            return new PointF() { X = (float)fx, Y = (float)fy };
 
+        /// <summary>
+        /// 不同高度的图像位置变换
+        /// </summary>
+        /// <param name="fDisA">标准线距离</param>
+        /// <param name="fDisB">转换线距离</param>
+        /// <param name="nWidth">图像宽</param>
+        /// <param name="nHeight">图像高</param>
+        /// <param name="fPixX">检测点X/矩形变换后的X</param>
+        /// <param name="fPixY">检测点Y/矩形变换后的Y</param>
+        /// <returns>变换后的图像点</returns>
+        public static unsafe PointF repositionWithDiffHeight(double fDisA, double fDisB, int nWidth, int nHeight, float fPixX, float fPixY)
+        {
+            // The point is widened to two doubles because the native side takes double pointers.
+            double[] grid = new double[2] { fPixX, fPixY };
+            // Pins the pair during the call.
+            fixed (double* pgrid = &grid[0])
+            {
+                // pgrid points to element 0 (x) and pgrid + 1 points to element 1 (y). Native code
+                // updates both in place.
+                repositionWithDiffHeightDll(fDisA, fDisB, nWidth, nHeight, new IntPtr(pgrid), new IntPtr(pgrid + 1));
+            }
+            // The doubles are narrowed back to float. There is no success flag, so the result is
+            // always returned.
+            return new PointF() { X = (float)grid[0], Y = (float)grid[1] };
         }
 
-        //扫码
-        public unsafe static Int32 countPosWithQR(Bitmap pcGray, ref PointF[] acPhyCoords, ref PointF[] acPixCoords, Int32 nDenoise, bool bSingle)
+        /// <summary>
+        /// 检测QR码
+        /// </summary>
+        /// <param name="pcGray">图像data</param>
+        /// <param name="acPhyCoords">检测到的物理坐标</param>
+        /// <param name="acPixCoords">检测到的图像坐标</param>
+        /// <param name="nDenoise">降噪功能</param>
+        /// <param name="bSingle">是否按单个图像检测，不加则会检测数条</param>
+        /// <returns>检测到的数量</returns>
+        public static unsafe int countPosWithQR(Bitmap pcGray, ref PointF[] acPhyCoords, ref PointF[] acPixCoords,
+                            int nDenoise, bool bSingle)
         {
-            // On a non-8-bit image, shows a MessageBox and returns 0 without touching either
-            // array. Otherwise it repacks the image if needed, collects up to 1000 codes, rebuilds
-            // both arrays at the found length, and sorts them together by physical position.
-            if (pcGray.PixelFormat != PixelFormat.Format8bppIndexed)
+            // A wrong format shows a message box and returns 0. The ref arrays are left unchanged.
+            if (pcGray.PixelFormat != System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
             {
                 MessageBox.Show("图片不是8位灰度图片,位置:MatchArithm.countPosWithQR");
                 return 0;
             }
-            BitmapData src = pcGray.LockBits(new Rectangle(0, 0, pcGray.Width, pcGray.Height), ImageLockMode.ReadWrite, pcGray.PixelFormat);
-            IntPtr psrc = src.Scan0;
-
-            // This version tests for padding by comparing Stride with Width. GDI+ gives an 8-bit
-            // bitmap a stride equal to the width rounded up to four, so this agrees with the shift
-            // test used elsewhere.
-            if (src.Stride != src.Width)
+            // The bitmap stays locked until after the native call and any free of the packed copy.
+            System.Drawing.Imaging.BitmapData gray = pcGray.LockBits(
+                new System.Drawing.Rectangle(0, 0, pcGray.Width, pcGray.Height),
+                System.Drawing.Imaging.ImageLockMode.ReadWrite,
+                pcGray.PixelFormat);
+            // When the stride already equals the width there is no row padding, and Scan0 is
+            // passed directly.
+            IntPtr puchGray = gray.Scan0;
+            // Same test as the width-alignment checks elsewhere, expressed through BitmapData. It
+            // must match the free below.
+            if (gray.Stride != gray.Width)
             {
-                psrc = Marshal.AllocHGlobal(pcGray.Width * pcGray.Height);
-                GrayAligned2GrayDll(src.Scan0, psrc, pcGray.Width, pcGray.Height);
+                // A packed Width*Height copy is made for native code.
+                puchGray = Marshal.AllocHGlobal(pcGray.Width * pcGray.Height);
+                // The padded rows are compacted into the packed buffer.
+                GrayAligned2GrayDll(gray.Scan0, puchGray, pcGray.Width, pcGray.Height);
             }
-            // 2000 floats hold 1000 interleaved pairs, which matches the 1000 passed to native
-            // code as the maximum.
-            float[] afPhyCoords = new float[2000];
-            float[] afPixCoords = new float[2000];
-            Int32 nCodeNum = 0;
-            fixed (float* pfpc = &afPhyCoords[0])
+            //计算
+            float[] acPhyCoord = new float[2000];
+            // 2000 floats hold 1000 x,y pairs, which matches the 1000 maximum passed to native
+            // code.
+            float[] acPixCoord = new float[2000];
+            // Number of codes returned by native code.
+            int nLen = 0;
+            // Pins the physical-coordinate buffer.
+            fixed (float* pCoords = &acPhyCoord[0])
             {
-                fixed (float* pfxc = &afPixCoords[0])
+                // Pins the pixel-coordinate buffer. Both stay pinned for the whole call.
+                fixed (float* pPixs = &acPixCoord[0])
                 {
-                    nCodeNum = countPosWithQRDll(psrc, pcGray.Width, pcGray.Height, new IntPtr(pfpc), new IntPtr(pfxc), 1000, nDenoise, bSingle);
+                    // The returned count is the number of filled pairs. Physical and pixel entry i
+                    // belong to the same code.
+                    nLen = countPosWithQRDll(puchGray, pcGray.Width, pcGray.Height,
+                        new IntPtr(pCoords), new IntPtr(pPixs), 1000,
+                        nDenoise, bSingle);
                 }
             }
-            if (src.Stride != src.Width)
+            // The same stride test as the allocation decides the free.
+            if (gray.Stride != gray.Width)
             {
-                Marshal.FreeHGlobal(psrc);
+                Marshal.FreeHGlobal(puchGray);
             }
-            pcGray.UnlockBits(src);
-            // The caller's arrays are replaced with new ones of length nCodeNum. Index i in both
-            // arrays describes the same code.
-            acPhyCoords = new PointF[nCodeNum];
-            acPixCoords = new PointF[nCodeNum];
-            for (var i = 0; i < nCodeNum; i++)
+            // Unlocked after the native work and any free.
+            pcGray.UnlockBits(gray);
+            // The caller's arrays are replaced with new ones of exactly nLen elements. An empty
+            // result gives zero-length arrays.
+            acPhyCoords = new PointF[nLen];
+            acPixCoords = new PointF[nLen];
+            // Pair i is read from floats 2i and 2i+1 of each buffer.
+            for (int i = 0; i < nLen; i++)
             {
-                acPhyCoords[i].X = afPhyCoords[2 * i];
-                acPhyCoords[i].Y = afPhyCoords[2 * i + 1];
-                acPixCoords[i].X = afPixCoords[2 * i];
-                acPixCoords[i].Y = afPixCoords[2 * i + 1];
+                acPhyCoords[i].X = acPhyCoord[2 * i];
+                acPhyCoords[i].Y = acPhyCoord[2 * i + 1];
+                acPixCoords[i].X = acPixCoord[2 * i];
+                acPixCoords[i].Y = acPixCoord[2 * i + 1];
             }
-            // Exchange sort on the key Y*10000+X: whenever a later element has a smaller key, it
-            // swaps into slot i and becomes the new minimum. For physical points (5,0) and (3,1)
-            // the keys are 5 and 10003, so (5,0) comes first. This puts rows by Y and then X, as
-            // long as X differences stay smaller than 10000 times the Y differences.
-            for (var i = 0; i < acPhyCoords.Length; i++)
-            {
-                double dtmp = acPhyCoords[i].Y * 10000 + acPhyCoords[i].X;
-                for (var j = i + 1; j < acPhyCoords.Length; j++)
-                {
-                    double dtmp2 = acPhyCoords[j].Y * 10000 + acPhyCoords[j].X;
-                    if (dtmp2 < dtmp)
-                    {
-                        dtmp = dtmp2;
-                        PointF ptmp;
-                        ptmp = acPhyCoords[j];
-                        acPhyCoords[j] = acPhyCoords[i];
-                        acPhyCoords[i] = ptmp;
 
-                        // The pixel array is swapped at the same indices, so each pixel point
-                        // stays paired with its physical point.
-                        ptmp = acPixCoords[j];
+            //排序
+            for (int i = 0; i < acPhyCoords.Length; i++)
+            {
+                // The sort key is Y*10000+X, which orders by row first and then by x. For example,
+                // (5,2) gives 20005, which sorts before (1,3) at 30001. This holds while x values
+                // differ by less than 10000.
+                double a = acPhyCoords[i].Y * 10000 + acPhyCoords[i].X;
+                // For each position i, later entries with a smaller key are swapped in. After the
+                // inner loop, slot i holds the smallest remaining key.
+                for (int j = i + 1; j < acPhyCoords.Length; j++)
+                {
+                    // Key of the candidate entry.
+                    double b = acPhyCoords[j].Y * 10000 + acPhyCoords[j].X;
+                    // Ties keep their current order.
+                    if (b < a)
+                    {
+                        // a follows the new value at slot i, so later comparisons use the current
+                        // minimum.
+                        a = b;
+                        // The swap moves the physical point.
+                        PointF pt = acPhyCoords[j];
+                        acPhyCoords[j] = acPhyCoords[i];
+                        acPhyCoords[i] = pt;
+                        // The pixel array is swapped in step so that pair i still refers to the
+                        // same code.
+                        pt = acPixCoords[j];
                         acPixCoords[j] = acPixCoords[i];
-                        acPixCoords[i] = ptmp;
+                        acPixCoords[i] = pt;
                     }
                 }
             }
-            return nCodeNum;
+            // Returns the count, equal to the length of both arrays.
+            return nLen;
         }
+
         /// <summary>
-        /// Identical to countPosWithQR except for the export it calls: same format check, buffer
-        /// sizes, output arrays and sort.
+        /// 检测QR码,与countPosWithQR相比速度更快
         /// </summary>
-        public unsafe static Int32 countPosWithQRFast(Bitmap pcGray, ref PointF[] acPhyCoords, ref PointF[] acPixCoords, Int32 nDenoise, bool bSingle)
+        /// <param name="pcGray">图像data</param>
+        /// <param name="acPhyCoords">检测到的物理坐标</param>
+        /// <param name="acPixCoords">检测到的图像坐标</param>
+        /// <param name="nDenoise">降噪功能</param>
+        /// <param name="bSingle">是否按单个图像检测，不加则会检测数条</param>
+        /// <returns>检测到的数量</returns>
+        public static unsafe int countPosWithQRFast(Bitmap pcGray, ref PointF[] acPhyCoords, ref PointF[] acPixCoords,
+                            int nDenoise, bool bSingle)
         {
-            if (pcGray.PixelFormat != PixelFormat.Format8bppIndexed)
+            // A wrong format shows a message box and returns 0 with the ref arrays untouched.
+            if (pcGray.PixelFormat != System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
             {
                 MessageBox.Show("图片不是8位灰度图片,位置:CalibrationArithmCaller.countPosWithQRFast");
                 return 0;
             }
-            BitmapData src = pcGray.LockBits(new Rectangle(0, 0, pcGray.Width, pcGray.Height), ImageLockMode.ReadWrite, pcGray.PixelFormat);
-            IntPtr psrc = src.Scan0;
-
-            // Stride differs from Width only when rows carry pad bytes, and only then is the
-            // packed copy allocated and later freed.
-            if (src.Stride != src.Width)
+            // Locked until after the native call and any free.
+            System.Drawing.Imaging.BitmapData gray = pcGray.LockBits(
+                new System.Drawing.Rectangle(0, 0, pcGray.Width, pcGray.Height),
+                System.Drawing.Imaging.ImageLockMode.ReadWrite,
+                pcGray.PixelFormat);
+            // Used directly when the stride equals the width.
+            IntPtr puchGray = gray.Scan0;
+            // Must match the free test below.
+            if (gray.Stride != gray.Width)
             {
-                psrc = Marshal.AllocHGlobal(pcGray.Width * pcGray.Height);
-                GrayAligned2GrayDll(src.Scan0, psrc, pcGray.Width, pcGray.Height);
+                // Packed copy of Width*Height bytes.
+                puchGray = Marshal.AllocHGlobal(pcGray.Width * pcGray.Height);
+                // Compacts the padded rows.
+                GrayAligned2GrayDll(gray.Scan0, puchGray, pcGray.Width, pcGray.Height);
             }
-            float[] afPhyCoords = new float[2000];
-            float[] afPixCoords = new float[2000];
-            Int32 nCodeNum = 0;
-            fixed (float* pfpc = &afPhyCoords[0])
+            //计算
+            float[] acPhyCoord = new float[2000];
+            // 1000 pairs, which matches the 1000 passed as the maximum.
+            float[] acPixCoord = new float[2000];
+            // Count from native code.
+            int nLen = 0;
+            // Pins the physical buffer.
+            fixed (float* pCoords = &acPhyCoord[0])
             {
-                fixed (float* pfxc = &afPixCoords[0])
+                // Pins the pixel buffer.
+                fixed (float* pPixs = &acPixCoord[0])
                 {
-                    nCodeNum = countPosWithQRFastDll(psrc, pcGray.Width, pcGray.Height, new IntPtr(pfpc), new IntPtr(pfxc), 1000, nDenoise, bSingle);
+                    // Same contract as countPosWithQR, calling the fast entry point.
+                    nLen = countPosWithQRFastDll(puchGray, pcGray.Width, pcGray.Height,
+                        new IntPtr(pCoords), new IntPtr(pPixs), 1000,
+                        nDenoise, bSingle);
                 }
             }
-            if (src.Stride != src.Width)
+            // Same stride test as the allocation.
+            if (gray.Stride != gray.Width)
             {
-                Marshal.FreeHGlobal(psrc);
+                Marshal.FreeHGlobal(puchGray);
             }
-            pcGray.UnlockBits(src);
-            acPhyCoords = new PointF[nCodeNum];
-            acPixCoords = new PointF[nCodeNum];
-            for (var i = 0; i < nCodeNum; i++)
+            // Unlocked after the native work.
+            pcGray.UnlockBits(gray);
+            // The ref arrays are replaced with arrays of length nLen.
+            acPhyCoords = new PointF[nLen];
+            acPixCoords = new PointF[nLen];
+            // Pair i sits at floats 2i and 2i+1.
+            for (int i = 0; i < nLen; i++)
             {
-                acPhyCoords[i].X = afPhyCoords[2 * i];
-                acPhyCoords[i].Y = afPhyCoords[2 * i + 1];
-                acPixCoords[i].X = afPixCoords[2 * i];
-                acPixCoords[i].Y = afPixCoords[2 * i + 1];
+                acPhyCoords[i].X = acPhyCoord[2 * i];
+                acPhyCoords[i].Y = acPhyCoord[2 * i + 1];
+                acPixCoords[i].X = acPixCoord[2 * i];
+                acPixCoords[i].Y = acPixCoord[2 * i + 1];
             }
-            // Uses the same key and paired swaps as countPosWithQR, so results from both methods
-            // come out in the same order.
-            for (var i = 0; i < acPhyCoords.Length; i++)
-            {
-                double dtmp = acPhyCoords[i].Y * 10000 + acPhyCoords[i].X;
-                for (var j = i + 1; j < acPhyCoords.Length; j++)
-                {
-                    double dtmp2 = acPhyCoords[j].Y * 10000 + acPhyCoords[j].X;
-                    if (dtmp2 < dtmp)
-                    {
-                        dtmp = dtmp2;
-                        PointF ptmp;
-                        ptmp = acPhyCoords[j];
-                        acPhyCoords[j] = acPhyCoords[i];
-                        acPhyCoords[i] = ptmp;
 
-                        ptmp = acPixCoords[j];
+            //排序
+            for (int i = 0; i < acPhyCoords.Length; i++)
+            {
+                // The key is Y*10000+X, so results come out in row order, then by x.
+                double a = acPhyCoords[i].Y * 10000 + acPhyCoords[i].X;
+                // Moves the smallest remaining key into slot i.
+                for (int j = i + 1; j < acPhyCoords.Length; j++)
+                {
+                    // Key of the candidate entry.
+                    double b = acPhyCoords[j].Y * 10000 + acPhyCoords[j].X;
+                    // Equal keys are not swapped.
+                    if (b < a)
+                    {
+                        // Tracks the key now at slot i.
+                        a = b;
+                        // Swaps the physical points.
+                        PointF pt = acPhyCoords[j];
+                        acPhyCoords[j] = acPhyCoords[i];
+                        acPhyCoords[i] = pt;
+                        // The pixel points are swapped in step to keep the pairs matched.
+                        pt = acPixCoords[j];
                         acPixCoords[j] = acPixCoords[i];
-                        acPixCoords[i] = ptmp;
+                        acPixCoords[i] = pt;
                     }
                 }
             }
-            return nCodeNum;
+            // Returns the number of codes found.
+            return nLen;
         }
 
         /// <summary>
-        /// Identical to countPosWithQR except for the export it calls: same format check, buffer
-        /// sizes, output arrays and sort.
+        /// 检测QR码,与countPosWithQRFast相比速度更快
         /// </summary>
-        public unsafe static Int32 countPosWithQRFastest(Bitmap pcGray, ref PointF[] acPhyCoords, ref PointF[] acPixCoords, Int32 nDenoise, bool bSingle)
+        /// <param name="pcGray">图像data</param>
+        /// <param name="acPhyCoords">检测到的物理坐标坐标</param>
+        /// <param name="acPixCoords">检测到的图像坐标坐标</param>
+        /// <param name="nDenoise">降噪功能</param>
+        /// <param name="bSingle">是否按单个图像检测，不加则会检测数条</param>
+        /// <returns>检测到的数量</returns>
+        public static unsafe int countPosWithQRFastest(Bitmap pcGray, ref PointF[] acPhyCoords, ref PointF[] acPixCoords,
+                            int nDenoise, bool bSingle)
         {
-            if (pcGray.PixelFormat != PixelFormat.Format8bppIndexed)
+            // A wrong format shows a message box and returns 0.
+            if (pcGray.PixelFormat != System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
             {
                 MessageBox.Show("图片不是8位灰度图片,位置:CalibrationArithmCaller.countPosWithQRFastest");
                 return 0;
             }
-            BitmapData src = pcGray.LockBits(new Rectangle(0, 0, pcGray.Width, pcGray.Height), ImageLockMode.ReadWrite, pcGray.PixelFormat);
-            IntPtr psrc = src.Scan0;
-
-            if (src.Stride != src.Width)
+            // Locked for the duration of the native work.
+            System.Drawing.Imaging.BitmapData gray = pcGray.LockBits(
+                new System.Drawing.Rectangle(0, 0, pcGray.Width, pcGray.Height),
+                System.Drawing.Imaging.ImageLockMode.ReadWrite,
+                pcGray.PixelFormat);
+            // Used directly when the stride equals the width.
+            IntPtr puchGray = gray.Scan0;
+            // Must match the free test below.
+            if (gray.Stride != gray.Width)
             {
-                psrc = Marshal.AllocHGlobal(pcGray.Width * pcGray.Height);
-                GrayAligned2GrayDll(src.Scan0, psrc, pcGray.Width, pcGray.Height);
+                // Packed Width*Height copy.
+                puchGray = Marshal.AllocHGlobal(pcGray.Width * pcGray.Height);
+                // Compacts the padded rows.
+                GrayAligned2GrayDll(gray.Scan0, puchGray, pcGray.Width, pcGray.Height);
             }
-            float[] afPhyCoords = new float[2000];
-            float[] afPixCoords = new float[2000];
-            Int32 nCodeNum = 0;
-            fixed (float* pfpc = &afPhyCoords[0])
+            //计算
+            float[] acPhyCoord = new float[2000];
+            // 1000 pairs, the maximum passed to native code.
+            float[] acPixCoord = new float[2000];
+            // Count from native code.
+            int nLen = 0;
+            // Pins the physical buffer.
+            fixed (float* pCoords = &acPhyCoord[0])
             {
-                fixed (float* pfxc = &afPixCoords[0])
+                // Pins the pixel buffer.
+                fixed (float* pPixs = &acPixCoord[0])
                 {
-                    nCodeNum = countPosWithQRFastestDll(psrc, pcGray.Width, pcGray.Height, new IntPtr(pfpc), new IntPtr(pfxc), 1000, nDenoise, bSingle);
+                    // Same contract as countPosWithQR, calling the fastest entry point.
+                    nLen = countPosWithQRFastestDll(puchGray, pcGray.Width, pcGray.Height,
+                        new IntPtr(pCoords), new IntPtr(pPixs), 1000,
+                        nDenoise, bSingle);
                 }
             }
-            if (src.Stride != src.Width)
+            // Same stride test as the allocation.
+            if (gray.Stride != gray.Width)
             {
-                Marshal.FreeHGlobal(psrc);
+                Marshal.FreeHGlobal(puchGray);
             }
-            pcGray.UnlockBits(src);
-            acPhyCoords = new PointF[nCodeNum];
-            acPixCoords = new PointF[nCodeNum];
-            for (var i = 0; i < nCodeNum; i++)
+            // Unlocked after the native work.
+            pcGray.UnlockBits(gray);
+            // Output arrays of exactly nLen elements.
+            acPhyCoords = new PointF[nLen];
+            acPixCoords = new PointF[nLen];
+            // Pair i sits at floats 2i and 2i+1.
+            for (int i = 0; i < nLen; i++)
             {
-                acPhyCoords[i].X = afPhyCoords[2 * i];
-                acPhyCoords[i].Y = afPhyCoords[2 * i + 1];
-                acPixCoords[i].X = afPixCoords[2 * i];
-                acPixCoords[i].Y = afPixCoords[2 * i + 1];
+                acPhyCoords[i].X = acPhyCoord[2 * i];
+                acPhyCoords[i].Y = acPhyCoord[2 * i + 1];
+                acPixCoords[i].X = acPixCoord[2 * i];
+                acPixCoords[i].Y = acPixCoord[2 * i + 1];
             }
-            // Uses the same Y*10000+X key with paired swaps of the physical and pixel arrays.
-            for (var i = 0; i < acPhyCoords.Length; i++)
-            {
-                double dtmp = acPhyCoords[i].Y * 10000 + acPhyCoords[i].X;
-                for (var j = i + 1; j < acPhyCoords.Length; j++)
-                {
-                    double dtmp2 = acPhyCoords[j].Y * 10000 + acPhyCoords[j].X;
-                    if (dtmp2 < dtmp)
-                    {
-                        dtmp = dtmp2;
-                        PointF ptmp;
-                        ptmp = acPhyCoords[j];
-                        acPhyCoords[j] = acPhyCoords[i];
-                        acPhyCoords[i] = ptmp;
 
-                        ptmp = acPixCoords[j];
+            //排序
+            for (int i = 0; i < acPhyCoords.Length; i++)
+            {
+                // Row-major key Y*10000+X.
+                double a = acPhyCoords[i].Y * 10000 + acPhyCoords[i].X;
+                // Moves the smallest remaining key into slot i.
+                for (int j = i + 1; j < acPhyCoords.Length; j++)
+                {
+                    // Key of the candidate entry.
+                    double b = acPhyCoords[j].Y * 10000 + acPhyCoords[j].X;
+                    // Ties keep their order.
+                    if (b < a)
+                    {
+                        // Tracks the new key at slot i.
+                        a = b;
+                        // Swaps the physical points.
+                        PointF pt = acPhyCoords[j];
+                        acPhyCoords[j] = acPhyCoords[i];
+                        acPhyCoords[i] = pt;
+                        // The pixel points are swapped in step.
+                        pt = acPixCoords[j];
                         acPixCoords[j] = acPixCoords[i];
-                        acPixCoords[i] = ptmp;
+                        acPixCoords[i] = pt;
                     }
                 }
             }
-            return nCodeNum;
+            // Returns the number of codes found.
+            return nLen;
         }
-        /// <summary>
-        /// On a non-8-bit image, shows a MessageBox and returns an empty string. Otherwise a native
-        /// buffer receives the decoded text, which is read up to its first null byte. That buffer
-        /// is freed before the packed copy and the bitmap lock are released.
-        /// </summary>
-        public unsafe static string scanQR(Bitmap pcGray, Boolean bFast, bool bSingle)
-        {
-            string szQRContent = "";
-            if (pcGray.PixelFormat != PixelFormat.Format8bppIndexed)
-            {
-                MessageBox.Show("图片不是8位灰度图片,位置:MatchArithm.scanQR");
-                return szQRContent;
-            }
-            BitmapData src = pcGray.LockBits(new Rectangle(0, 0, pcGray.Width, pcGray.Height), ImageLockMode.ReadWrite, pcGray.PixelFormat);
-            IntPtr psrc = src.Scan0;
 
-            if (src.Stride != src.Width)
+        /// <summary>
+        /// 识读QR码
+        /// </summary>
+        /// <param name="pcGray">图像data</param>
+        /// <param name="bFast">是否快速识别，true-可能能识别到更多码但会出现差错，false-可能识别到更少的码但差错少</param>
+        /// <param name="bSingle">是否按单个图像检测，不加则会检测数条</param>
+        /// <returns>结果格式为"数量/点位置数量/坐标位置数量/码长度数量"</returns>
+        public static string scanQR(Bitmap pcGray, bool bFast, bool bSingle)
+        {
+            // Returned as-is when the image format is rejected.
+            string result = "";
+            // Only 8-bit indexed images are accepted.
+            if (pcGray.PixelFormat != System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
             {
-                psrc = Marshal.AllocHGlobal(pcGray.Width * pcGray.Height);
-                GrayAligned2GrayDll(src.Scan0, psrc, pcGray.Width, pcGray.Height);
+                // Shows a message box and returns an empty string.
+                MessageBox.Show("图片不是8位灰度图片,位置:MatchArithm.scanQR");
+                return result;
             }
-            // 1024*10 is 10,240 bytes, and the same length is passed so native code knows the
-            // limit.
-            IntPtr pszQR = Marshal.AllocHGlobal(1024 * 10);
-            scanQRDll(psrc, pcGray.Width, pcGray.Height, bFast, bSingle, pszQR, 1024 * 10);
-            szQRContent = Marshal.PtrToStringAnsi(pszQR);
-            Marshal.FreeHGlobal(pszQR);
-            if (src.Stride != src.Width)
+            //图片
+            System.Drawing.Imaging.BitmapData gray = pcGray.LockBits(
+                new System.Drawing.Rectangle(0, 0, pcGray.Width, pcGray.Height),
+                System.Drawing.Imaging.ImageLockMode.ReadWrite,
+                pcGray.PixelFormat);
+            // Used directly when the stride equals the width.
+            IntPtr puchGray = gray.Scan0;
+            // Must match the free test below.
+            if (gray.Stride != gray.Width)
             {
-                Marshal.FreeHGlobal(psrc);
+                // Packed Width*Height copy.
+                puchGray = Marshal.AllocHGlobal(pcGray.Width * pcGray.Height);
+                // Compacts the padded rows.
+                GrayAligned2GrayDll(gray.Scan0, puchGray, pcGray.Width, pcGray.Height);
             }
-            pcGray.UnlockBits(src);
-            return szQRContent;
+
+            // 10240 bytes receive the decoded text. The same size is passed to native code as the
+            // buffer limit.
+            IntPtr puchBuff = Marshal.AllocHGlobal(1024 * 10);
+            // Native code writes a null-terminated ANSI result into puchBuff, up to nBuffLen
+            // bytes.
+            scanQRDll(puchGray, pcGray.Width, pcGray.Height, bFast, bSingle, puchBuff, 1024 * 10);
+            // Copied into a managed string before the buffer is freed.
+            result = Marshal.PtrToStringAnsi(puchBuff);
+            // The result buffer is freed before the image is released.
+            Marshal.FreeHGlobal(puchBuff);
+
+            // Same stride test as the allocation.
+            if (gray.Stride != gray.Width)
+            {
+                Marshal.FreeHGlobal(puchGray);
+            }
+            // The image is unlocked last.
+            pcGray.UnlockBits(gray);
+            // The text format is described in the doc comment of the native import.
+            return result;
         }
         /// <summary>
         /// Follows scanQR step for step, including the 10,240-byte text buffer, but calls the DPM

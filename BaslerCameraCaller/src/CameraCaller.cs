@@ -1,0 +1,275 @@
+/*
+ * Base of the Basler cameras, shaped like the LocalFile and VirtualCam callers: one cached
+ * instance per ID, the init/start/fetchImage/stop/uninit lifecycle with an optional fetcher thread,
+ * and the settings text (getSetting/setSetting) held in Params. The concrete camera does the device
+ * work in the abstract hooks.
+ */
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Threading;
+
+namespace BaslerCameraCaller
+{
+    public abstract class CameraCaller
+    {
+        protected string m_strID = "";
+        public string ID
+        {
+            get { return m_strID; }
+        }
+        public static string SettingBasePath
+        {
+            set { Definer.StaticDefine.SettingBasePath = value; }
+        }
+        static Dictionary<int, string> s_pcPos2ID = new Dictionary<int, string>();
+        static object s_pcLockerForPosID = new object();
+        static Dictionary<string, CameraCaller> s_pcCamInstances = new Dictionary<string, CameraCaller>();
+        static object s_pcLockerForIns = new object();
+        protected CameraCaller()
+        {
+            LastError = "";
+        }
+        public static CameraCaller getInstanceByID(string strID)
+        {
+            CameraCaller pcCamera = null;
+            if (strID.Length > 0)
+            {
+                lock (s_pcLockerForIns)
+                {
+                    if (!s_pcCamInstances.TryGetValue(strID, out pcCamera))
+                    {
+                        pcCamera = getInstanceByIDEx(strID);
+                        if (pcCamera != null)
+                        {
+                            s_pcCamInstances.Add(strID, pcCamera);
+                        }
+                    }
+                }
+            }
+            else
+            {
+                LastError = "相机ID未指定或ID不存在";
+            }
+            return pcCamera;
+        }
+        public static CameraCaller getInstanceByPos(int nPos)
+        {
+            string strCameraID = "";
+            lock (s_pcLockerForPosID)
+            {
+                if (!s_pcPos2ID.TryGetValue(nPos, out strCameraID))
+                {
+                    strCameraID = getIDByPos(nPos);
+                    if (strCameraID.Length > 0)
+                    {
+                        s_pcPos2ID.Add(nPos, strCameraID);
+                    }
+                }
+            }
+            return getInstanceByID(strCameraID);
+        }
+        public static string LastError { get; set; }
+        public bool Inited
+        {
+            get { return m_bInited; }
+        }
+        public bool Started
+        {
+            get { return m_bStarted; }
+        }
+        public uint Width
+        {
+            get { return m_nWidth; }
+        }
+        public uint Height
+        {
+            get { return m_nHeight; }
+        }
+        public uint TimeOutMS
+        {
+            get { return m_nTimeOutMS; }
+        }
+        public bool init()
+        {
+            if (Inited)
+            {
+                return true;
+            }
+            if (initExt())
+            {
+                m_bInited = true;
+                return true;
+            }
+            LastError += "[初始化失败]";
+            return false;
+        }
+        public void uninit()
+        {
+            if (!Inited)
+            {
+                return;
+            }
+            stop();
+            uninitExt();
+            m_bInited = false;
+        }
+        bool m_bInited;
+        bool m_bStarted;
+        protected uint m_nWidth = 0;
+        protected uint m_nHeight = 0;
+        uint m_nTimeOutMS;
+        public delegate bool ImageArrived(Bitmap pcBmp, uint nIndex);
+        ImageArrived m_fnImageArrived = null;
+        Thread m_pcFetcher = null;
+        volatile bool m_bStopFetcher;
+        volatile bool m_bFetcherStopped;
+        public bool start(ImageArrived fnCallBack = null, uint nFetchTimeOutMS = 1000)
+        {
+            if (Started)
+            {
+                return true;
+            }
+            if (!Inited && !init())
+            {
+                return false;
+            }
+            if (startEx())
+            {
+                m_nTimeOutMS = nFetchTimeOutMS;
+                m_fnImageArrived = fnCallBack;
+                m_bStarted = true;
+                if (m_fnImageArrived != null)
+                {
+                    m_bStopFetcher = false;
+                    m_pcFetcher = new Thread(ImageFetcher);
+                    m_pcFetcher.Start();
+                }
+                return true;
+            }
+            LastError += "[启动失败]";
+            return false;
+        }
+        public bool stop()
+        {
+            if (!Started)
+            {
+                return true;
+            }
+            if (m_pcFetcher != null)
+            {
+                m_bFetcherStopped = false;
+                m_bStopFetcher = true;
+                while (!m_bFetcherStopped)
+                {
+                    Thread.Sleep(50);
+                }
+                m_pcFetcher = null;
+            }
+            if (stopEx())
+            {
+                m_bStarted = false;
+                return true;
+            }
+            LastError += "[停止失败]";
+            return false;
+        }
+        object m_pcLockerForFetch = new object();
+        public bool fetchImage(ref Bitmap pcBmp, ref uint nFrameIndex, uint nFetchTimeOutMS = 1000)
+        {
+            lock (m_pcLockerForFetch)
+            {
+                if (!m_bStarted)
+                {
+                    LastError = "相机尚未启动.";
+                    return false;
+                }
+                return fetchImageExt(ref pcBmp, ref nFrameIndex, nFetchTimeOutMS);
+            }
+        }
+        void ImageFetcher()
+        {
+            Bitmap pcBmp = null;
+            uint nIndex = 0;
+            while (!m_bStopFetcher)
+            {
+                if (fetchImage(ref pcBmp, ref nIndex, TimeOutMS) && m_fnImageArrived(pcBmp, nIndex))
+                {
+                    pcBmp = null;
+                }
+            }
+            m_bFetcherStopped = true;
+        }
+        protected string getAndRemoveBody(ref string str, string strHeadTag, string strTailTag)
+        {
+            string strBody = "";
+            int nHeadPos = str.IndexOf(strHeadTag);
+            int nTailPos = str.IndexOf(strTailTag);
+            if (nHeadPos < nTailPos && nHeadPos >= 0 && nTailPos < str.Length)
+            {
+                strBody = str.Substring(nHeadPos + strHeadTag.Length, nTailPos - nHeadPos - strHeadTag.Length);
+                str = str.Remove(nHeadPos, nTailPos - nHeadPos + strTailTag.Length);
+            }
+            return strBody;
+        }
+        private static CameraCaller getInstanceByIDEx(string strID)
+        {
+            // The concrete camera joins with its device SDK (see README); until then no camera is made.
+            LastError = "Basler 相机SDK不可用";
+            return null;
+        }
+        private static string getIDByPos(int nPos)
+        {
+            string[] strAllIDs = getCameraIDs();
+            return nPos >= 0 && nPos < strAllIDs.Length ? strAllIDs[nPos] : "";
+        }
+        /// <summary>
+        /// IDs of the cameras created so far.
+        /// </summary>
+        public static string[] getCameraIDs()
+        {
+            lock (s_pcLockerForIns)
+            {
+                return new List<string>(s_pcCamInstances.Keys).ToArray();
+            }
+        }
+        public static string Brand
+        {
+            get { return "Basler"; }
+        }
+        /// <summary>
+        /// Settings text of this camera, in the CameraParams tag form.
+        /// </summary>
+        public string getSetting()
+        {
+            return Params.toString();
+        }
+        public void setSetting(string strSetting)
+        {
+            Params.formString(strSetting);
+            updateCameraSetting();
+        }
+        public abstract bool GigeForceIP(string strAddress, string strSubNet, string strDefaultGateWay);
+        public abstract bool GigeNetInfo(out string strAddress, out string strSubNet, out string strDefaultGateWay);
+        protected abstract bool initExt();
+        protected abstract void uninitExt();
+        protected abstract bool startEx();
+        protected abstract bool stopEx();
+        public abstract bool trigger();
+        public abstract bool setGPIOOutput(int nPos, bool bTrue);
+        public abstract bool getGPIOInput(int nPos, ref bool bTrue);
+        public abstract bool getGPIOOutput(int nPos, ref bool bTrue);
+        protected abstract bool fetchImageExt(ref Bitmap pcBmp, ref uint nFrameIndex, uint nFetchTimeOutMS);
+        public abstract void showConfigWindow();
+        public abstract void saveSetting();
+        public abstract void updateCameraSetting();
+        public abstract string[] getFormatSupported();
+        public abstract string[] getTriggerSourceSupported();
+        public abstract string[] getWhiteBalanceModeSupported();
+        CameraParams m_pcCameraParams = new CameraParams();
+        internal CameraParams Params
+        {
+            get { return m_pcCameraParams; }
+        }
+    }
+}

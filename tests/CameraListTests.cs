@@ -1,0 +1,81 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using GarvaNex;
+using Xunit;
+
+namespace CameraLevel.Tests
+{
+    [Collection("ui")]
+    public class CameraListTests
+    {
+        static string StationFile => Path.Combine(Application.StartupPath, "CameraMgr", "0", "Cameras.txt");
+
+        static void openCameraList(MainApp app, params System.Action<Form>[] steps) =>
+            Ui.Drive(() => Ui.Tool(app, "相机配置").PerformClick(), steps);
+
+        static void add(Form dlg, string brand, string id)
+        {
+            Ui.Find<ComboBox>(dlg).SelectedItem = brand;
+            Ui.Find<TextBox>(dlg).Text = id;
+            Ui.Button(dlg, "添加").PerformClick();
+        }
+
+        [Fact]
+        public void MainWindowOpensWithToolbarViewAndList()
+        {
+            using (MainApp app = new MainApp())
+            {
+                app.Show();
+                Application.DoEvents();
+                Assert.Equal("相机垂直度调节", app.Text);
+                Assert.NotNull(Ui.Tool(app, "开始运行"));
+                Assert.NotNull(Ui.Find<PictureBox>(app));
+                Assert.NotNull(Ui.Find<ListBox>(app));
+            }
+        }
+
+        [Fact]
+        public void CameraListAddsPersistsAndRemoves()
+        {
+            File.Delete(StationFile);
+            using (MainApp app = new MainApp())
+            {
+                app.Show();
+                openCameraList(app, dlg => add(dlg, "LocalFile", "0"), dlg => Ui.Button(dlg, "确定").PerformClick());
+                Assert.Contains("<Cam>[LocalFile]0</Cam>", File.ReadAllText(StationFile));
+                Assert.Equal(1, CameraMgr.Environment.getInstance("0").Count);
+
+                string[] listed = null;
+                openCameraList(app, dlg =>
+                {
+                    ListBox lb = Ui.Find<ListBox>(dlg);
+                    listed = lb.Items.Cast<string>().ToArray();
+                    lb.SelectedIndex = 0;
+                    Ui.Button(dlg, "删除").PerformClick();
+                }, dlg => Ui.Button(dlg, "确定").PerformClick());
+                Assert.Equal(new[] { "[LocalFile]0" }, listed);
+                Assert.DoesNotContain("LocalFile", File.ReadAllText(StationFile));
+                Assert.Equal(0, CameraMgr.Environment.getInstance("0").Count);
+            }
+        }
+
+        [Fact]
+        public void EmptyIdIsRefusedAndCancelRestoresTheList()
+        {
+            File.Delete(StationFile);
+            using (MainApp app = new MainApp())
+            {
+                app.Show();
+                string message = null;
+                openCameraList(app,
+                    dlg => add(dlg, "LocalFile", " "),
+                    box => { message = box.GetType().Name; box.Close(); },
+                    dlg => add(dlg, "VirtualCam", "1"),
+                    dlg => Ui.Button(dlg, "取消").PerformClick());
+                Assert.Contains("MessageBox", message);
+                Assert.Equal("", File.ReadAllText(StationFile));
+            }
+        }
+    }
+}

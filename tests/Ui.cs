@@ -1,0 +1,51 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace CameraLevel.Tests
+{
+    /// <summary>Drives modal dialogs the way a user does: one step a tick on the topmost open form.</summary>
+    static class Ui
+    {
+        public static void Drive(Action open, params Action<Form>[] steps)
+        {
+            int nStep = 0, nIdle = 0;
+            Timer timer = new Timer { Interval = 250 };
+            timer.Tick += (s, e) =>
+            {
+                Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
+                if (top == null) return;
+                if (nStep < steps.Length)
+                {
+                    Action<Form> step = steps[nStep++];
+                    top.BeginInvoke(new Action(() => step(top)));
+                }
+                else if (++nIdle > 20)
+                {
+                    top.Close();
+                }
+            };
+            timer.Start();
+            try { open(); } finally { timer.Stop(); timer.Dispose(); }
+            Assert(nStep == steps.Length, "dialog closed before all steps ran");
+        }
+
+        public static T Find<T>(Control root, Func<T, bool> pred = null) where T : Control
+        {
+            foreach (Control c in root.Controls)
+            {
+                if (c is T t && (pred == null || pred(t))) return t;
+                T inner = Find(c, pred);
+                if (inner != null) return inner;
+            }
+            return null;
+        }
+
+        public static Button Button(Form form, string text) => Find<Button>(form, b => b.Text == text);
+
+        public static ToolStripItem Tool(Form form, string text) =>
+            Find<ToolStrip>(form).Items.Cast<ToolStripItem>().First(i => i.Text == text);
+
+        static void Assert(bool ok, string msg) { if (!ok) throw new Exception(msg); }
+    }
+}
