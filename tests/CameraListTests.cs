@@ -77,5 +77,22 @@ namespace CameraLevel.Tests
                 Assert.Equal("", File.ReadAllText(StationFile));
             }
         }
+
+        [Fact]
+        public void LocalFileDialogOpensFromTheListAndSavesItsSetting()
+        {
+            File.Delete(StationFile);
+            string setting = Path.Combine(Application.StartupPath, "CameraMgr", "DialogCam-CameraSetting.txt");
+            File.Delete(setting);
+            using (MainApp app = new MainApp())
+            {
+                app.Show();
+                openCameraList(app,
+                    dlg => { add(dlg, "LocalFile", "DialogCam"); Ui.Button(dlg, "配置").PerformClick(); },
+                    cam => { Ui.Find<CheckBox>(cam, c => c.Name == "chkLoop").Checked = true; Ui.Button(cam, "确  定").PerformClick(); },
+                    dlg => Ui.Button(dlg, "确定").PerformClick());
+                Assert.Contains("<Loop>1</Loop>", File.ReadAllText(setting));
+            }
+        }
     }
 }
