@@ -79,19 +79,23 @@ namespace CameraLevel.Tests
         }
 
         [Fact]
-        public void LocalFileDialogOpensFromTheListAndSavesItsSetting()
+        public void CameraDialogsOpenFromTheListAndSaveTheirSettings()
         {
             File.Delete(StationFile);
-            string setting = Path.Combine(Application.StartupPath, "CameraMgr", "DialogCam-CameraSetting.txt");
-            File.Delete(setting);
+            string dir = Path.Combine(Application.StartupPath, "CameraMgr");
+            File.Delete(Path.Combine(dir, "DialogCam-CameraSetting.txt"));
+            File.Delete(Path.Combine(dir, "DialogVirtual-CameraSetting.txt"));
             using (MainApp app = new MainApp())
             {
                 app.Show();
                 openCameraList(app,
                     dlg => { add(dlg, "LocalFile", "DialogCam"); Ui.Button(dlg, "配置").PerformClick(); },
                     cam => { Ui.Find<CheckBox>(cam, c => c.Name == "chkLoop").Checked = true; Ui.Button(cam, "确  定").PerformClick(); },
+                    dlg => { add(dlg, "VirtualCam", "DialogVirtual"); Ui.Button(dlg, "配置").PerformClick(); },
+                    cam => { Ui.Find<NumericUpDown>(cam).Value = 2100; Ui.Button(cam, "确定").PerformClick(); },
                     dlg => Ui.Button(dlg, "确定").PerformClick());
-                Assert.Contains("<Loop>1</Loop>", File.ReadAllText(setting));
+                Assert.Contains("<Loop>1</Loop>", File.ReadAllText(Path.Combine(dir, "DialogCam-CameraSetting.txt")));
+                Assert.Contains("<Port>2100</Port>", File.ReadAllText(Path.Combine(dir, "DialogVirtual-CameraSetting.txt")));
             }
         }
     }

@@ -2,10 +2,12 @@
  * Stand-in for the HP-Socket .NET client (HPSocketCS), which no registry serves: only the members
  * the virtual camera calls. A real TCP client over System.Net.Sockets in "pack" mode: every message
  * goes out and comes in behind a 4-byte little-endian header, (PackHeaderFlag << 22) | body length,
- * and a reader thread raises OnReceive once per whole message.
+ * and a reader thread raises OnReceive once per whole message. TcpPackServer (for the image server
+ * stand-in) accepts connections and runs each as a TcpPackClient over the accepted socket.
  */
 using System;
 using System.IO;
+using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
@@ -74,15 +76,21 @@ namespace HPSocketCS
                 fail(-1, ex.Message);
                 return false;
             }
-            State = ServiceState.Started;
             if (OnConnect != null)
             {
                 OnConnect(this);
             }
+            attach(m_pcSocket);
+            return true;
+        }
+
+        internal void attach(Socket pcSocket)
+        {
+            m_pcSocket = pcSocket;
+            State = ServiceState.Started;
             Thread pcReader = new Thread(readLoop);
             pcReader.IsBackground = true;
-            pcReader.Start(m_pcSocket);
-            return true;
+            pcReader.Start(pcSocket);
         }
 
         private void fail(int nCode, string strMsg)
@@ -254,6 +262,55 @@ namespace HPSocketCS
             }
             byte[] achBody = new byte[nLength];
             return readFully(pcStream, achBody) ? achBody : null;
+        }
+    }
+
+    public class TcpPackServer
+    {
+        /// <summary>Raised once per whole message; sender is the connection to answer on.</summary>
+        public event TcpClientEvent.OnReceiveEventHandler OnReceive;
+        public uint MaxPackSize { get; set; } = 0x3FFFFF;
+        public ushort PackHeaderFlag { get; set; }
+        public ushort Port { get { return (ushort)((IPEndPoint)m_pcListener.LocalEndpoint).Port; } }
+
+        private TcpListener m_pcListener;
+
+        /// <summary>Port 0 takes a free port; Port then tells which.</summary>
+        public bool Start(string strAddress, ushort nPort)
+        {
+            m_pcListener = new TcpListener(IPAddress.Parse(strAddress), nPort);
+            m_pcListener.Start();
+            Thread pcAccepter = new Thread(acceptLoop);
+            pcAccepter.IsBackground = true;
+            pcAccepter.Start(m_pcListener);
+            return true;
+        }
+
+        public bool Stop()
+        {
+            m_pcListener.Stop();
+            return true;
+        }
+
+        private void acceptLoop(object objListener)
+        {
+            TcpListener pcListener = (TcpListener)objListener;
+            try
+            {
+                while (true)
+                {
+                    Socket pcSocket = pcListener.AcceptSocket();
+                    TcpPackClient pcConnection = new TcpPackClient { MaxPackSize = MaxPackSize, PackHeaderFlag = PackHeaderFlag };
+                    pcConnection.OnReceive += (sender, bytes) => OnReceive != null ? OnReceive(sender, bytes) : HandleResult.Ok;
+                    pcConnection.attach(pcSocket);
+                }
+            }
+            catch (SocketException)
+            {
+            }
+            catch (ObjectDisposedException)
+            {
+            }
         }
     }
 }
