@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using ImgProcCaller;
+using Rectify = SysaLix.Rectify;
 using System.Threading;
 using System.Drawing;
 using System.Drawing.Imaging;

@@ -10,6 +10,11 @@ namespace Definer
 {
     class StaticDefine
     {
+        /// <summary>
+        /// True where the OpenCV build of the rectifier is installed; frames are then rectified
+        /// also when the program asks for normalised images. Not here.
+        /// </summary>
+        internal static readonly bool YS8109105OpenCV = false;
         static string s_strSettingBasePath = Application.StartupPath + @"\DahuaSetting\";
         public static string SettingBasePath
         {

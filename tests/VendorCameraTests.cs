@@ -1,0 +1,67 @@
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+
+namespace CameraLevel.Tests
+{
+    /// <summary>Each vendor camera through CameraMgr.Environment, on its SDK stand-in (one 640x480 camera).</summary>
+    [Collection("ui")]
+    public class VendorCameraTests
+    {
+        static CameraMgr.Environment station(string camera)
+        {
+            string dir = Path.Combine(Application.StartupPath, "CameraMgr");
+            Directory.CreateDirectory(Path.Combine(dir, "0"));
+            File.WriteAllText(Path.Combine(dir, "0", "Cameras.txt"), "<Cam>" + camera + "</Cam>");
+            CameraMgr.Environment mgr = CameraMgr.Environment.getInstance("0");
+            mgr.SettingBasePath = dir;
+            return mgr;
+        }
+
+        [Theory]
+        [InlineData("Dahua", "DH0001")]
+        public void CameraDeliversFramesAndKeepsItsParameters(string brand, string id)
+        {
+            CameraMgr.Environment mgr = station("[" + brand + "]" + id);
+            Assert.True(mgr.initCamera(0), mgr.LastError);
+            try
+            {
+                CameraMgr.CameraParams param = new CameraMgr.CameraParams();
+                Assert.True(mgr.getParam(0, ref param), mgr.LastError);
+                param.m_bTrigger = true;
+                param.m_strTriggerSource = "Software";
+                param.m_nExposureUs = 5000;
+                param.m_bFlipV = true;
+                Assert.True(mgr.setParam(0, param), mgr.LastError);
+                Assert.True(mgr.startCamera(0), mgr.LastError);
+
+                Bitmap bmp = null;
+                uint index = 0;
+                Assert.True(mgr.triggerCamera(0), mgr.LastError);
+                Assert.True(mgr.fetchImage(0, ref bmp, ref index, 2000), mgr.LastError);
+                Assert.Equal(new Size(640, 480), bmp.Size);
+
+                CameraMgr.CameraParams back = new CameraMgr.CameraParams();
+                Assert.True(mgr.getParam(0, ref back), mgr.LastError);
+                Assert.Equal(5000, back.m_nExposureUs);
+                Assert.True(back.m_bFlipV);
+                Assert.True(back.m_bTrigger);
+            }
+            finally
+            {
+                mgr.stopCamera(0);
+                mgr.uninitCamera(0);
+            }
+        }
+
+        [Theory]
+        [InlineData("Dahua")]
+        public void UnknownCameraFailsToInit(string brand)
+        {
+            CameraMgr.Environment mgr = station("[" + brand + "]NOSUCHCAM");
+            Assert.False(mgr.initCamera(0));
+            Assert.False(string.IsNullOrEmpty(mgr.LastError));
+        }
+    }
+}
