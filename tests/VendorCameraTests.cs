@@ -21,6 +21,7 @@ namespace CameraLevel.Tests
 
         [Theory]
         [InlineData("Dahua", "DH0001")]
+        [InlineData("HikVision", "HK0001")]
         public void CameraDeliversFramesAndKeepsItsParameters(string brand, string id)
         {
             CameraMgr.Environment mgr = station("[" + brand + "]" + id);
@@ -57,6 +58,7 @@ namespace CameraLevel.Tests
 
         [Theory]
         [InlineData("Dahua")]
+        [InlineData("HikVision")]
         public void UnknownCameraFailsToInit(string brand)
         {
             CameraMgr.Environment mgr = station("[" + brand + "]NOSUCHCAM");

@@ -7,7 +7,10 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
+using MvCamCtrl.NET;
 
 namespace HikVisionCameraCaller
 {
@@ -96,6 +99,8 @@ namespace HikVisionCameraCaller
             {
                 return true;
             }
+            // The saved settings are loaded first, so initExt applies them to the device.
+            Params.formString(HikVisionCameraCaller.Definer.StaticDefine.getCameraSetting(m_strID));
             if (initExt())
             {
                 m_bInited = true;
@@ -212,11 +217,18 @@ namespace HikVisionCameraCaller
             }
             return strBody;
         }
+        /// <summary>Set while this camera has rectify settings; frames then pass through SysaLix.Rectify.</summary>
+        protected bool m_bRectify;
+        /// <summary>The number an ID carries (its digits, e.g. "DH0001" gives 1), which keys the rectify settings.</summary>
+        protected static int string2int(string strID)
+        {
+            string strDigits = new string(strID.Where(char.IsDigit).ToArray());
+            int nValue;
+            return int.TryParse(strDigits.Length > 9 ? strDigits.Substring(strDigits.Length - 9) : strDigits, out nValue) ? nValue : 0;
+        }
         private static CameraCaller getInstanceByIDEx(string strID)
         {
-            // The concrete camera joins with its device SDK (see README); until then no camera is made.
-            LastError = "HikVision 相机SDK不可用";
-            return null;
+            return new HikVisionCam(strID);
         }
         private static string getIDByPos(int nPos)
         {
@@ -224,14 +236,25 @@ namespace HikVisionCameraCaller
             return nPos >= 0 && nPos < strAllIDs.Length ? strAllIDs[nPos] : "";
         }
         /// <summary>
-        /// IDs of the cameras created so far.
+        /// IDs (serial numbers) of the cameras the SDK finds.
         /// </summary>
         public static string[] getCameraIDs()
         {
-            lock (s_pcLockerForIns)
+            List<string> lstIDs = new List<string>();
+            MyCamera.MV_CC_DEVICE_INFO_LIST stList = new MyCamera.MV_CC_DEVICE_INFO_LIST();
+            if (MyCamera.MV_CC_EnumDevices_NET(MyCamera.MV_GIGE_DEVICE | MyCamera.MV_USB_DEVICE, ref stList) == MyCamera.MV_OK)
             {
-                return new List<string>(s_pcCamInstances.Keys).ToArray();
+                for (int i = 0; i < stList.nDeviceNum; i++)
+                {
+                    MyCamera.MV_CC_DEVICE_INFO stInfo = (MyCamera.MV_CC_DEVICE_INFO)Marshal.PtrToStructure(stList.pDeviceInfo[i], typeof(MyCamera.MV_CC_DEVICE_INFO));
+                    bool bGige = stInfo.nTLayerType == MyCamera.MV_GIGE_DEVICE;
+                    GCHandle hInfo = GCHandle.Alloc(bGige ? stInfo.SpecialInfo.stGigEInfo : stInfo.SpecialInfo.stUsb3VInfo, GCHandleType.Pinned);
+                    lstIDs.Add(bGige ? ((MyCamera.MV_GIGE_DEVICE_INFO)Marshal.PtrToStructure(hInfo.AddrOfPinnedObject(), typeof(MyCamera.MV_GIGE_DEVICE_INFO))).chSerialNumber
+                                     : ((MyCamera.MV_USB3_DEVICE_INFO)Marshal.PtrToStructure(hInfo.AddrOfPinnedObject(), typeof(MyCamera.MV_USB3_DEVICE_INFO))).chSerialNumber);
+                    hInfo.Free();
+                }
             }
+            return lstIDs.ToArray();
         }
         public static string Brand
         {

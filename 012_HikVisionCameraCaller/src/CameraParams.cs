@@ -26,6 +26,13 @@ namespace HikVisionCameraCaller
         public int m_nBinningHer = 1;
         public int m_nBinningVer = 1;
         public float m_fBlackLevel;
+        /// <summary>Strobe output: the line ("Line1", "" for none), its mode, source, and pulse in microseconds.</summary>
+        public string LineSelector = "";
+        public string LineMode = "Strobe";
+        public string LineSource = "Exposure Start Active";
+        public bool StrobeEnable;
+        public uint StrobeLineDuration;
+        public uint StrobeLineDelay;
 
         public void formString(string str)
         {
@@ -42,6 +49,12 @@ namespace HikVisionCameraCaller
             m_nBinningHer = (int)readFloats(ref str, "BinningHer", new float[] { m_nBinningHer })[0];
             m_nBinningVer = (int)readFloats(ref str, "BinningVer", new float[] { m_nBinningVer })[0];
             m_fBlackLevel = readFloats(ref str, "BlackLevel", new float[] { m_fBlackLevel })[0];
+            StrobeEnable = readFloats(ref str, "StrobeEnable", new float[] { StrobeEnable ? 1 : 0 })[0] == 1;
+            StrobeLineDuration = (uint)readFloats(ref str, "StrobeLineDuration", new float[] { StrobeLineDuration })[0];
+            StrobeLineDelay = (uint)readFloats(ref str, "StrobeLineDelay", new float[] { StrobeLineDelay })[0];
+            LineSelector = readText(ref str, "LineSelector", LineSelector);
+            LineMode = readText(ref str, "LineMode", LineMode);
+            LineSource = readText(ref str, "LineSource", LineSource);
             m_strPixFmt = readText(ref str, "PixFmt", m_strPixFmt);
             m_strTriggerSource = readText(ref str, "TriggerSource", m_strTriggerSource);
             m_strWhiteBalanceAuto = readText(ref str, "WhiteBalanceAuto", m_strWhiteBalanceAuto);
@@ -54,6 +67,8 @@ namespace HikVisionCameraCaller
                 + tag("Gain", m_fGain) + tag("Exposure", m_nExposureUs) + tag("TriggerDelay", m_nTriggerDelayUs)
                 + tag("ROI", m_pcROI.X, m_pcROI.Y, m_pcROI.Width, m_pcROI.Height)
                 + tag("BinningHer", m_nBinningHer) + tag("BinningVer", m_nBinningVer) + tag("BlackLevel", m_fBlackLevel)
+                + tag("StrobeEnable", StrobeEnable ? 1 : 0) + tag("StrobeLineDuration", StrobeLineDuration) + tag("StrobeLineDelay", StrobeLineDelay)
+                + "<LineSelector>" + LineSelector + "</LineSelector><LineMode>" + LineMode + "</LineMode><LineSource>" + LineSource + "</LineSource>"
                 + "<PixFmt>" + m_strPixFmt + "</PixFmt><TriggerSource>" + m_strTriggerSource
                 + "</TriggerSource><WhiteBalanceAuto>" + m_strWhiteBalanceAuto + "</WhiteBalanceAuto>";
         }

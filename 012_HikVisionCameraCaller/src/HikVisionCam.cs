@@ -10,6 +10,7 @@ using System.Threading;
 using System.Windows.Forms;
 using HikVisionCameraCaller.Definer;
 using SysaLix.MultiLanguage;
+using Rectify = SysaLix.Rectify;
 
 namespace HikVisionCameraCaller
 {
