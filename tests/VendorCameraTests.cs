@@ -22,6 +22,7 @@ namespace CameraLevel.Tests
         [Theory]
         [InlineData("Dahua", "DH0001")]
         [InlineData("HikVision", "HK0001")]
+        [InlineData("PointGray", "10001")]
         public void CameraDeliversFramesAndKeepsItsParameters(string brand, string id)
         {
             CameraMgr.Environment mgr = station("[" + brand + "]" + id);
@@ -57,11 +58,12 @@ namespace CameraLevel.Tests
         }
 
         [Theory]
-        [InlineData("Dahua")]
-        [InlineData("HikVision")]
-        public void UnknownCameraFailsToInit(string brand)
+        [InlineData("Dahua", "NOSUCHCAM")]
+        [InlineData("HikVision", "NOSUCHCAM")]
+        [InlineData("PointGray", "99999")]
+        public void UnknownCameraFailsToInit(string brand, string id)
         {
-            CameraMgr.Environment mgr = station("[" + brand + "]NOSUCHCAM");
+            CameraMgr.Environment mgr = station("[" + brand + "]" + id);
             Assert.False(mgr.initCamera(0));
             Assert.False(string.IsNullOrEmpty(mgr.LastError));
         }

@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using System.Drawing.Imaging;
 using PictureFormatTransformCaller;
 using PixelFormat = FlyCapture2Managed.PixelFormat;
+using Rectify = SysaLix.Rectify;
 
 namespace PointGrayCaller
 {
@@ -861,8 +862,7 @@ namespace PointGrayCaller
         {
             try
             {
-                // The pixel format and ROI are put into newImageSetting, which nothing here sends
-                // to the camera, so they have no effect on it.
+                // The pixel format and ROI are put into newImageSetting and sent to the camera.
                 Format7ImageSettings newImageSetting = new Format7ImageSettings();
 
                 Boolean isSupported = false;
@@ -899,6 +899,7 @@ namespace PointGrayCaller
                     newImageSetting.width = formatInfo.maxWidth;
                     newImageSetting.height = formatInfo.maxHeight;
                 }
+                cam.SetFormat7Configuration(newImageSetting, 100.0f);
 
                 // 白平衡
                 if (Params.m_strWhiteBalanceAuto.Length > 0)
