@@ -23,6 +23,7 @@ namespace CameraLevel.Tests
         [InlineData("Dahua", "DH0001")]
         [InlineData("HikVision", "HK0001")]
         [InlineData("PointGray", "10001")]
+        [InlineData("MindVision", "MV0001")]
         public void CameraDeliversFramesAndKeepsItsParameters(string brand, string id)
         {
             CameraMgr.Environment mgr = station("[" + brand + "]" + id);
@@ -61,6 +62,7 @@ namespace CameraLevel.Tests
         [InlineData("Dahua", "NOSUCHCAM")]
         [InlineData("HikVision", "NOSUCHCAM")]
         [InlineData("PointGray", "99999")]
+        [InlineData("MindVision", "NOSUCHCAM")]
         public void UnknownCameraFailsToInit(string brand, string id)
         {
             CameraMgr.Environment mgr = station("[" + brand + "]" + id);

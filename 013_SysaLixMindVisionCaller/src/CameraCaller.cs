@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Threading;
 
 namespace SysaLix.MindVisionCaller
@@ -96,6 +97,8 @@ namespace SysaLix.MindVisionCaller
             {
                 return true;
             }
+            // The saved settings are loaded first, so initExt applies them to the device.
+            Params.formString(SysaLix.Definer.StaticDefine.getCameraSetting(m_strID));
             if (initExt())
             {
                 m_bInited = true;
@@ -212,11 +215,18 @@ namespace SysaLix.MindVisionCaller
             }
             return strBody;
         }
+        /// <summary>Set while this camera has rectify settings; frames then pass through SysaLix.Rectify.</summary>
+        protected bool m_bRectify;
+        /// <summary>The number an ID carries (its digits, e.g. "DH0001" gives 1), which keys the rectify settings.</summary>
+        protected static int string2int(string strID)
+        {
+            string strDigits = new string(strID.Where(char.IsDigit).ToArray());
+            int nValue;
+            return int.TryParse(strDigits.Length > 9 ? strDigits.Substring(strDigits.Length - 9) : strDigits, out nValue) ? nValue : 0;
+        }
         private static CameraCaller getInstanceByIDEx(string strID)
         {
-            // The concrete camera joins with its device SDK (see README); until then no camera is made.
-            LastError = "MindVision 相机SDK不可用";
-            return null;
+            return new MindVisionCam(strID);
         }
         private static string getIDByPos(int nPos)
         {
@@ -224,14 +234,16 @@ namespace SysaLix.MindVisionCaller
             return nPos >= 0 && nPos < strAllIDs.Length ? strAllIDs[nPos] : "";
         }
         /// <summary>
-        /// IDs of the cameras created so far.
+        /// IDs (serial numbers) of the cameras the SDK finds.
         /// </summary>
         public static string[] getCameraIDs()
         {
-            lock (s_pcLockerForIns)
+            MVSDK.tSdkCameraDevInfo[] atDevices;
+            if (MVSDK.MvApi.CameraEnumerateDevice(out atDevices) != MVSDK.CameraSdkStatus.CAMERA_STATUS_SUCCESS)
             {
-                return new List<string>(s_pcCamInstances.Keys).ToArray();
+                return new string[0];
             }
+            return atDevices.Select(tInfo => System.Text.Encoding.UTF8.GetString(tInfo.acSn).TrimEnd('\0')).ToArray();
         }
         public static string Brand
         {

@@ -8,7 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 using SysaLix.Definer;
 using SysaLix.Log;
-using SysaLix.PictureFormatTransformCaller;
+using PictureFormatTransformCaller;
 using static MVSDK.MvApi;
 
 namespace SysaLix.MindVisionCaller

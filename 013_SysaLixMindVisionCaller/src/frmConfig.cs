@@ -1,0 +1,15 @@
+/*
+ * The MindVision camera's settings dialog: every field of its CameraParams, with the pixel formats,
+ * trigger sources and white balance modes the device offers. OK applies them to the device.
+ */
+namespace SysaLix.MindVisionCaller
+{
+    class frmConfig : CameraParamsForm.ParamsForm
+    {
+        public frmConfig(MindVisionCam pcCamera)
+            : base("迈德威视相机设置 " + pcCamera.ID, pcCamera.Params, pcCamera.getFormatSupported(),
+                   pcCamera.getTriggerSourceSupported(), pcCamera.getWhiteBalanceModeSupported(), pcCamera.updateCameraSetting)
+        {
+        }
+    }
+}
