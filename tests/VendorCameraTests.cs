@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -24,6 +25,7 @@ namespace CameraLevel.Tests
         [InlineData("HikVision", "HK0001")]
         [InlineData("PointGray", "10001")]
         [InlineData("MindVision", "MV0001")]
+        [InlineData("Do3Think", "DT0001")]
         public void CameraDeliversFramesAndKeepsItsParameters(string brand, string id)
         {
             CameraMgr.Environment mgr = station("[" + brand + "]" + id);
@@ -33,7 +35,9 @@ namespace CameraLevel.Tests
                 CameraMgr.CameraParams param = new CameraMgr.CameraParams();
                 Assert.True(mgr.getParam(0, ref param), mgr.LastError);
                 param.m_bTrigger = true;
-                param.m_strTriggerSource = "Software";
+                // the software source as the camera names it
+                param.m_strTriggerSource = (mgr.getTriggerSourceSupported(0) ?? new string[0])
+                    .FirstOrDefault(source => source.ToUpper() == "SOFTWARE") ?? "Software";
                 param.m_nExposureUs = 5000;
                 param.m_bFlipV = true;
                 Assert.True(mgr.setParam(0, param), mgr.LastError);
@@ -63,6 +67,7 @@ namespace CameraLevel.Tests
         [InlineData("HikVision", "NOSUCHCAM")]
         [InlineData("PointGray", "99999")]
         [InlineData("MindVision", "NOSUCHCAM")]
+        [InlineData("Do3Think", "NOSUCHCAM")]
         public void UnknownCameraFailsToInit(string brand, string id)
         {
             CameraMgr.Environment mgr = station("[" + brand + "]" + id);

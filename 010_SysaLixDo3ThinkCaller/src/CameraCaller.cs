@@ -7,6 +7,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Threading;
 
 namespace SysaLix.Do3ThinkCaller
@@ -96,6 +97,8 @@ namespace SysaLix.Do3ThinkCaller
             {
                 return true;
             }
+            // The saved settings are loaded first, so initExt applies them to the device.
+            Params.formString(Definer.StaticDefine.getCameraSetting(m_strID));
             if (initExt())
             {
                 m_bInited = true;
@@ -212,11 +215,18 @@ namespace SysaLix.Do3ThinkCaller
             }
             return strBody;
         }
+        /// <summary>Set while this camera has rectify settings; frames then pass through SysaLix.Rectify.</summary>
+        protected bool m_bRectify;
+        /// <summary>The number an ID carries (its digits, e.g. "DH0001" gives 1), which keys the rectify settings.</summary>
+        protected static int string2int(string strID)
+        {
+            string strDigits = new string(strID.Where(char.IsDigit).ToArray());
+            int nValue;
+            return int.TryParse(strDigits.Length > 9 ? strDigits.Substring(strDigits.Length - 9) : strDigits, out nValue) ? nValue : 0;
+        }
         private static CameraCaller getInstanceByIDEx(string strID)
         {
-            // The concrete camera joins with its device SDK (see README); until then no camera is made.
-            LastError = "Do3Think 相机SDK不可用";
-            return null;
+            return new Do3ThinkCam(strID);
         }
         private static string getIDByPos(int nPos)
         {
@@ -224,14 +234,24 @@ namespace SysaLix.Do3ThinkCaller
             return nPos >= 0 && nPos < strAllIDs.Length ? strAllIDs[nPos] : "";
         }
         /// <summary>
-        /// IDs of the cameras created so far.
+        /// IDs (serial numbers) of the cameras the SDK finds.
         /// </summary>
         public static string[] getCameraIDs()
         {
-            lock (s_pcLockerForIns)
+            uint nCount = 0;
+            List<string> lstIDs = new List<string>();
+            DVPCameraType.dvpCameraInfo stInfo = new DVPCameraType.dvpCameraInfo();
+            if (DVPCameraType.DVPCamera.dvpRefresh(ref nCount) == DVPCameraType.dvpStatus.DVP_STATUS_OK)
             {
-                return new List<string>(s_pcCamInstances.Keys).ToArray();
+                for (uint i = 0; i < nCount; i++)
+                {
+                    if (DVPCameraType.DVPCamera.dvpEnum(i, ref stInfo) == DVPCameraType.dvpStatus.DVP_STATUS_OK)
+                    {
+                        lstIDs.Add(stInfo.SerialNumber);
+                    }
+                }
             }
+            return lstIDs.ToArray();
         }
         public static string Brand
         {

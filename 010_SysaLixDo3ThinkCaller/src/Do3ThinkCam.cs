@@ -555,7 +555,7 @@ namespace SysaLix.Do3ThinkCaller
         {
             if (_handle == 0) return new string[] { };
             System.Collections.Generic.List<string> pcArray = new System.Collections.Generic.List<string>();
-            pcArray.AddRange(Enum.GetNames(typeof(dvpTriggerSource)));
+            pcArray.AddRange(Array.ConvertAll(Enum.GetNames(typeof(dvpTriggerSource)), strName => strName.Replace("TRIGGER_SOURCE_", "")));
             return pcArray.ToArray();
         }
 
