@@ -98,5 +98,34 @@ namespace CameraLevel.Tests
                 Assert.Contains("<Port>2100</Port>", File.ReadAllText(Path.Combine(dir, "DialogVirtual-CameraSetting.txt")));
             }
         }
+
+        [Theory]
+        [InlineData("Dahua", "DH0001")]
+        [InlineData("HikVision", "HK0001")]
+        [InlineData("PointGray", "10001")]
+        [InlineData("MindVision", "MV0001")]
+        [InlineData("Do3Think", "DT0001")]
+        [InlineData("Basler", "BS0001")]
+        [InlineData("Spinnaker", "SP0001")]
+        public void VendorDialogOpensFromTheListAndSavesItsSetting(string brand, string id)
+        {
+            File.Delete(StationFile);
+            string setting = Path.Combine(Application.StartupPath, "CameraMgr", id + "-CameraSetting.txt");
+            File.Delete(setting);
+            using (MainApp app = new MainApp())
+            {
+                app.Show();
+                openCameraList(app,
+                    dlg => { add(dlg, brand, id); Ui.Button(dlg, "配置").PerformClick(); },
+                    cam =>
+                    {
+                        Label label = Ui.Find<Label>(cam, l => l.Text == "m_nExposureUs");
+                        Ui.Find<TextBox>(cam, t => t.Top == label.Top - 3).Text = "7000";
+                        Ui.Button(cam, "确定").PerformClick();
+                    },
+                    dlg => Ui.Button(dlg, "确定").PerformClick());
+                Assert.Contains("<Exposure>7000</Exposure>", File.ReadAllText(setting));
+            }
+        }
     }
 }

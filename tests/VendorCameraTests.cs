@@ -26,14 +26,18 @@ namespace CameraLevel.Tests
         [InlineData("PointGray", "10001")]
         [InlineData("MindVision", "MV0001")]
         [InlineData("Do3Think", "DT0001")]
+        [InlineData("Basler", "BS0001")]
+        [InlineData("Spinnaker", "SP0001")]
         public void CameraDeliversFramesAndKeepsItsParameters(string brand, string id)
         {
             CameraMgr.Environment mgr = station("[" + brand + "]" + id);
+            File.WriteAllText(Path.Combine(Application.StartupPath, "CameraMgr", id + "-CameraSetting.txt"), "<FlipH>1</FlipH>");
             Assert.True(mgr.initCamera(0), mgr.LastError);
             try
             {
                 CameraMgr.CameraParams param = new CameraMgr.CameraParams();
                 Assert.True(mgr.getParam(0, ref param), mgr.LastError);
+                Assert.True(param.m_bFlipH);
                 param.m_bTrigger = true;
                 // the software source as the camera names it
                 param.m_strTriggerSource = (mgr.getTriggerSourceSupported(0) ?? new string[0])
@@ -68,6 +72,8 @@ namespace CameraLevel.Tests
         [InlineData("PointGray", "99999")]
         [InlineData("MindVision", "NOSUCHCAM")]
         [InlineData("Do3Think", "NOSUCHCAM")]
+        [InlineData("Basler", "NOSUCHCAM")]
+        [InlineData("Spinnaker", "NOSUCHCAM")]
         public void UnknownCameraFailsToInit(string brand, string id)
         {
             CameraMgr.Environment mgr = station("[" + brand + "]" + id);

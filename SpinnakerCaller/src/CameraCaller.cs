@@ -96,6 +96,8 @@ namespace SpinnakerCaller
             {
                 return true;
             }
+            // The saved settings are loaded first, so initExt applies them to the device.
+            Params.formString(Definer.StaticDefine.getCameraSetting(m_strID));
             if (initExt())
             {
                 m_bInited = true;
@@ -214,9 +216,7 @@ namespace SpinnakerCaller
         }
         private static CameraCaller getInstanceByIDEx(string strID)
         {
-            // The concrete camera joins with its device SDK (see README); until then no camera is made.
-            LastError = "Spinnaker 相机SDK不可用";
-            return null;
+            return new SpinnakerCam(strID);
         }
         private static string getIDByPos(int nPos)
         {
@@ -224,14 +224,11 @@ namespace SpinnakerCaller
             return nPos >= 0 && nPos < strAllIDs.Length ? strAllIDs[nPos] : "";
         }
         /// <summary>
-        /// IDs of the cameras created so far.
+        /// IDs (serial numbers) of the cameras the SDK finds.
         /// </summary>
         public static string[] getCameraIDs()
         {
-            lock (s_pcLockerForIns)
-            {
-                return new List<string>(s_pcCamInstances.Keys).ToArray();
-            }
+            return SimCamera.Device.Enumerate(Brand);
         }
         public static string Brand
         {

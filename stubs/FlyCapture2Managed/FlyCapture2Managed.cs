@@ -15,9 +15,9 @@ using StubDevices;
 
 namespace FlyCapture2Managed
 {
-    public enum PixelFormat : uint
+    public enum PixelFormat
     {
-        PixelFormatMono8 = 0x80000000, PixelFormat422Yuv8 = 0x20000000, PixelFormatRgb8 = 0x08000000, PixelFormatRaw8 = 0x00400000,
+        PixelFormatMono8 = unchecked((int)0x80000000), PixelFormat422Yuv8 = 0x20000000, PixelFormatRgb8 = 0x08000000, PixelFormatRaw8 = 0x00400000,
     }
 
     public enum PropertyType { WhiteBalance = 3, Gamma = 6, Shutter = 12, Gain = 13, TriggerMode = 14, TriggerDelay = 15 }
@@ -212,7 +212,7 @@ namespace FlyCapture2Managed
             {
                 maxWidth = SensorPattern.SensorWidth, maxHeight = SensorPattern.SensorHeight, offsetHStepSize = 4, offsetVStepSize = 2,
                 imageHStepSize = 4, imageVStepSize = 2,
-                pixelFormatBitField = (uint)(PixelFormat.PixelFormatMono8 | PixelFormat.PixelFormatRaw8 | PixelFormat.PixelFormat422Yuv8 | PixelFormat.PixelFormatRgb8),
+                pixelFormatBitField = unchecked((uint)(PixelFormat.PixelFormatMono8 | PixelFormat.PixelFormatRaw8 | PixelFormat.PixelFormat422Yuv8 | PixelFormat.PixelFormatRgb8)),
             };
         }
 

@@ -1,0 +1,15 @@
+/*
+ * The Spinnaker camera's settings dialog: every field of its CameraParams, with the pixel formats,
+ * trigger sources and white balance modes the device offers. OK applies them to the device.
+ */
+namespace SpinnakerCaller
+{
+    class frmConfig : CameraParamsForm.ParamsForm
+    {
+        public frmConfig(SpinnakerCam pcCamera)
+            : base("Spinnaker相机设置 " + pcCamera.ID, pcCamera.Params, pcCamera.getFormatSupported(),
+                   pcCamera.getTriggerSourceSupported(), pcCamera.getWhiteBalanceModeSupported(), pcCamera.updateCameraSetting)
+        {
+        }
+    }
+}
