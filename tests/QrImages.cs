@@ -34,6 +34,14 @@ namespace CameraLevel.Tests
         public static Bitmap Gray(Size size, params (string text, Point centre)[] codes)
         {
             using (Bitmap colour = Colour(size, codes))
+                return Gray(colour);
+        }
+
+        /// <summary>An 8-bit gray copy of any image.</summary>
+        public static Bitmap Gray(Bitmap image)
+        {
+            Size size = image.Size;
+            using (Bitmap colour = image.Clone(new Rectangle(Point.Empty, size), PixelFormat.Format24bppRgb))
             {
                 Bitmap gray = new Bitmap(size.Width, size.Height, PixelFormat.Format8bppIndexed);
                 ColorPalette palette = gray.Palette;

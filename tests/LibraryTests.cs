@@ -1,0 +1,111 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using BarCodeCaller;
+using CalibrationArithmCaller;
+using Xunit;
+using ZXing;
+using ZXing.Common;
+
+namespace CameraLevel.Tests
+{
+    /// <summary>The libraries' public calls over their native stand-ins.</summary>
+    [Collection("ui")]
+    public class LibraryTests
+    {
+        static Bitmap gray(Bitmap colour)
+        {
+            using (colour)
+                return QrImages.Gray(colour);
+        }
+
+        static Bitmap code(BarcodeFormat format, string text, int width, int height) =>
+            new BarcodeWriter { Format = format, Options = new EncodingOptions { Width = width, Height = height, Margin = 10 } }.Write(text);
+
+        [Fact]
+        public void TranslationCalibrationConvertsPixelsToPhysical()
+        {
+            // phy = (0.1 px + 5, -0.2 py + 3)
+            string calibration = CalibrationArithm.countCalibrationStringForTranslate(
+                new PointF(0, 0), new PointF(5, 3), new PointF(100, 0), new PointF(15, 3), new PointF(0, 50), new PointF(5, -7));
+            PointF phy = PointF.Empty;
+            Assert.True(CalibrationArithm.countPhysicalPosForTranslationFixedCCD(calibration, new PointF(40, 20), ref phy));
+            Assert.Equal(9, phy.X, 3);
+            Assert.Equal(-1, phy.Y, 3);
+            Assert.True(CalibrationArithm.countPhysicalPosForTranslationMovedCCD(calibration, new PointF(40, 20), new PointF(100, 200), ref phy));
+            Assert.Equal(109, phy.X, 3);
+            Assert.Equal(199, phy.Y, 3);
+
+            double angle = 0;
+            bool same = true;
+            Assert.True(CalibrationArithm.getInfoFromCalibrationStringOfTranslate(calibration, ref angle, ref same));
+            Assert.False(same);
+
+            Assert.False(CalibrationArithm.countPhysicalPosForTranslationFixedCCD("not a calibration", new PointF(1, 1), ref phy));
+            Assert.Null(CalibrationArithm.countCalibrationStringForTranslate(
+                new PointF(0, 0), new PointF(0, 0), new PointF(1, 1), new PointF(1, 1), new PointF(2, 2), new PointF(2, 2)));
+        }
+
+        [Fact]
+        public void SmallPointsAreBlobCentresAndColourIsRefused()
+        {
+            using (Bitmap colour = new Bitmap(60, 40, PixelFormat.Format24bppRgb))
+            {
+                using (Graphics g = Graphics.FromImage(colour))
+                {
+                    g.Clear(Color.Black);
+                    g.FillRectangle(Brushes.White, 10, 10, 3, 3);
+                    g.FillRectangle(Brushes.White, 40, 20, 3, 3);
+                    g.FillRectangle(Brushes.White, 5, 30, 20, 8);
+                }
+                Assert.Empty(CalibrationArithm.getSmallPoints(colour, 4, 128));
+                Assert.Equal("图片只支持8位灰度格式.", CalibrationArithm.LastError);
+                using (Bitmap g8 = QrImages.Gray(colour))
+                    Assert.Equal(new[] { new PointF(11, 11), new PointF(41, 21) }, CalibrationArithm.getSmallPoints(g8, 4, 128));
+            }
+        }
+
+        [Fact]
+        public void FindMarkLocatesTheTemplate()
+        {
+            using (Bitmap scene = new Bitmap(120, 80, PixelFormat.Format24bppRgb))
+            using (Bitmap markColour = new Bitmap(16, 16, PixelFormat.Format24bppRgb))
+            {
+                using (Graphics g = Graphics.FromImage(markColour))
+                {
+                    g.Clear(Color.White);
+                    g.FillRectangle(Brushes.Black, 0, 0, 8, 8);
+                    g.FillRectangle(Brushes.Black, 8, 8, 8, 8);
+                }
+                using (Graphics g = Graphics.FromImage(scene))
+                {
+                    g.Clear(Color.Gray);
+                    g.DrawImageUnscaled(markColour, 70, 30);
+                }
+                float x = 0, y = 0;
+                using (Bitmap s8 = QrImages.Gray(scene))
+                using (Bitmap m8 = QrImages.Gray(markColour))
+                {
+                    Assert.True(CalibrationArithm.findMark(s8, m8, 0, 2, ref x, ref y, false, false) > 0.9f);
+                    Assert.Equal(new PointF(78, 38), new PointF(x, y));
+                    Assert.Equal(-1, CalibrationArithm.findMark(s8, scene, 0, 2, ref x, ref y, false, false));
+                }
+            }
+        }
+
+        [Fact]
+        public void BarcodesAndDataMatrixAreRead()
+        {
+            using (Bitmap bar = gray(code(BarcodeFormat.CODE_128, "LEVEL-42", 300, 80)))
+            using (Bitmap dpm = gray(code(BarcodeFormat.DATA_MATRIX, "DPM 7", 120, 120)))
+            using (Bitmap colour = code(BarcodeFormat.CODE_128, "X", 200, 60))
+            {
+                Assert.True(BarCodeArithm.scan(bar, false, false, "", out string text));
+                Assert.Equal("LEVEL-42", text);
+                Assert.True(BarCodeArithm.scanDPM(dpm, false, false, out string dpmText));
+                Assert.Equal("DPM 7", dpmText);
+                Assert.False(BarCodeArithm.scan(colour, false, false, "", out _));
+                Assert.Equal("图片不是8位灰度图片", BarCodeArithm.LastError);
+            }
+        }
+    }
+}
