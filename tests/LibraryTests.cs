@@ -107,5 +107,33 @@ namespace CameraLevel.Tests
                 Assert.Equal("图片不是8位灰度图片", BarCodeArithm.LastError);
             }
         }
+
+        [Fact]
+        public void CommonMethodFindsObjectCentresAndRoundTripsRectangles()
+        {
+            using (Bitmap colour = new Bitmap(80, 60, PixelFormat.Format24bppRgb))
+            {
+                using (Graphics g = Graphics.FromImage(colour))
+                {
+                    g.Clear(Color.Black);
+                    g.FillRectangle(Brushes.White, 10, 10, 11, 11);
+                    g.FillRectangle(Brushes.White, 50, 30, 9, 9);
+                    g.FillRectangle(Brushes.White, 70, 2, 2, 2);
+                }
+                using (Bitmap g8 = QrImages.Gray(colour))
+                    Assert.Equal(new[] { 15, 15, 54, 34 }, CommonMethod.CalibrationArithm.getObjectsCenter(g8, 2, 128, 5, 20));
+            }
+            Rectangle rect = new Rectangle(3, -4, 50, 60);
+            Assert.Equal("3_-4_50_60", CommonMethod.StringMethod.RectToString(rect));
+            Assert.Equal(rect, CommonMethod.StringMethod.StringToRect(CommonMethod.StringMethod.RectToString(rect)));
+            Assert.Equal(Rectangle.Empty, CommonMethod.StringMethod.StringToRect("3_4"));
+
+            // two-point calibration: phy = 0.5 * pix, y against the image
+            string calibration = CommonMethod.CalibrationArithm.countYMDRectifyString1(0, 0, 0, 0, 10, 10, 5, -5, false);
+            double x = 0, y = 0;
+            CommonMethod.CalibrationArithm.getPhyPos1(calibration, 20, 4, ref x, ref y);
+            Assert.Equal(10, x, 6);
+            Assert.Equal(-2, y, 6);
+        }
     }
 }
