@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Linq;
 using System.Drawing.Imaging;
 using BarCodeCaller;
 using CalibrationArithmCaller;
@@ -134,6 +135,24 @@ namespace CameraLevel.Tests
             CommonMethod.CalibrationArithm.getPhyPos1(calibration, 20, 4, ref x, ref y);
             Assert.Equal(10, x, 6);
             Assert.Equal(-2, y, 6);
+        }
+
+        [Fact]
+        public void Laser3DConfigListsItsLocalFileCameraAndSaves()
+        {
+            string dir = System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "CameraMgr");
+            IndependentLaser3DCamCaller.CameraCaller.SettingBasePath = dir;
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "L3DCameras.txt"), "<Cam>[LocalFile]L3D0</Cam>");
+            System.IO.File.Delete(System.IO.Path.Combine(dir, "L3D-CameraSetting.txt"));
+            string[] listed = null;
+            Ui.Drive(() => IndependentLaser3DCamCaller.CameraCaller.getInstanceByID("L3D").showConfigWindow(),
+                dlg =>
+                {
+                    listed = Ui.Find<System.Windows.Forms.ListBox>(dlg, l => l.Name == "lstCameras").Items.Cast<string>().ToArray();
+                    Ui.Button(dlg, "确 定").PerformClick();
+                });
+            Assert.Equal(new[] { "[LocalFile]L3D0" }, listed);
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(dir, "L3D-CameraSetting.txt")));
         }
     }
 }

@@ -18,7 +18,6 @@ using System.Drawing.Imaging;
 using System.Threading;
 using System.Runtime.InteropServices;
 
-using CallerBasic;
 using Definer;
 using View3DCaller;
 using Timer = System.Windows.Forms.Timer;
