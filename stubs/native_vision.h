@@ -121,6 +121,36 @@ static void rotate(double *v, double dAngle)
     v[1] = x * sin(r) + y * cos(r);
 }
 
+/* A "TRANSLATEROTATE" string: the feature at the pixel, seen by a stage at (dPhyX, dPhyY) turned by dAngle degrees, in physical coordinates. */
+static int stagePosition(const char *szString, double dPhyX, double dPhyY, double dPixX, double dPixY, double dAngle, double *pdReturn)
+{
+    double ad[6];
+    if (!readString(szString, "TRANSLATEROTATE", ad, 6))
+        return 0;
+    apply(ad, dPixX, dPixY, pdReturn);
+    rotate(pdReturn, dAngle);
+    pdReturn[0] += dPhyX;
+    pdReturn[1] += dPhyY;
+    return 1;
+}
+
+/* The centroid of the pixels that differ from the ground (dark on a white ground, else bright), rounded; -1 when there are none. */
+static void markCentroid(const unsigned char *puchGray, int nWidth, int nHeight, int bWhiteGround, int *pnPixX, int *pnPixY)
+{
+    double dSumX = 0, dSumY = 0;
+    long n = 0;
+    for (int y = 0; y < nHeight; y++)
+        for (int x = 0; x < nWidth; x++)
+            if ((puchGray[(size_t)y * nWidth + x] < 128) == (bWhiteGround != 0))
+            {
+                dSumX += x;
+                dSumY += y;
+                n++;
+            }
+    *pnPixX = n ? (int)lround(dSumX / n) : -1;
+    *pnPixY = n ? (int)lround(dSumY / n) : -1;
+}
+
 /*
  * Calls fn for every 8-connected blob of pixels >= nThreshold (bAbove) or < nThreshold, with its
  * area, coordinate sums and bounding box.

@@ -65,14 +65,7 @@ const char *countCalibrationStringForTranslationAndRotate(double x1, double y1, 
 /* Stage at (dPhyX, dPhyY) turned by dAngle degrees: the physical position of the feature at the pixel. */
 int countPhysicalPosForTranslationAndRotate(const char *szString, double dPhyX, double dPhyY, double dPixX, double dPixY, double dAngle, double *pdReturn)
 {
-    double ad[6];
-    if (!readString(szString, "TRANSLATEROTATE", ad, 6))
-        return 0;
-    apply(ad, dPixX, dPixY, pdReturn);
-    rotate(pdReturn, dAngle);
-    pdReturn[0] += dPhyX;
-    pdReturn[1] += dPhyY;
-    return 1;
+    return stagePosition(szString, dPhyX, dPhyY, dPixX, dPixY, dAngle, pdReturn);
 }
 
 /* The physical position of the image centre, from two pixel/physical pairs (same axis directions). */
@@ -160,21 +153,10 @@ int getObjectFrameCenter(const unsigned char *puchGray, int nWidth, int nHeight,
     return 1;
 }
 
-/* The centroid of the pixels that differ from the ground (dark on white ground, else bright), rounded. */
+/* The centroid of the pixels that differ from the ground (dark on white ground, else bright). */
 void getSmallPoint(const unsigned char *puchGray, int nWidth, int nHeight, unsigned char bWhiteGround, int *pnPixX, int *pnPixY)
 {
-    double dSumX = 0, dSumY = 0;
-    long n = 0;
-    for (int y = 0; y < nHeight; y++)
-        for (int x = 0; x < nWidth; x++)
-            if ((puchGray[(size_t)y * nWidth + x] < 128) == (bWhiteGround != 0))
-            {
-                dSumX += x;
-                dSumY += y;
-                n++;
-            }
-    *pnPixX = n ? (int)lround(dSumX / n) : -1;
-    *pnPixY = n ? (int)lround(dSumY / n) : -1;
+    markCentroid(puchGray, nWidth, nHeight, bWhiteGround, pnPixX, pnPixY);
 }
 
 /* ---------- plain stand-ins: the maker's rectify family ---------- */

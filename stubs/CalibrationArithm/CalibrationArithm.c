@@ -151,14 +151,7 @@ unsigned char getInfoFromCalibrationStringOfTranslateAndRotate(const char *szStr
 unsigned char countPhysicalPosForTranslateAndRotate(const char *szString, double dPhyX, double dPhyY, double dPixX, double dPixY,
                                                     double dAngle, double *pdReturn)
 {
-    double ad[6];
-    if (!readString(szString, "TRANSLATEROTATE", ad, 6))
-        return 0;
-    apply(ad, dPixX, dPixY, pdReturn);
-    rotate(pdReturn, dAngle);
-    pdReturn[0] += dPhyX;
-    pdReturn[1] += dPhyY;
-    return 1;
+    return stagePosition(szString, dPhyX, dPhyY, dPixX, dPixY, dAngle, pdReturn);
 }
 
 /* Translation and rotation of a moving camera: the fit is made about the image centre. */

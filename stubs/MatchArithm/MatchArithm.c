@@ -43,18 +43,7 @@ void transOriginalCoord2TmplCoord(float fRotate, float fOffX, float fOffY, int n
 /* The centroid of the calibration mark: dark pixels on a white background, else bright ones; -1 when none. */
 void getCalibrationPoint(const unsigned char *puchGray, int nWidth, int nHeight, unsigned char bWhiteBackGround, int *pnPixX, int *pnPixY)
 {
-    double dSumX = 0, dSumY = 0;
-    long n = 0;
-    for (int y = 0; y < nHeight; y++)
-        for (int x = 0; x < nWidth; x++)
-            if ((puchGray[(size_t)y * nWidth + x] < 128) == (bWhiteBackGround != 0))
-            {
-                dSumX += x;
-                dSumY += y;
-                n++;
-            }
-    *pnPixX = n ? (int)lround(dSumX / n) : -1;
-    *pnPixY = n ? (int)lround(dSumY / n) : -1;
+    markCentroid(puchGray, nWidth, nHeight, bWhiteBackGround, pnPixX, pnPixY);
 }
 
 /*
