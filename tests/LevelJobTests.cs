@@ -85,6 +85,17 @@ namespace CameraLevel.Tests
             mgr.stopCamera(0);
             mgr.uninitCamera(0);
             Assert.Equal(new[] { new Size(64, 48), new Size(80, 40), new Size(64, 48) }, sizes);
+
+            // without looping the camera stops delivering after its last file
+            setLocalFiles("FilesOnce", false, new Bitmap(64, 48));
+            setStation("[LocalFile]FilesOnce");
+            Assert.True(mgr.initCamera(0) && mgr.startCamera(0), mgr.LastError);
+            Bitmap once = null;
+            uint onceIndex = 0;
+            Assert.True(mgr.fetchImage(0, ref once, ref onceIndex, 500), mgr.LastError);
+            Assert.False(mgr.fetchImage(0, ref once, ref onceIndex, 500));
+            mgr.stopCamera(0);
+            mgr.uninitCamera(0);
         }
 
         static void mouse(Control c, string method, int x, int y) =>
