@@ -38,6 +38,18 @@ void Gray2GrayAligned(const unsigned char *puchGray, unsigned char *puchGrayAlig
         memcpy(puchGrayAligned + (size_t)y * nStride, puchGray + (size_t)y * nWidth, nWidth);
 }
 
+/* 24-bit BGR rows padded to 4 bytes -> packed 8-bit gray rows. */
+void DIB2Gray(const unsigned char *puchDIB, unsigned char *puchGray, int nWidth, int nHeight)
+{
+    int nStride = (nWidth * 3 + 3) & ~3;
+    for (int y = 0; y < nHeight; y++)
+    {
+        const unsigned char *p = puchDIB + (size_t)y * nStride;
+        for (int x = 0; x < nWidth; x++, p += 3)
+            puchGray[(size_t)y * nWidth + x] = (unsigned char)((p[2] * 299 + p[1] * 587 + p[0] * 114) / 1000);
+    }
+}
+
 /* Appends szText as a new line of puchBuff; 0 when it no longer fits. */
 static int appendLine(char *puchBuff, int nBuffLen, size_t *pnUsed, const char *szText)
 {

@@ -16,22 +16,12 @@ namespace CameraLevel.Tests
     [Collection("ui")]
     public class LevelJobTests
     {
-        static string MgrDir => Path.Combine(Application.StartupPath, "CameraMgr");
-
-        /// <summary>Station file of camera manager "0" holding the given cameras; the manager rereads it.</summary>
-        static void setStation(params string[] cameras)
-        {
-            Directory.CreateDirectory(Path.Combine(MgrDir, "0"));
-            File.WriteAllText(Path.Combine(MgrDir, "0", "Cameras.txt"), string.Concat(cameras.Select(c => "<Cam>" + c + "</Cam>")));
-            CameraMgr.Environment.getInstance("0").SettingBasePath = MgrDir;
-        }
-
         /// <summary>Saves the images as PNG files and sets LocalFile camera id to read them.</summary>
         static void setLocalFiles(string id, bool loop, params Bitmap[] frames)
         {
-            string[] files = frames.Select((b, i) => Path.Combine(MgrDir, id + "-" + i + ".png")).ToArray();
+            string[] files = frames.Select((b, i) => Path.Combine(Station.Dir, id + "-" + i + ".png")).ToArray();
             for (int i = 0; i < frames.Length; i++) frames[i].Save(files[i], ImageFormat.Png);
-            File.WriteAllText(Path.Combine(MgrDir, id + "-CameraSetting.txt"),
+            File.WriteAllText(Path.Combine(Station.Dir, id + "-CameraSetting.txt"),
                 "<Loop>" + (loop ? 1 : 0) + "</Loop><Trigger>0</Trigger><Gray>1</Gray><Files>" + string.Join("|", files) + "</Files>");
         }
 
@@ -68,7 +58,7 @@ namespace CameraLevel.Tests
         public void LocalFileCameraDeliversItsFilesInTurnAndLoops()
         {
             setLocalFiles("FilesInTurn", true, new Bitmap(64, 48), new Bitmap(80, 40));
-            setStation("[LocalFile]FilesInTurn");
+            Station.Set("[LocalFile]FilesInTurn");
             CameraMgr.Environment mgr = CameraMgr.Environment.getInstance("0");
             Assert.True(mgr.initCamera(0), mgr.LastError);
             Assert.True(mgr.startCamera(0), mgr.LastError);
@@ -88,7 +78,7 @@ namespace CameraLevel.Tests
 
             // without looping the camera stops delivering after its last file
             setLocalFiles("FilesOnce", false, new Bitmap(64, 48));
-            setStation("[LocalFile]FilesOnce");
+            Station.Set("[LocalFile]FilesOnce");
             Assert.True(mgr.initCamera(0) && mgr.startCamera(0), mgr.LastError);
             Bitmap once = null;
             uint onceIndex = 0;
@@ -132,7 +122,7 @@ namespace CameraLevel.Tests
                 var codes = corners.Select((p, i) => (i % 2 * 50 + 10 + "," + (i / 2 * 50 + 10), p)).ToArray();
                 var moved = codes.Select(c => (c.Item1, new Point(c.p.X + 3, c.p.Y + 1))).ToArray();
                 setLocalFiles("Level", true, QrImages.Colour(size, codes), QrImages.Colour(size, moved));
-                setStation("[LocalFile]Level");
+                Station.Set("[LocalFile]Level");
 
                 Ui.Tool(app, "+识别区").PerformClick();
                 foreach (Point p in corners) drag(view, new Rectangle(p.X - 100, p.Y - 100, 200, 200));
@@ -166,7 +156,7 @@ namespace CameraLevel.Tests
         [Fact]
         public void RunWithoutCameraShowsTheCameraError()
         {
-            setStation();
+            Station.Set();
             using (MainApp app = new MainApp())
             {
                 app.Show();

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -47,5 +48,21 @@ namespace CameraLevel.Tests
             Find<ToolStrip>(form).Items.Cast<ToolStripItem>().First(i => i.Text == text);
 
         static void Assert(bool ok, string msg) { if (!ok) throw new Exception(msg); }
+    }
+
+    /// <summary>Camera manager "0" and the settings folder the program uses under its startup path.</summary>
+    static class Station
+    {
+        public static string Dir => Path.Combine(Application.StartupPath, "CameraMgr");
+
+        /// <summary>Writes the station file with these cameras ("[Brand]ID"); the manager rereads it.</summary>
+        public static CameraMgr.Environment Set(params string[] cameras)
+        {
+            Directory.CreateDirectory(Path.Combine(Dir, "0"));
+            File.WriteAllText(Path.Combine(Dir, "0", "Cameras.txt"), string.Concat(cameras.Select(c => "<Cam>" + c + "</Cam>")));
+            CameraMgr.Environment mgr = CameraMgr.Environment.getInstance("0");
+            mgr.SettingBasePath = Dir;
+            return mgr;
+        }
     }
 }

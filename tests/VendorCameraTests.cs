@@ -10,16 +10,6 @@ namespace CameraLevel.Tests
     [Collection("ui")]
     public class VendorCameraTests
     {
-        static CameraMgr.Environment station(string camera)
-        {
-            string dir = Path.Combine(Application.StartupPath, "CameraMgr");
-            Directory.CreateDirectory(Path.Combine(dir, "0"));
-            File.WriteAllText(Path.Combine(dir, "0", "Cameras.txt"), "<Cam>" + camera + "</Cam>");
-            CameraMgr.Environment mgr = CameraMgr.Environment.getInstance("0");
-            mgr.SettingBasePath = dir;
-            return mgr;
-        }
-
         [Theory]
         [InlineData("Dahua", "DH0001")]
         [InlineData("HikVision", "HK0001")]
@@ -30,8 +20,8 @@ namespace CameraLevel.Tests
         [InlineData("Spinnaker", "SP0001")]
         public void CameraDeliversFramesAndKeepsItsParameters(string brand, string id)
         {
-            CameraMgr.Environment mgr = station("[" + brand + "]" + id);
-            File.WriteAllText(Path.Combine(Application.StartupPath, "CameraMgr", id + "-CameraSetting.txt"), "<FlipH>1</FlipH>");
+            CameraMgr.Environment mgr = Station.Set("[" + brand + "]" + id);
+            File.WriteAllText(Path.Combine(Station.Dir, id + "-CameraSetting.txt"), "<FlipH>1</FlipH>");
             Assert.True(mgr.initCamera(0), mgr.LastError);
             try
             {
@@ -76,7 +66,7 @@ namespace CameraLevel.Tests
         [InlineData("Spinnaker", "NOSUCHCAM")]
         public void UnknownCameraFailsToInit(string brand, string id)
         {
-            CameraMgr.Environment mgr = station("[" + brand + "]" + id);
+            CameraMgr.Environment mgr = Station.Set("[" + brand + "]" + id);
             Assert.False(mgr.initCamera(0));
             Assert.False(string.IsNullOrEmpty(mgr.LastError));
         }

@@ -11,18 +11,13 @@ namespace CameraLevel.Tests
     [Collection("ui")]
     public class VirtualCamTests
     {
-        static string MgrDir => Path.Combine(Application.StartupPath, "CameraMgr");
-
         /// <summary>Virtual camera id on station "0", pointed at this machine's port.</summary>
         static CameraMgr.Environment station(string id, int port)
         {
-            Directory.CreateDirectory(Path.Combine(MgrDir, "0"));
-            File.WriteAllText(Path.Combine(MgrDir, id + "-CameraSetting.txt"),
+            Directory.CreateDirectory(Station.Dir);
+            File.WriteAllText(Path.Combine(Station.Dir, id + "-CameraSetting.txt"),
                 "<Gray>1</Gray><IP>127.0.0.1</IP><Port>" + port + "</Port><HerFlip>1</HerFlip><VerFlip>0</VerFlip>");
-            File.WriteAllText(Path.Combine(MgrDir, "0", "Cameras.txt"), "<Cam>[VirtualCam]" + id + "</Cam>");
-            CameraMgr.Environment mgr = CameraMgr.Environment.getInstance("0");
-            mgr.SettingBasePath = MgrDir;
-            return mgr;
+            return Station.Set("[VirtualCam]" + id);
         }
 
         static Bitmap fetch(CameraMgr.Environment mgr)
@@ -36,7 +31,7 @@ namespace CameraLevel.Tests
         [Fact]
         public void VirtualCameraFetchesTheServersFramesInTurn()
         {
-            string folder = Path.Combine(MgrDir, "served");
+            string folder = Path.Combine(Station.Dir, "served");
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
             Directory.CreateDirectory(folder);
             using (Bitmap a = new Bitmap(40, 30, PixelFormat.Format24bppRgb))

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the maker's native ArithmLib.dll (not available): the entry points
- * CommonMethod.CalibrationArithm imports. Real: image copies, two-point and multi-point
+ * CommonMethod.CalibrationArithm imports. Real: image copies (native_common.h), two-point and multi-point
  * calibrations, the image centre's physical position, small points, object centres (threshold,
  * 8-connected blobs, centroids) and mark finding (native_vision.h). A plain stand-in: the
  * rectify family (countRectifyString*, setRectifyString*, rectiry*), whose strings and corrections
@@ -9,17 +9,6 @@
  */
 #include "../native_common.h"
 #include "../native_vision.h"
-
-void DIB2Gray(const unsigned char *puchDIB, unsigned char *puchGray, int nWidth, int nHeight)
-{
-    int nStride = (nWidth * 3 + 3) & ~3;
-    for (int y = 0; y < nHeight; y++)
-        for (int x = 0; x < nWidth; x++)
-        {
-            const unsigned char *p = puchDIB + (size_t)y * nStride + 3 * x;
-            puchGray[(size_t)y * nWidth + x] = (unsigned char)((p[2] * 299 + p[1] * 587 + p[0] * 114) / 1000);
-        }
-}
 
 /* ---------- calibrations ---------- */
 

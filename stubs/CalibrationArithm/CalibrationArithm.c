@@ -8,18 +8,6 @@
 #include "../native_common.h"
 #include "../native_vision.h"
 
-/* 24-bit BGR rows padded to 4 bytes -> packed 8-bit gray rows. */
-void DIB2Gray(const unsigned char *puchDIB, unsigned char *puchGray, int nWidth, int nHeight)
-{
-    int nStride = (nWidth * 3 + 3) & ~3;
-    for (int y = 0; y < nHeight; y++)
-    {
-        const unsigned char *p = puchDIB + (size_t)y * nStride;
-        for (int x = 0; x < nWidth; x++, p += 3)
-            puchGray[(size_t)y * nWidth + x] = (unsigned char)((p[2] * 299 + p[1] * 587 + p[0] * 114) / 1000);
-    }
-}
-
 /* Pairs X,Y into pfPhyCoords / pfPixCoords; returns the number of codes written. nDenoise is not used. */
 int countPosWithQR(const unsigned char *puchGray, int nWidth, int nHeight, float *pfPhyCoords, float *pfPixCoords,
                    int nMaxCoordNum, int nDenoise, unsigned char bSingle)
