@@ -109,9 +109,10 @@ namespace CameraLevel.Tests
         [InlineData("Spinnaker", "SP0001")]
         public void VendorDialogOpensFromTheListAndSavesItsSetting(string brand, string id)
         {
-            File.Delete(StationFile);
-            string setting = Path.Combine(Application.StartupPath, "CameraMgr", id + "-CameraSetting.txt");
-            File.Delete(setting);
+            Station.Set();
+            string setting = Path.Combine(Station.Dir, id + "-CameraSetting.txt");
+            File.WriteAllText(setting, "<Exposure>30000</Exposure>");
+            string shown = null;
             using (MainApp app = new MainApp())
             {
                 app.Show();
@@ -120,10 +121,13 @@ namespace CameraLevel.Tests
                     cam =>
                     {
                         Label label = Ui.Find<Label>(cam, l => l.Text == "m_nExposureUs");
-                        Ui.Find<TextBox>(cam, t => t.Top == label.Top - 3).Text = "7000";
+                        TextBox exposure = Ui.Find<TextBox>(cam, t => t.Top == label.Top - 3);
+                        shown = exposure.Text;
+                        exposure.Text = "7000";
                         Ui.Button(cam, "确定").PerformClick();
                     },
                     dlg => Ui.Button(dlg, "确定").PerformClick());
+                Assert.Equal("30000", shown);
                 Assert.Contains("<Exposure>7000</Exposure>", File.ReadAllText(setting));
             }
         }

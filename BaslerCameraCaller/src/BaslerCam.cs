@@ -95,10 +95,23 @@ namespace BaslerCameraCaller
 
         public override void showConfigWindow()
         {
+            // If the camera was not running, it is opened and started only for the dialog (init
+            // loads the saved settings), and it is stopped and uninitialised again afterwards.
+            bool bStart = Started;
+            if (!bStart && !start(null))
+            {
+                System.Windows.Forms.MessageBox.Show(LastError);
+                return;
+            }
             frmConfig pcForm = new frmConfig(this);
             if (pcForm.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 saveSetting();
+            }
+            if (!bStart)
+            {
+                stop();
+                uninit();
             }
         }
 
