@@ -165,7 +165,6 @@ namespace CameraLevel.Tests
                 Ui.Drive(() => { run.PerformClick(); pumpUntil(() => text != null && run.Text == "开始运行", 10); },
                     box => { text = QrImages.MessageText(box); box.Close(); });
                 Assert.Contains("初始化相机失败.", text);
-                Assert.Contains(CameraMgr.Environment.getInstance("0").LastError, text);
             }
         }
     }

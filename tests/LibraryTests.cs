@@ -100,8 +100,10 @@ namespace CameraLevel.Tests
             using (Bitmap dpm = gray(code(BarcodeFormat.DATA_MATRIX, "DPM 7", 120, 120)))
             using (Bitmap colour = code(BarcodeFormat.CODE_128, "X", 200, 60))
             {
-                Assert.True(BarCodeArithm.scan(bar, false, false, "", out string text));
+                Assert.True(BarCodeArithm.scan(bar, false, false, "CODE-128", out string text));
                 Assert.Equal("LEVEL-42", text);
+                BarCodeArithm.scan(bar, false, false, "QR-Code", out string none);
+                Assert.Equal("", none);
                 Assert.True(BarCodeArithm.scanDPM(dpm, false, false, out string dpmText));
                 Assert.Equal("DPM 7", dpmText);
                 Assert.False(BarCodeArithm.scan(colour, false, false, "", out _));

@@ -123,7 +123,7 @@ namespace GarvaNex
                 {
                     this.BeginInvoke(new MethodInvoker(delegate
                     {
-                        MessageBox.Show("初始化相机失败." + CameraMgr.Environment.getInstance("0").LastError);
+                        MessageBox.Show("初始化相机失败.");
                         tsbRun_Click(null, null);
                     })
                     );
@@ -138,7 +138,7 @@ namespace GarvaNex
                 {
                     this.BeginInvoke(new MethodInvoker(delegate
                     {
-                        MessageBox.Show("启动相机失败." + CameraMgr.Environment.getInstance("0").LastError);
+                        MessageBox.Show("启动相机失败.");
                         tsbRun_Click(null, null);
                     })
                     );

@@ -1,6 +1,6 @@
 /*
  * Base of the HikVision cameras, shaped like the LocalFile and VirtualCam callers: one cached
- * instance per ID, the init/start/fetchImage/stop/uninit lifecycle with an optional fetcher thread,
+ * instance per ID, the init/start/fetchImage/stop/uninit lifecycle,
  * and the settings text (getSetting/setSetting) held in Params. The concrete camera does the device
  * work in the abstract hooks.
  */
@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Threading;
 using MvCamCtrl.NET;
 
 namespace HikVisionCameraCaller
@@ -25,8 +24,6 @@ namespace HikVisionCameraCaller
         {
             set { HikVisionCameraCaller.Definer.StaticDefine.SettingBasePath = value; }
         }
-        static Dictionary<int, string> s_pcPos2ID = new Dictionary<int, string>();
-        static object s_pcLockerForPosID = new object();
         static Dictionary<string, CameraCaller> s_pcCamInstances = new Dictionary<string, CameraCaller>();
         static object s_pcLockerForIns = new object();
         protected CameraCaller()
@@ -56,22 +53,6 @@ namespace HikVisionCameraCaller
             }
             return pcCamera;
         }
-        public static CameraCaller getInstanceByPos(int nPos)
-        {
-            string strCameraID = "";
-            lock (s_pcLockerForPosID)
-            {
-                if (!s_pcPos2ID.TryGetValue(nPos, out strCameraID))
-                {
-                    strCameraID = getIDByPos(nPos);
-                    if (strCameraID.Length > 0)
-                    {
-                        s_pcPos2ID.Add(nPos, strCameraID);
-                    }
-                }
-            }
-            return getInstanceByID(strCameraID);
-        }
         public static string LastError { get; set; }
         public bool Inited
         {
@@ -80,18 +61,6 @@ namespace HikVisionCameraCaller
         public bool Started
         {
             get { return m_bStarted; }
-        }
-        public uint Width
-        {
-            get { return m_nWidth; }
-        }
-        public uint Height
-        {
-            get { return m_nHeight; }
-        }
-        public uint TimeOutMS
-        {
-            get { return m_nTimeOutMS; }
         }
         public bool init()
         {
@@ -123,12 +92,7 @@ namespace HikVisionCameraCaller
         bool m_bStarted;
         protected uint m_nWidth = 0;
         protected uint m_nHeight = 0;
-        uint m_nTimeOutMS;
         public delegate bool ImageArrived(Bitmap pcBmp, uint nIndex);
-        ImageArrived m_fnImageArrived = null;
-        Thread m_pcFetcher = null;
-        volatile bool m_bStopFetcher;
-        volatile bool m_bFetcherStopped;
         public bool start(ImageArrived fnCallBack = null, uint nFetchTimeOutMS = 1000)
         {
             if (Started)
@@ -141,15 +105,7 @@ namespace HikVisionCameraCaller
             }
             if (startEx())
             {
-                m_nTimeOutMS = nFetchTimeOutMS;
-                m_fnImageArrived = fnCallBack;
                 m_bStarted = true;
-                if (m_fnImageArrived != null)
-                {
-                    m_bStopFetcher = false;
-                    m_pcFetcher = new Thread(ImageFetcher);
-                    m_pcFetcher.Start();
-                }
                 return true;
             }
             LastError += "[启动失败]";
@@ -160,16 +116,6 @@ namespace HikVisionCameraCaller
             if (!Started)
             {
                 return true;
-            }
-            if (m_pcFetcher != null)
-            {
-                m_bFetcherStopped = false;
-                m_bStopFetcher = true;
-                while (!m_bFetcherStopped)
-                {
-                    Thread.Sleep(50);
-                }
-                m_pcFetcher = null;
             }
             if (stopEx())
             {
@@ -192,31 +138,6 @@ namespace HikVisionCameraCaller
                 return fetchImageExt(ref pcBmp, ref nFrameIndex, nFetchTimeOutMS);
             }
         }
-        void ImageFetcher()
-        {
-            Bitmap pcBmp = null;
-            uint nIndex = 0;
-            while (!m_bStopFetcher)
-            {
-                if (fetchImage(ref pcBmp, ref nIndex, TimeOutMS) && m_fnImageArrived(pcBmp, nIndex))
-                {
-                    pcBmp = null;
-                }
-            }
-            m_bFetcherStopped = true;
-        }
-        protected string getAndRemoveBody(ref string str, string strHeadTag, string strTailTag)
-        {
-            string strBody = "";
-            int nHeadPos = str.IndexOf(strHeadTag);
-            int nTailPos = str.IndexOf(strTailTag);
-            if (nHeadPos < nTailPos && nHeadPos >= 0 && nTailPos < str.Length)
-            {
-                strBody = str.Substring(nHeadPos + strHeadTag.Length, nTailPos - nHeadPos - strHeadTag.Length);
-                str = str.Remove(nHeadPos, nTailPos - nHeadPos + strTailTag.Length);
-            }
-            return strBody;
-        }
         /// <summary>Set while this camera has rectify settings; frames then pass through SysaLix.Rectify.</summary>
         protected bool m_bRectify;
         /// <summary>The number an ID carries (its digits, e.g. "DH0001" gives 1), which keys the rectify settings.</summary>
@@ -229,11 +150,6 @@ namespace HikVisionCameraCaller
         private static CameraCaller getInstanceByIDEx(string strID)
         {
             return new HikVisionCam(strID);
-        }
-        private static string getIDByPos(int nPos)
-        {
-            string[] strAllIDs = getCameraIDs();
-            return nPos >= 0 && nPos < strAllIDs.Length ? strAllIDs[nPos] : "";
         }
         /// <summary>
         /// IDs (serial numbers) of the cameras the SDK finds.

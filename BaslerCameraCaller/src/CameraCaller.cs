@@ -1,13 +1,12 @@
 /*
  * Base of the Basler cameras, shaped like the LocalFile and VirtualCam callers: one cached
- * instance per ID, the init/start/fetchImage/stop/uninit lifecycle with an optional fetcher thread,
+ * instance per ID, the init/start/fetchImage/stop/uninit lifecycle,
  * and the settings text (getSetting/setSetting) held in Params. The concrete camera does the device
  * work in the abstract hooks.
  */
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Threading;
 
 namespace BaslerCameraCaller
 {
@@ -22,8 +21,6 @@ namespace BaslerCameraCaller
         {
             set { Definer.StaticDefine.SettingBasePath = value; }
         }
-        static Dictionary<int, string> s_pcPos2ID = new Dictionary<int, string>();
-        static object s_pcLockerForPosID = new object();
         static Dictionary<string, CameraCaller> s_pcCamInstances = new Dictionary<string, CameraCaller>();
         static object s_pcLockerForIns = new object();
         protected CameraCaller()
@@ -53,22 +50,6 @@ namespace BaslerCameraCaller
             }
             return pcCamera;
         }
-        public static CameraCaller getInstanceByPos(int nPos)
-        {
-            string strCameraID = "";
-            lock (s_pcLockerForPosID)
-            {
-                if (!s_pcPos2ID.TryGetValue(nPos, out strCameraID))
-                {
-                    strCameraID = getIDByPos(nPos);
-                    if (strCameraID.Length > 0)
-                    {
-                        s_pcPos2ID.Add(nPos, strCameraID);
-                    }
-                }
-            }
-            return getInstanceByID(strCameraID);
-        }
         public static string LastError { get; set; }
         public bool Inited
         {
@@ -77,18 +58,6 @@ namespace BaslerCameraCaller
         public bool Started
         {
             get { return m_bStarted; }
-        }
-        public uint Width
-        {
-            get { return m_nWidth; }
-        }
-        public uint Height
-        {
-            get { return m_nHeight; }
-        }
-        public uint TimeOutMS
-        {
-            get { return m_nTimeOutMS; }
         }
         public bool init()
         {
@@ -120,12 +89,7 @@ namespace BaslerCameraCaller
         bool m_bStarted;
         protected uint m_nWidth = 0;
         protected uint m_nHeight = 0;
-        uint m_nTimeOutMS;
         public delegate bool ImageArrived(Bitmap pcBmp, uint nIndex);
-        ImageArrived m_fnImageArrived = null;
-        Thread m_pcFetcher = null;
-        volatile bool m_bStopFetcher;
-        volatile bool m_bFetcherStopped;
         public bool start(ImageArrived fnCallBack = null, uint nFetchTimeOutMS = 1000)
         {
             if (Started)
@@ -138,15 +102,7 @@ namespace BaslerCameraCaller
             }
             if (startEx())
             {
-                m_nTimeOutMS = nFetchTimeOutMS;
-                m_fnImageArrived = fnCallBack;
                 m_bStarted = true;
-                if (m_fnImageArrived != null)
-                {
-                    m_bStopFetcher = false;
-                    m_pcFetcher = new Thread(ImageFetcher);
-                    m_pcFetcher.Start();
-                }
                 return true;
             }
             LastError += "[启动失败]";
@@ -157,16 +113,6 @@ namespace BaslerCameraCaller
             if (!Started)
             {
                 return true;
-            }
-            if (m_pcFetcher != null)
-            {
-                m_bFetcherStopped = false;
-                m_bStopFetcher = true;
-                while (!m_bFetcherStopped)
-                {
-                    Thread.Sleep(50);
-                }
-                m_pcFetcher = null;
             }
             if (stopEx())
             {
@@ -189,39 +135,9 @@ namespace BaslerCameraCaller
                 return fetchImageExt(ref pcBmp, ref nFrameIndex, nFetchTimeOutMS);
             }
         }
-        void ImageFetcher()
-        {
-            Bitmap pcBmp = null;
-            uint nIndex = 0;
-            while (!m_bStopFetcher)
-            {
-                if (fetchImage(ref pcBmp, ref nIndex, TimeOutMS) && m_fnImageArrived(pcBmp, nIndex))
-                {
-                    pcBmp = null;
-                }
-            }
-            m_bFetcherStopped = true;
-        }
-        protected string getAndRemoveBody(ref string str, string strHeadTag, string strTailTag)
-        {
-            string strBody = "";
-            int nHeadPos = str.IndexOf(strHeadTag);
-            int nTailPos = str.IndexOf(strTailTag);
-            if (nHeadPos < nTailPos && nHeadPos >= 0 && nTailPos < str.Length)
-            {
-                strBody = str.Substring(nHeadPos + strHeadTag.Length, nTailPos - nHeadPos - strHeadTag.Length);
-                str = str.Remove(nHeadPos, nTailPos - nHeadPos + strTailTag.Length);
-            }
-            return strBody;
-        }
         private static CameraCaller getInstanceByIDEx(string strID)
         {
             return new BaslerCam(strID);
-        }
-        private static string getIDByPos(int nPos)
-        {
-            string[] strAllIDs = getCameraIDs();
-            return nPos >= 0 && nPos < strAllIDs.Length ? strAllIDs[nPos] : "";
         }
         /// <summary>
         /// IDs (serial numbers) of the cameras the SDK finds.

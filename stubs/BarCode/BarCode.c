@@ -16,7 +16,7 @@ unsigned char scan(const unsigned char *puchGray, int nWidth, int nStride, int n
     zbar_symbol_type_t enOnly = ZBAR_NONE;
     if (szFormat != NULL && szFormat[0] != 0)
     {
-        for (int n = 1; n < 128; n++)
+        for (int n = 1; n <= ZBAR_SYMBOL; n++)
             if (strcmp(zbar_get_symbol_name((zbar_symbol_type_t)n), szFormat) == 0)
                 enOnly = (zbar_symbol_type_t)n;
         if (enOnly == ZBAR_NONE)
