@@ -1,14 +1,18 @@
 /*
- * Base of the Basler cameras, shaped like the LocalFile and VirtualCam callers: one cached
- * instance per ID, the init/start/fetchImage/stop/uninit lifecycle,
- * and the settings text (getSetting/setSetting) held in Params. The concrete camera does the device
- * work in the abstract hooks.
+ * Base of the Basler cameras (built with SPINNAKER, of the Spinnaker ones), shaped like the LocalFile
+ * and VirtualCam callers: one cached instance per ID, the init/start/fetchImage/stop/uninit
+ * lifecycle, and the settings text (getSetting/setSetting) held in Params. The concrete camera does
+ * the device work in the abstract hooks.
  */
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 
+#if SPINNAKER
+namespace SpinnakerCaller
+#else
 namespace BaslerCameraCaller
+#endif
 {
     public abstract class CameraCaller
     {
@@ -137,7 +141,7 @@ namespace BaslerCameraCaller
         }
         private static CameraCaller getInstanceByIDEx(string strID)
         {
-            return new BaslerCam(strID);
+            return new SimCam(strID);
         }
         /// <summary>
         /// IDs (serial numbers) of the cameras the SDK finds.
@@ -148,7 +152,11 @@ namespace BaslerCameraCaller
         }
         public static string Brand
         {
+#if SPINNAKER
+            get { return "Spinnaker"; }
+#else
             get { return "Basler"; }
+#endif
         }
         /// <summary>
         /// Settings text of this camera, in the CameraParams tag form.

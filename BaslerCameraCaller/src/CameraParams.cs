@@ -1,5 +1,5 @@
 /*
- * One Basler camera's settings and their text form, e.g.
+ * One Basler or Spinnaker camera's settings and their text form, e.g.
  * <Exposure>10000</Exposure><Gain>1</Gain>...<ROI>0,0,0,0</ROI>. formString leaves a value whose
  * tag is missing or unreadable as it was.
  */
@@ -7,7 +7,11 @@ using System;
 using System.Drawing;
 using System.Globalization;
 
+#if SPINNAKER
+namespace SpinnakerCaller
+#else
 namespace BaslerCameraCaller
+#endif
 {
     public class CameraParams
     {

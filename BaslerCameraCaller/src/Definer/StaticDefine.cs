@@ -1,6 +1,6 @@
 /*
- * Stores one GB2312 settings file per Basler camera ID, "<ID>-CameraSetting.txt", in a shared folder
- * (default BaslerSetting under the startup folder), as the LocalFile caller does.
+ * Stores one GB2312 settings file per Basler (or Spinnaker) camera ID, "<ID>-CameraSetting.txt", in a shared folder
+ * (default BaslerSetting or SpinnakerSetting under the startup folder), as the LocalFile caller does.
  */
 using System;
 using System.IO;
@@ -10,7 +10,11 @@ namespace Definer
 {
     class StaticDefine
     {
+#if SPINNAKER
+        static string s_strSettingBasePath = Application.StartupPath + @"\SpinnakerSetting\";
+#else
         static string s_strSettingBasePath = Application.StartupPath + @"\BaslerSetting\";
+#endif
         public static string SettingBasePath
         {
             // A missing trailing backslash is added because file names are appended by plain

@@ -1,5 +1,5 @@
 /*
- * The Spinnaker camera over the plain device stand-in (stubs/SimCamera): Mono8 frames as 8-bit gray
+ * The Basler or Spinnaker camera over the plain device stand-in (stubs/SimCamera): Mono8 frames as 8-bit gray
  * bitmaps, flipped as set; exposure, gain, trigger and ROI go to the device.
  */
 using System;
@@ -9,13 +9,17 @@ using System.Runtime.InteropServices;
 using Definer;
 using PictureFormatTransformCaller;
 
+#if SPINNAKER
 namespace SpinnakerCaller
+#else
+namespace BaslerCameraCaller
+#endif
 {
-    class SpinnakerCam : CameraCaller
+    class SimCam : CameraCaller
     {
         private SimCamera.Device m_pcDev;
 
-        public SpinnakerCam(string strID)
+        public SimCam(string strID)
         {
             m_strID = strID;
         }
