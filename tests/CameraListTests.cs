@@ -100,13 +100,7 @@ namespace CameraLevel.Tests
         }
 
         [Theory]
-        [InlineData("Dahua", "DH0001")]
-        [InlineData("HikVision", "HK0001")]
-        [InlineData("PointGray", "10001")]
-        [InlineData("MindVision", "MV0001")]
-        [InlineData("Do3Think", "DT0001")]
-        [InlineData("Basler", "BS0001")]
-        [InlineData("Spinnaker", "SP0001")]
+        [MemberData(nameof(VendorCameraTests.Cameras), MemberType = typeof(VendorCameraTests))]
         public void VendorDialogOpensFromTheListAndSavesItsSetting(string brand, string id)
         {
             Station.Set();

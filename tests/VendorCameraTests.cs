@@ -10,14 +10,15 @@ namespace CameraLevel.Tests
     [Collection("ui")]
     public class VendorCameraTests
     {
+        /// <summary>Each brand with the ID of its stand-in's one camera.</summary>
+        public static readonly TheoryData<string, string> Cameras = new TheoryData<string, string>
+        {
+            { "Dahua", "DH0001" }, { "HikVision", "HK0001" }, { "PointGray", "10001" }, { "MindVision", "MV0001" },
+            { "Do3Think", "DT0001" }, { "Basler", "BS0001" }, { "Spinnaker", "SP0001" },
+        };
+
         [Theory]
-        [InlineData("Dahua", "DH0001")]
-        [InlineData("HikVision", "HK0001")]
-        [InlineData("PointGray", "10001")]
-        [InlineData("MindVision", "MV0001")]
-        [InlineData("Do3Think", "DT0001")]
-        [InlineData("Basler", "BS0001")]
-        [InlineData("Spinnaker", "SP0001")]
+        [MemberData(nameof(Cameras))]
         public void CameraDeliversFramesAndKeepsItsParameters(string brand, string id)
         {
             CameraMgr.Environment mgr = Station.Set("[" + brand + "]" + id);
