@@ -126,6 +126,23 @@ namespace CameraLevel.Tests
                 using (Bitmap g8 = QrImages.Gray(colour))
                     Assert.Equal(new[] { 15, 15, 54, 34 }, CommonMethod.CalibrationArithm.getObjectsCenter(g8, 2, 128, 5, 20));
             }
+            // a width that is not a multiple of four: the rows reach the native code packed
+            using (Bitmap colour = new Bitmap(30, 20, PixelFormat.Format24bppRgb))
+            {
+                using (Graphics g = Graphics.FromImage(colour))
+                {
+                    g.Clear(Color.Black);
+                    g.FillRectangle(Brushes.White, 20, 10, 3, 3);
+                }
+                double cx = 0, cy = 0;
+                float px = 0, py = 0;
+                using (Bitmap g8 = QrImages.Gray(colour))
+                {
+                    CommonMethod.CalibrationArithm.getObjectCenter(g8, 1, 128, 2, ref cx, ref cy);
+                    CommonMethod.CalibrationArithm.getOneSmallPoint(g8, 4, 128, ref px, ref py);
+                }
+                Assert.Equal(new[] { 21.0, 11.0, 21.0, 11.0 }, new[] { cx, cy, px, py });
+            }
             Rectangle rect = new Rectangle(3, -4, 50, 60);
             Assert.Equal("3_-4_50_60", CommonMethod.StringMethod.RectToString(rect));
             Assert.Equal(rect, CommonMethod.StringMethod.StringToRect(CommonMethod.StringMethod.RectToString(rect)));
@@ -137,6 +154,52 @@ namespace CameraLevel.Tests
             CommonMethod.CalibrationArithm.getPhyPos1(calibration, 20, 4, ref x, ref y);
             Assert.Equal(10, x, 6);
             Assert.Equal(-2, y, 6);
+        }
+
+        [Fact]
+        public void GrayConversionsGiveLuminanceWithAGrayPalette()
+        {
+            using (Bitmap colour = new Bitmap(10, 3, PixelFormat.Format24bppRgb))
+            {
+                using (Graphics g = Graphics.FromImage(colour))
+                    g.Clear(Color.FromArgb(200, 100, 50));
+                // 0.299 R + 0.587 G + 0.114 B = 124, shown as that gray
+                foreach (Bitmap gray in new[] { CalibrationArithm.DIB2Gray(colour), CommonMethod.CalibrationArithm.DIB2Gray(colour), CommonMethod.SingleMethod.DIB2Gray(colour) })
+                    using (gray)
+                        Assert.Equal(Color.FromArgb(124, 124, 124).ToArgb(), gray.GetPixel(9, 2).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void MaskErosionRemovesTheEdgePixels()
+        {
+            int[] ints = { 0, 1, 1, 1, 0 };
+            byte[] bytes = { 0, 1, 1, 1, 0 };
+            CommonMethod.PictureProcess.toMono(ints, 5, 1, 1);
+            CommonMethod.PictureProcess.toMono(bytes, 5, 1, 1);
+            Assert.Equal(new[] { 0, 0, 1, 0, 0 }, ints);
+            Assert.Equal(new byte[] { 0, 0, 1, 0, 0 }, bytes);
+        }
+
+        [Fact]
+        public void NegativeRegionsWithoutAPositivePolygonAreLeftOut()
+        {
+            using (Bitmap colour = new Bitmap(8, 8, PixelFormat.Format24bppRgb))
+            {
+                using (Graphics g = Graphics.FromImage(colour))
+                {
+                    g.Clear(Color.Black);
+                    g.FillRectangle(Brushes.White, 0, 0, 4, 8);
+                }
+                var match = new CommonMethod.MatchArithm();
+                Point[] line = { new Point(0, 0), new Point(7, 7) };
+                var negatives = new System.Collections.ArrayList { new[] { new Point(1, 1), new Point(5, 1), new Point(3, 5) } };
+                using (Bitmap g8 = QrImages.Gray(colour))
+                {
+                    match.loadTemplate(1, g8, 10, 5, 4, line, negatives);
+                    Assert.Equal(255, match.assessContrast(g8, line, negatives));
+                }
+            }
         }
 
         [Fact]

@@ -366,6 +366,10 @@ namespace CalibrationArithmCaller
             // The grey result is an 8-bit indexed bitmap of the same size. Its rows are padded to
             // a 4-byte stride by GDI+, so its Scan0 buffer can be larger than Width*Height.
             Bitmap ret = new Bitmap(pcBmp.Width, pcBmp.Height, System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
+            // Each palette index i shows as the gray (i, i, i), so the result displays and saves as gray.
+            System.Drawing.Imaging.ColorPalette palette = ret.Palette;
+            for (int i = 0; i < 256; i++) palette.Entries[i] = System.Drawing.Color.FromArgb(i, i, i);
+            ret.Palette = palette;
             // The source is locked in its own 24bpp format, so Scan0 holds 3 bytes per pixel with
             // each row padded to a multiple of 4 bytes.
             System.Drawing.Imaging.BitmapData oData = pcBmp.LockBits(

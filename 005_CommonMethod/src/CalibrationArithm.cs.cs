@@ -249,6 +249,7 @@ namespace CommonMethod
 					phyY = phyXY[1];
 				}
 			}
+			Marshal.FreeHGlobal(str);
 		}
 		#endregion
 
@@ -399,6 +400,7 @@ namespace CommonMethod
 					phyY = phyXY[1];
 				}
 			}
+			Marshal.FreeHGlobal(str);
 		}
 		
 		/// <summary>
@@ -466,6 +468,7 @@ namespace CommonMethod
 					phyY = phyXY[1];
 				}
 			}
+			Marshal.FreeHGlobal(str);
 		}
 		#endregion
 
@@ -488,13 +491,17 @@ namespace CommonMethod
 			double[] rectifyValue = new double[2];
 			rectifyValue[0] = 0;
 			rectifyValue[1] = 0;
-			// Locks the whole bitmap in its own pixel format. Scan0 is passed directly, without
-			// the repacking step that getObjectsCenter applies to widths that are not a multiple
-			// of four.
+			// Locks the whole bitmap in its own pixel format.
 			BitmapData BitData = pcGray.LockBits(new Rectangle(0, 0, pcGray.Width, 
 				pcGray.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, 
 				pcGray.PixelFormat);
 			IntPtr ip = BitData.Scan0;
+			// Rows padded to a multiple of four go to the native code packed, as in getObjectsCenter.
+			if(4*((pcGray.Width+3)/4) > pcGray.Width)
+			{
+				ip = Marshal.AllocHGlobal(pcGray.Width*pcGray.Height);
+				GrayAligned2GrayDll(BitData.Scan0, ip, pcGray.Width, pcGray.Height);
+			}
 			try
 			{
 				bool bRet = false;
@@ -519,6 +526,10 @@ namespace CommonMethod
 			}
 			// The unlock comes after the try/catch, so the lock is also released after a caught
 			// failure.
+			if(4*((pcGray.Width+3)/4) > pcGray.Width)
+			{
+				Marshal.FreeHGlobal(ip);
+			}
 			pcGray.UnlockBits(BitData);
 		}
 
@@ -598,6 +609,12 @@ namespace CommonMethod
 				pcGray.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, 
 				pcGray.PixelFormat);
 			IntPtr ip = BitData.Scan0;
+			// Rows padded to a multiple of four go to the native code packed, as in getObjectsCenter.
+			if(4*((pcGray.Width+3)/4) > pcGray.Width)
+			{
+				ip = Marshal.AllocHGlobal(pcGray.Width*pcGray.Height);
+				GrayAligned2GrayDll(BitData.Scan0, ip, pcGray.Width, pcGray.Height);
+			}
 			try
 			{
 				bool bRet = false;
@@ -619,6 +636,10 @@ namespace CommonMethod
 				xPos = 0;
 				yPos = 0;
 			}
+			if(4*((pcGray.Width+3)/4) > pcGray.Width)
+			{
+				Marshal.FreeHGlobal(ip);
+			}
 			pcGray.UnlockBits(BitData);
 		}
 		#endregion
@@ -634,6 +655,12 @@ namespace CommonMethod
 			float[] rectifyValue = new float[100];
 			BitmapData BitData = pcGray.LockBits(new Rectangle(0, 0, pcGray.Width, pcGray.Height), ImageLockMode.ReadWrite, pcGray.PixelFormat);
 			IntPtr ip = BitData.Scan0;
+			// Rows padded to a multiple of four go to the native code packed, as in getObjectsCenter.
+			if(4*((pcGray.Width+3)/4) > pcGray.Width)
+			{
+				ip = Marshal.AllocHGlobal(pcGray.Width*pcGray.Height);
+				GrayAligned2GrayDll(BitData.Scan0, ip, pcGray.Width, pcGray.Height);
+			}
 			try
 			{
 				int num = 0;
@@ -655,6 +682,10 @@ namespace CommonMethod
 				x = 0;
 				y = 0;
 			}
+			if(4*((pcGray.Width+3)/4) > pcGray.Width)
+			{
+				Marshal.FreeHGlobal(ip);
+			}
 			pcGray.UnlockBits(BitData);
 		}
 
@@ -669,6 +700,12 @@ namespace CommonMethod
 			float[] rectifyValue = new float[100];
 			BitmapData BitData = pcGray.LockBits(new Rectangle(0, 0, pcGray.Width, pcGray.Height), ImageLockMode.ReadWrite, pcGray.PixelFormat);
 			IntPtr ip = BitData.Scan0;
+			// Rows padded to a multiple of four go to the native code packed, as in getObjectsCenter.
+			if(4*((pcGray.Width+3)/4) > pcGray.Width)
+			{
+				ip = Marshal.AllocHGlobal(pcGray.Width*pcGray.Height);
+				GrayAligned2GrayDll(BitData.Scan0, ip, pcGray.Width, pcGray.Height);
+			}
 			try
 			{
 				int num = 0;
@@ -691,6 +728,10 @@ namespace CommonMethod
 			catch(Exception e)
 			{
 				LastError = e.Message;
+			}
+			if(4*((pcGray.Width+3)/4) > pcGray.Width)
+			{
+				Marshal.FreeHGlobal(ip);
 			}
 			pcGray.UnlockBits(BitData);
 		}
@@ -1209,6 +1250,10 @@ namespace CommonMethod
 				return null;
 			}
 			Bitmap pcGrayBmp = new Bitmap(pcBmp.Width, pcBmp.Height, System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
+			// A gray ramp palette, so each index i displays and saves as the gray (i, i, i).
+			ColorPalette palette = pcGrayBmp.Palette;
+			for(int i = 0; i < 256; i++) palette.Entries[i] = Color.FromArgb(i, i, i);
+			pcGrayBmp.Palette = palette;
 			BitmapData src = pcBmp.LockBits(new Rectangle(0, 0, pcBmp.Width, pcBmp.Height), 
 				System.Drawing.Imaging.ImageLockMode.ReadWrite, 
 				pcBmp.PixelFormat);

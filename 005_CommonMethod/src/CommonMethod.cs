@@ -3,8 +3,8 @@
  * and write UTF-8 text, and convert, copy and unpack GDI+ bitmaps through LockBits and raw
  * pointers. Masks and images are handled as flat arrays in row-major order, where pixel (w, h)
  * sits at h * width + w. GetGrayData produces arrays in that layout, and the PictureProcess
- * routines index them the same way, so they can be applied to its output. The 8bpp bitmaps built
- * here are not given a palette; SaveBmp8 writes a gray ramp into the palette before saving. A
+ * routines index them the same way, so they can be applied to its output. DIB2Gray gives its 8bpp
+ * bitmap a gray ramp palette; SaveBmp8 writes one into the palette before saving. A
  * rectangle round-trips through an underscore-separated string.
  */
 using System;
@@ -254,7 +254,7 @@ namespace CommonMethod
         }
 
         /// <summary>
-        /// Same pass structure as toExpand: each pass finds zero pixels that have a positive
+        /// Same pass structure as toExpand: each pass finds positive pixels that have a zero
         /// 4-neighbour, records them, then writes 0 at the recorded indices after the scan.
         /// </summary>
         public static void toMono(int[] picData, int width, int height, int times)
@@ -269,12 +269,12 @@ namespace CommonMethod
                     for (int w = 0; w < width; w++)
                     {
                         int i = tmp + w;
-                        if (picData[i] == 0)
+                        if (picData[i] > 0)
                         {
                             //up down left right
                             int _w = 0;
                             int _h = 0;
-                            // Neighbours are tried left, h + 1, right, h - 1. The first positive
+                            // Neighbours are tried left, h + 1, right, h - 1. The first zero
                             // one in bounds ends the search for that pixel.
                             for (int num = 0; num < 4; num++)
                             {
@@ -307,7 +307,7 @@ namespace CommonMethod
                                     && _h >= 0 && _h < height)
                                 {
                                     int _i = width * _h + _w;
-                                    if (picData[_i] > 0)
+                                    if (picData[_i] == 0)
                                     {
                                         tmpData.Add(i);
                                         break;
@@ -325,7 +325,7 @@ namespace CommonMethod
         }
         /// <summary>
         /// Byte-array overload with the same scan. A byte is never negative, so the test below
-        /// means any nonzero neighbour.
+        /// means any nonzero pixel.
         /// </summary>
         public static void toMono(byte[] picData, int width, int height, int times)
         {
@@ -339,7 +339,7 @@ namespace CommonMethod
                     for (int w = 0; w < width; w++)
                     {
                         int i = tmp + w;
-                        if (picData[i] == 0)
+                        if (picData[i] > 0)
                         {
                             //up down left right
                             int _w = 0;
@@ -375,7 +375,7 @@ namespace CommonMethod
                                     && _h >= 0 && _h < height)
                                 {
                                     int _i = width * _h + _w;
-                                    if (picData[_i] > 0)
+                                    if (picData[_i] == 0)
                                     {
                                         tmpData.Add(i);
                                         break;
@@ -461,13 +461,16 @@ namespace CommonMethod
         }
         /// <summary>
         /// Returns null unless the input is 24bpp. Otherwise it returns a new 8bpp bitmap with one
-        /// byte per pixel; its palette is left as created.
+        /// byte per pixel and a gray palette, entry i being (i, i, i).
         /// </summary>
         public static unsafe Bitmap DIB2Gray(Bitmap pcBmp)
         {
             if (pcBmp.PixelFormat != System.Drawing.Imaging.PixelFormat.Format24bppRgb)
                 return null;
             Bitmap pcBmp8 = new Bitmap(pcBmp.Width, pcBmp.Height, System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
+            System.Drawing.Imaging.ColorPalette cp = pcBmp8.Palette;
+            for (int i = 0; i < cp.Entries.Length; i++) cp.Entries[i] = Color.FromArgb(i, i, i);
+            pcBmp8.Palette = cp;
             System.Drawing.Imaging.BitmapData srcbmpdata = pcBmp.LockBits(new Rectangle(0, 0, pcBmp.Width, pcBmp.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, pcBmp.PixelFormat);
             System.Drawing.Imaging.BitmapData destbmpdata = pcBmp8.LockBits(new Rectangle(0, 0, pcBmp8.Width, pcBmp8.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, pcBmp8.PixelFormat);
             IntPtr srcPtr = srcbmpdata.Scan0;
@@ -487,7 +490,7 @@ namespace CommonMethod
                     byte r = pcSrc[row * srcbmpdata.Stride + col * 3 + 2];
                     // The three weights sum to 1, so the weighted value stays within 0 to 255. The
                     // cast to byte truncates any fraction.
-                    pcDest[row * destbmpdata.Stride + col] = (byte)(b * 0.299f + g * 0.587f + r * 0.114f);
+                    pcDest[row * destbmpdata.Stride + col] = (byte)(b * 0.114f + g * 0.587f + r * 0.299f);
                 }
             }
             pcBmp8.UnlockBits(destbmpdata);
@@ -536,6 +539,7 @@ namespace CommonMethod
                 }
             }
             pcBmp.UnlockBits(bmpData);
+            pcBmp24.Dispose();
             return data;
         }
         //8bpp to 24 bpp

@@ -210,11 +210,11 @@ namespace CommonMethod
                 }
             }
             
-            // Negative polygons are appended in list order, skipping any with fewer than three
-            // vertices. nNegativePointsNum is the total passed as nPart2Num; in the 4,3,2 example
+            // Negative polygons are appended in list order, as counted above: only behind a positive
+            // polygon, skipping any with fewer than three vertices. nNegativePointsNum is the total passed as nPart2Num; in the 4,3,2 example
             // it ends at 3, with the triangle at pairs 4 to 6.
             int nNegativePointsNum = 0;
-            if(lstNegativeROIs.Count > 0)
+            if(apcPositiveROIVerts.Length >= 3 && lstNegativeROIs.Count > 0)
             {
                 for(int i=0;i<lstNegativeROIs.Count;i++)
                 {
@@ -336,7 +336,7 @@ namespace CommonMethod
             }
 
             int nNegativePointsNum = 0;
-            if (lstNegativeROIs.Count > 0)
+            if (apcPositiveROIVerts.Length >= 3 && lstNegativeROIs.Count > 0)
             {
                 for (int i = 0; i < lstNegativeROIs.Count; i++)
                 {
