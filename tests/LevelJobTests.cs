@@ -154,6 +154,31 @@ namespace CameraLevel.Tests
         }
 
         [Fact]
+        public void StopDuringFetchRetriesWaitsForTheRunnerToCloseTheCamera()
+        {
+            using (MainApp app = new MainApp())
+            {
+                app.Show();
+                setLocalFiles("Once", false, new Bitmap(64, 48));
+                Station.Set("[LocalFile]Once");
+                ListBox list = Ui.Find<ListBox>(app);
+                list.Items.Clear();
+                ToolStripItem run = Ui.Tool(app, "开始运行");
+                run.PerformClick();
+                pumpUntil(() => list.Items.Count >= 1, 10);
+                // the one file is shown; the runner now retries fetching for 1.5 s
+                System.Threading.Thread.Sleep(300);
+                bool initedAfterStop = true;
+                string text = null;
+                Ui.Drive(() => { run.PerformClick(); initedAfterStop = CameraMgr.Environment.getInstance("0").IsInited(0); pumpUntil(() => text != null, 5); },
+                    box => { text = QrImages.MessageText(box); box.Close(); });
+                Assert.False(initedAfterStop);
+                Assert.Contains("获取图片失败.", text);
+                Assert.Equal("开始运行", run.Text);
+            }
+        }
+
+        [Fact]
         public void RunWithoutCameraShowsTheCameraError()
         {
             Station.Set();

@@ -5,16 +5,17 @@ using System.Windows.Forms;
 
 namespace CameraLevel.Tests
 {
-    /// <summary>Drives modal dialogs the way a user does: one step a tick on the topmost open form.</summary>
+    /// <summary>Drives modal dialogs the way a user does: one step a tick on the topmost form opened since.</summary>
     static class Ui
     {
         public static void Drive(Action open, params Action<Form>[] steps)
         {
             int nStep = 0, nIdle = 0;
+            Form[] before = Application.OpenForms.Cast<Form>().ToArray();
             Timer timer = new Timer { Interval = 250 };
             timer.Tick += (s, e) =>
             {
-                Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
+                Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && !before.Contains(f));
                 if (top == null) return;
                 if (nStep < steps.Length)
                 {

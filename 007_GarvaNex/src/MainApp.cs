@@ -35,7 +35,7 @@ namespace GarvaNex
 
         private List<Rectangle> m_lstROIs = new List<Rectangle>();
         /// <summary>
-        /// The UI-thread edits and pbView_Paint take this lock around m_lstROIs.
+        /// The UI-thread edits, pbView_Paint and the runner's copy take this lock around m_lstROIs.
         /// </summary>
         private object m_pcLockerForROI = new object();
 
@@ -77,10 +77,15 @@ namespace GarvaNex
                 GlobalVal.StopTaskClicked = true;
                 if (m_pcRunner != null)
                 {
-                    // The runner sees this flag at the top of its loop. The one-second sleep gives
-                    // it time to leave; the thread is not joined.
+                    // The runner sees this flag at the top of its loop. Messages are pumped until it
+                    // has ended, as it may wait on Invoke; what it posted before ending runs here too.
                     m_bStopRunner = true;
-                    Thread.Sleep(1000);
+                    Thread pcRunner = m_pcRunner;
+                    while (!pcRunner.Join(10))
+                    {
+                        Application.DoEvents();
+                    }
+                    Application.DoEvents();
                     m_pcRunner = null;
                 }
                 tsbRun.Text = "开始运行";
@@ -225,14 +230,19 @@ namespace GarvaNex
                     ptPix[i] = PointF.Empty;
                 }
                 // Only the first four ROIs are used, and ROI i fills corner slot i. Corners with
-                // no code found stay PointF.Empty.
-                for (int i = 0; i < m_lstROIs.Count; ++i)
+                // no code found stay PointF.Empty. The UI may edit the list meanwhile, so a copy is read.
+                Rectangle[] aROIs;
+                lock (m_pcLockerForROI)
+                {
+                    aROIs = m_lstROIs.ToArray();
+                }
+                for (int i = 0; i < aROIs.Length; ++i)
                 {
                     if (i > 3)
                     {
                         break;
                     }
-                    Rectangle rt = m_lstROIs[i];
+                    Rectangle rt = aROIs[i];
                     PointF[] ptsOut = new PointF[0];
                     PointF[] ptsOut2 = new PointF[0];
 
@@ -541,6 +551,7 @@ namespace GarvaNex
             if (m_bAddROI)
             {
                 m_bDown = true;
+                m_pcCur = m_pcClick;
             }
             if (m_bRemoveROI)
             {

@@ -77,13 +77,13 @@ namespace CameraMgr
                 lock (s_pcLocker)
                 {
                     // The check is repeated under the lock so two threads that both missed above
-                    // cannot both construct and Add the same ID. Add throws on a duplicate key.
+                    // cannot both construct and add the same ID.
                     if (!s_mapCamMgr.ContainsKey(strID))
                     {
                         // The constructor runs while the lock is held, so the settings read and
                         // the driver lookups in refresh block other first-time callers.
                         Environment pcEnv = new Environment(strID);
-                        s_mapCamMgr.Add(strID, pcEnv);
+                        s_mapCamMgr.TryAdd(strID, pcEnv);
                     }
                 }
             }
@@ -98,7 +98,7 @@ namespace CameraMgr
                 Assembly.GetExecutingAssembly().GetName().Name);
 
         // 静态变量
-        private static Dictionary<string, Environment> s_mapCamMgr = new Dictionary<string, Environment>();
+        private static System.Collections.Concurrent.ConcurrentDictionary<string, Environment> s_mapCamMgr = new System.Collections.Concurrent.ConcurrentDictionary<string, Environment>();
         /// <summary>
         /// This lock guards only the creation path in getInstance. The per-instance methods below
         /// take no lock.
@@ -152,6 +152,7 @@ namespace CameraMgr
                 // 重建刷新
                 refresh();
             }
+            pcForm.Dispose();
         }
         // 获取字符串中间内容，并删除
         private string getAndRemoveBody(ref string str, string strHeadTag, string strTailTag)
@@ -1107,7 +1108,7 @@ namespace CameraMgr
                             else
                             {
                                 bSuccess = false;
-                                LastError = DahuaCameraCaller.CameraCaller.LastError;
+                                LastError = BaslerCameraCaller.CameraCaller.LastError;
                             }
                         }
                         break;
@@ -1155,7 +1156,7 @@ namespace CameraMgr
                             else
                             {
                                 bSuccess = false;
-                                LastError = DahuaCameraCaller.CameraCaller.LastError;
+                                LastError = HikVisionCameraCaller.CameraCaller.LastError;
                             }
                         }
                         break;
@@ -1198,7 +1199,7 @@ namespace CameraMgr
                             else
                             {
                                 bSuccess = false;
-                                LastError = DahuaCameraCaller.CameraCaller.LastError;
+                                LastError = PointGrayCaller.CameraCaller.LastError;
                             }
                         }
                         break;
@@ -1241,7 +1242,7 @@ namespace CameraMgr
                             else
                             {
                                 bSuccess = false;
-                                LastError = DahuaCameraCaller.CameraCaller.LastError;
+                                LastError = SpinnakerCaller.CameraCaller.LastError;
                             }
                         }
                         break;
@@ -1327,7 +1328,7 @@ namespace CameraMgr
                         else
                         {
                             bSuccess = false;
-                            LastError = SysaLix.Do3ThinkCaller.CameraCaller.LastError;
+                            LastError = SysaLix.MindVisionCaller.CameraCaller.LastError;
                         }
                     }
                     break;
@@ -1442,7 +1443,7 @@ namespace CameraMgr
                             else
                             {
                                 bSuccess = false;
-                                LastError = DahuaCameraCaller.CameraCaller.LastError;
+                                LastError = BaslerCameraCaller.CameraCaller.LastError;
                             }
                         }
                         break;
@@ -1490,7 +1491,7 @@ namespace CameraMgr
                             else
                             {
                                 bSuccess = false;
-                                LastError = DahuaCameraCaller.CameraCaller.LastError;
+                                LastError = HikVisionCameraCaller.CameraCaller.LastError;
                             }
                         }
                         break;
@@ -1533,7 +1534,7 @@ namespace CameraMgr
                             else
                             {
                                 bSuccess = false;
-                                LastError = DahuaCameraCaller.CameraCaller.LastError;
+                                LastError = PointGrayCaller.CameraCaller.LastError;
                             }
                         }
                         break;
@@ -1576,7 +1577,7 @@ namespace CameraMgr
                             else
                             {
                                 bSuccess = false;
-                                LastError = DahuaCameraCaller.CameraCaller.LastError;
+                                LastError = SpinnakerCaller.CameraCaller.LastError;
                             }
                         }
                         break;
@@ -1724,7 +1725,7 @@ namespace CameraMgr
                             else
                             {
                                 bSuccess = false;
-                                LastError = DahuaCameraCaller.CameraCaller.LastError;
+                                LastError = BaslerCameraCaller.CameraCaller.LastError;
                             }
                         }
                         break;
@@ -1742,7 +1743,7 @@ namespace CameraMgr
                             else
                             {
                                 bSuccess = false;
-                                LastError = DahuaCameraCaller.CameraCaller.LastError;
+                                LastError = HikVisionCameraCaller.CameraCaller.LastError;
                             }
                         }
                         break;
@@ -1760,7 +1761,7 @@ namespace CameraMgr
                             else
                             {
                                 bSuccess = false;
-                                LastError = DahuaCameraCaller.CameraCaller.LastError;
+                                LastError = PointGrayCaller.CameraCaller.LastError;
                             }
                         }
                         break;
@@ -1778,7 +1779,7 @@ namespace CameraMgr
                             else
                             {
                                 bSuccess = false;
-                                LastError = DahuaCameraCaller.CameraCaller.LastError;
+                                LastError = SpinnakerCaller.CameraCaller.LastError;
                             }
                         }
                         break;

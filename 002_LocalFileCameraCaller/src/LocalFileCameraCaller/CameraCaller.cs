@@ -171,13 +171,13 @@ namespace LocalFileCameraCaller
             {
                 m_nTimeOutMS = nFetchTimeOutMS;
                 m_fnImageArrived = fnCallBack;
+                m_bStarted = true;
                 if (m_fnImageArrived != null)
                 {
                     m_pcFetcher = new Thread(ImageFetcher);
                     m_bStopFetcher = false;
                     m_pcFetcher.Start();
                 }
-                m_bStarted = true;
                 return true;
             }
             LastError += "[启动失败]";
@@ -248,6 +248,10 @@ namespace LocalFileCameraCaller
                         pcBmp = null;
                     }
                 }
+            }
+            if (pcBmp != null)
+            {
+                pcBmp.Dispose();
             }
             // stop polls this flag, so it must be set only after the loop has exited.
             m_bFetcherStopped = true;

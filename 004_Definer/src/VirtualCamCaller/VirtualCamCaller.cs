@@ -270,6 +270,7 @@ namespace VirtualCamCaller
             {
                 m_nTimeOutMS = nFetchTimeOutMS;
                 m_fnImageArrived = fnCallBack;
+                m_bStarted = true;
 
                 // With no callback the caller polls fetchImage itself. With one, a background
                 // thread fetches in a loop and pushes each frame.
@@ -282,8 +283,6 @@ namespace VirtualCamCaller
                     m_pcFetcher.Start();
                 }
 
-
-                m_bStarted = true;
 
                 return true;
             }
@@ -302,8 +301,8 @@ namespace VirtualCamCaller
                 return true;
             }
 
-            // Calling stop from inside the image callback would wait forever, because this loop
-            // waits for the thread that is running that callback to leave its loop.
+            // Called from inside the image callback, stop does not wait for the thread running
+            // it; that thread leaves its loop once the callback returns.
             if (m_pcFetcher != null)
             {
                 // The wait lasts at least until the current fetchImage and callback return,
@@ -311,7 +310,7 @@ namespace VirtualCamCaller
                 // completes normally.
                 m_bFetcherStopped = false;
                 m_bStopFetcher = true;
-                while (!m_bFetcherStopped)
+                while (!m_bFetcherStopped && m_pcFetcher.IsAlive && m_pcFetcher != Thread.CurrentThread)
                 {
                     Thread.Sleep(500);
                 }
@@ -382,6 +381,10 @@ namespace VirtualCamCaller
                 }
             }
 
+            if (pcBmp != null)
+            {
+                pcBmp.Dispose();
+            }
             m_bFetcherStopped = true;
         }
 
@@ -882,6 +885,9 @@ namespace VirtualCamCaller
             if (m_pcClient.IsStarted)
             {
                 int nPos = CameraCaller.getPosByID(m_strID);
+                // A reply that came after an earlier fetch timed out is not this request's.
+                m_BmpFilePath = "";
+                m_ErrMsg = "";
                 // When sending fails, the method returns false with LastError already set by send.
                 if (sendCommand(string.Format("{0}:FetchImage", nPos)))
                 {
@@ -901,6 +907,15 @@ namespace VirtualCamCaller
                                     Bitmap pcBmpTemp = new Bitmap(m_BmpFilePath);
                                     if (pcBmpTemp != null)
                                     {
+                                        // 32-bit and other files are taken as 24-bit colour, which the copy and conversion below read.
+                                        if (pcBmpTemp.PixelFormat != System.Drawing.Imaging.PixelFormat.Format8bppIndexed && pcBmpTemp.PixelFormat != System.Drawing.Imaging.PixelFormat.Format24bppRgb)
+                                        {
+                                            Bitmap pcBmp24 = new Bitmap(pcBmpTemp.Width, pcBmpTemp.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+                                            using (Graphics g = Graphics.FromImage(pcBmp24))
+                                                g.DrawImage(pcBmpTemp, new Rectangle(0, 0, pcBmpTemp.Width, pcBmpTemp.Height));
+                                            pcBmpTemp.Dispose();
+                                            pcBmpTemp = pcBmp24;
+                                        }
                                         // 翻转图像
                                         if (Params.m_bHerFlip == true && Params.m_bVerFlip == false)
                                         {
@@ -931,6 +946,7 @@ namespace VirtualCamCaller
                                                 if ((pcBmp.Width != pcBmpTemp.Width) || (pcBmp.Height != pcBmpTemp.Height) || (pcBmp.PixelFormat != System.Drawing.Imaging.PixelFormat.Format8bppIndexed))
                                                 {
                                                     pcBmp.Dispose();
+                                                    pcBmp = null;
                                                 }
                                             }
                                             else
@@ -938,6 +954,7 @@ namespace VirtualCamCaller
                                                 if ((pcBmp.Width != pcBmpTemp.Width) || (pcBmp.Height != pcBmpTemp.Height) || (pcBmp.PixelFormat != System.Drawing.Imaging.PixelFormat.Format24bppRgb))
                                                 {
                                                     pcBmp.Dispose();
+                                                    pcBmp = null;
                                                 }
                                             }
                                         }

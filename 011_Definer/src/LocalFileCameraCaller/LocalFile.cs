@@ -133,6 +133,7 @@ namespace LocalFileCameraCaller
                 // reads both straight away.
                 m_nTimeOutMS = nFetchTimeOutMS;
                 m_fnImageArrived = fnCallBack;
+                m_bStarted = true;
                 // With no callback, no thread is created and frames must be pulled with
                 // fetchImage.
                 if (m_fnImageArrived != null)
@@ -141,7 +142,6 @@ namespace LocalFileCameraCaller
                     m_bStopFetcher = false;
                     m_pcFetcher.Start();
                 }
-                m_bStarted = true;
                 return true;
             }
             else
@@ -240,6 +240,10 @@ namespace LocalFileCameraCaller
                         bmp = null;
                     }
                 }
+            }
+            if (bmp != null)
+            {
+                bmp.Dispose();
             }
             m_bFetcherStopped = true;
         }//ImageFetcher()

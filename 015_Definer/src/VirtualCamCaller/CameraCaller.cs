@@ -139,13 +139,13 @@ namespace VirtualCamCaller
             {
                 m_nTimeOutMS = nFetchTimeOutMS;
                 m_fnImageArrived = fnCallBack;
+                m_bStarted = true;
                 if (m_fnImageArrived != null)
                 {
                     m_pcFetcher = new System.Threading.Thread(ImageFetcher);
                     m_bStopFetcher = false;
                     m_pcFetcher.Start();
                 }
-                m_bStarted = true;
                 return true;
             }
             else
@@ -164,7 +164,8 @@ namespace VirtualCamCaller
             {
                 m_bFetcherStopped = false;
                 m_bStopFetcher = true;
-                while (!m_bFetcherStopped)
+                //回调里调用stop时不等待自身线程,线程异常退出时也不再等待
+                while (!m_bFetcherStopped && m_pcFetcher.IsAlive && m_pcFetcher != System.Threading.Thread.CurrentThread)
                 {
                     System.Threading.Thread.Sleep(500);
                 }
@@ -221,6 +222,10 @@ namespace VirtualCamCaller
                         pcBmp = null;
                     }
                 }
+            }
+            if (pcBmp != null)
+            {
+                pcBmp.Dispose();
             }
             m_bFetcherStopped = true;
         }
@@ -554,6 +559,9 @@ namespace VirtualCamCaller
             if (m_pcClient.IsStarted)
             {
                 int id = getPosByID(m_strID);
+                //丢弃上一次取图超时后才到达的回复
+                m_BmpFilePath = "";
+                m_ErrMsg = "";
                 if (sendCommand(string.Format("{0}:FetchImage", id)))
                 {
                     DateTime dt = DateTime.Now;
