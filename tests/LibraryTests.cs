@@ -218,6 +218,37 @@ namespace CameraLevel.Tests
                 });
             Assert.Equal(new[] { "[LocalFile]L3D0" }, listed);
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(dir, "L3D-CameraSetting.txt")));
+
+            // a settings folder not made yet is made on saving
+            string fresh = System.IO.Path.Combine(dir, "L3DFresh");
+            try
+            {
+                IndependentLaser3DCamCaller.CameraCaller.SettingBasePath = fresh;
+                System.IO.Directory.Delete(fresh, true);
+                Ui.Drive(() => IndependentLaser3DCamCaller.CameraCaller.getInstanceByID("L3D").showConfigWindow(),
+                    dlg => Ui.Button(dlg, "确 定").PerformClick());
+                Assert.True(System.IO.File.Exists(System.IO.Path.Combine(fresh, "L3D-CameraSetting.txt")));
+            }
+            finally { IndependentLaser3DCamCaller.CameraCaller.SettingBasePath = dir; }
+        }
+
+        [Fact]
+        public void Laser3DCalibrationRefusesLaserLinesWithoutTheirFrames()
+        {
+            string dir = System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "CameraMgr");
+            IndependentLaser3DCamCaller.CameraCaller.SettingBasePath = dir;
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "L3DCameras.txt"), "<Cam>[LocalFile]L3D0</Cam>");
+            // two tops and one bottom, loaded at start; no frame was analysed for them
+            System.IO.File.WriteAllText(System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "altiutde.txt"),
+                "StartInstance\r\n10,1\r\n20,-1\r\n30,1\r\n");
+            string text = null;
+            Ui.Drive(() => IndependentLaser3DCamCaller.CameraCaller.getInstanceByID("L3D").showConfigWindow(),
+                dlg => Ui.Button(dlg, "启动所有").PerformClick(),
+                dlg => Ui.Button(dlg, "标定").PerformClick(),
+                box => { text = QrImages.MessageText(box); box.Close(); },
+                dlg => Ui.Button(dlg, "停止所有").PerformClick(),
+                dlg => Ui.Button(dlg, "取 消").PerformClick());
+            Assert.Contains("存在生成失败的激光线信息", text);
         }
     }
 }

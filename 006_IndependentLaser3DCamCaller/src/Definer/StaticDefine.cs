@@ -109,13 +109,24 @@ namespace Definer
             }
         }
         /// <summary>
-        /// Overwrites the whole file, using the same name mapping as getCameraSetting.
+        /// Overwrites the whole file, using the same name mapping as getCameraSetting; like
+        /// setCameras, it creates the base folder first.
         /// </summary>
         public static void setCameraSetting(string strID, string strSettingTxt)
         {
             string strFile = string.Format("{0}-CameraSetting.txt", strID);
             strFile = strFile.Replace(':', '-');
             string strSetting = s_strSettingBasePath + strFile;
+            if (!Directory.Exists(s_strSettingBasePath))
+            {
+                try
+                {
+                    Directory.CreateDirectory(s_strSettingBasePath);
+                }
+                catch (Exception ex)
+                {
+                }
+            }
             try
             {
                 using (StreamWriter sw = new StreamWriter(strSetting, false, Encoding.GetEncoding("GB2312")))

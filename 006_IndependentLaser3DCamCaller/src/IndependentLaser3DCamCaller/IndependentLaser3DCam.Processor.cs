@@ -39,9 +39,19 @@ namespace IndependentLaser3DCamCaller
                 pcLine.line_pos = pcBmpInfo.line_pos;
                 countLine(pcBmpInfo.bmp, pcBmpInfo.cam_pos, pcLine);
                 pushIdle(pcBmpInfo);
+                bool bFetching;
                 lock (m_pcLockerForPreparedlLine)
                 {
-                    m_lstPreparedLine.Add(pcLine);
+                    // a line finished after its fetch has ended belongs to no image
+                    bFetching = m_pcStartEvent.WaitOne(0);
+                    if (bFetching)
+                        m_lstPreparedLine.Add(pcLine);
+                }
+                if (!bFetching)
+                {
+                    lock (m_pcLockerForIdelLine)
+                        m_lstIdleLine.Add(pcLine);
+                    continue;
                 }
                 try
                 {

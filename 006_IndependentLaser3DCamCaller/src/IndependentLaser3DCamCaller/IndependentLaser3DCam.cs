@@ -435,6 +435,12 @@ namespace IndependentLaser3DCamCaller
         {
             lock (m_pcLockerForPreparedBmp)
             {
+                // A frame that arrives after its fetch has ended belongs to no image.
+                if (!m_pcStartEvent.WaitOne(0))
+                {
+                    pushIdle(bi);
+                    return;
+                }
                 bi.line_pos = m_anCurLine[bi.cam_pos]++;
                 m_lstCCDPrepareadBmp.Add(bi);
             }
@@ -491,9 +497,13 @@ namespace IndependentLaser3DCamCaller
                     }
                 }
             }
-            for(int i=0; i<m_anCurLine.Length; i++)
+            // Under the queue lock, so a pushPrepared never numbers a frame from a half-reset row.
+            lock(m_pcLockerForPreparedBmp)
             {
-                m_anCurLine[i] = 0;
+                for(int i=0; i<m_anCurLine.Length; i++)
+                {
+                    m_anCurLine[i] = 0;
+                }
             }
         }
 

@@ -578,8 +578,8 @@ namespace IndependentLaser3DCamCaller
             this.timerTriggerView.Enabled = true;
         }
         /// <summary>
-        /// Tears down in reverse order of start. It sets the stop flag and sleeps a fixed second,
-        /// without joining the thread, then stops and uninitialises every camera and drops the
+        /// Tears down in reverse order of start. It sets the stop flag and waits for the thread to
+        /// end, pumping messages for its Invoke, then stops and uninitialises every camera and drops the
         /// camera tabs. The tab loop removes index 1 once per view, which leaves only the result
         /// page at index 0.
         /// </summary>
@@ -588,7 +588,10 @@ namespace IndependentLaser3DCamCaller
             if( this.m_pcRunner != null )
             {
                 this.m_bStopRunner = true;
-                Thread.Sleep( 1000 );
+                while( !this.m_pcRunner.Join( 10 ) )
+                {
+                    Application.DoEvents();
+                }
                 this.m_pcRunner = null;
             }
             for( int i = 0; i < this.lstCameras.Items.Count; i++ )
@@ -644,7 +647,7 @@ namespace IndependentLaser3DCamCaller
             }
 
 
-            // The worker re-enables the button once an image has been fetched.
+            // The worker re-enables the button once the scan has ended, with or without an image.
             btnTest.Enabled = false;
 
             //获取
@@ -701,6 +704,7 @@ namespace IndependentLaser3DCamCaller
             if( !m_pcCam.start( null, 1000 ) )
             {
                 MessageBox.Show( "启动相机失败." );
+                this.Invoke( new MethodInvoker( delegate { btnTest.Enabled = true; } ) );
                 return;
             }
 
@@ -793,6 +797,7 @@ namespace IndependentLaser3DCamCaller
             this.Invoke( new MethodInvoker(
                 delegate
                 {
+                    btnTest.Enabled = true;
                     if( this.pbResult.Image != null )
                     {
                         this.pbResult.Image.Dispose();
@@ -972,8 +977,8 @@ namespace IndependentLaser3DCamCaller
         {
             public Bitmap Bmp = null;
             /// <summary>
-            /// Allocated with AllocHGlobal by loadAltitude or btnAnalyse_Click and released only in
-            /// clearAltitudes.
+            /// Allocated with AllocHGlobal by loadAltitude or btnAnalyse_Click and released in
+            /// clearAltitudes, or by btnAnalyse_Click at once when its analysis fails.
             /// </summary>
             public IntPtr AltitudeMem = IntPtr.Zero;            //float[w]
             public IntPtr AltitudeFlagMem = IntPtr.Zero;        //int[w]
@@ -1156,14 +1161,15 @@ namespace IndependentLaser3DCamCaller
         }
 
         /// <summary>
-        /// True when every entry has its altitude buffer allocated, and also for an empty list;
+        /// True when every entry has its altitude buffer and analysed frame (entries loaded from
+        /// file have none), and also for an empty list;
         /// btnCalibration_Click checks for an empty list separately before calling it.
         /// </summary>
         bool invalidateAltitudes()
         {
             for( int i = 0; i < m_lstAltitude.Count; i++ )
             {
-                if( m_lstAltitude[i].AltitudeMem == IntPtr.Zero )
+                if( m_lstAltitude[i].AltitudeMem == IntPtr.Zero || m_lstAltitude[i].Bmp == null )
                 {
                     return false;
                 }
@@ -1228,6 +1234,7 @@ namespace IndependentLaser3DCamCaller
                 if( Math.Abs( nVertsNum - nVoidNum ) != 1 )
                 {
                     showMsg( string.Format( "相机{0}标定出错，顶点({1}个)和底点({2}个)数量差不为1. 请重新点击'分析'后再试.", i, nVertsNum, nVoidNum ) );
+                    m_pcCam.init();
                     return;
                 }
 
@@ -1372,6 +1379,9 @@ namespace IndependentLaser3DCamCaller
                                 showMsg( LastError );
                                 clearAltitudes();
                                 bmp.UnlockBits( data );
+                                Marshal.FreeHGlobal( info.AltitudeMem );
+                                Marshal.FreeHGlobal( info.AltitudeFlagMem );
+                                bmp.Dispose();
                                 return;
                             }
                             bmp.UnlockBits( data );
@@ -1385,6 +1395,7 @@ namespace IndependentLaser3DCamCaller
                         else
                         {
                             clearAltitudes();
+                            bmp.Dispose();
                             showMsg( "图片不是8位灰度." );
                             return;
                         }
@@ -1590,6 +1601,7 @@ namespace IndependentLaser3DCamCaller
 
             /*保存激光线信息*/
             saveAltitude();
+            clearAltitudes();
         }
         #endregion
 
@@ -1885,6 +1897,10 @@ namespace IndependentLaser3DCamCaller
         {
             if( openFileDialog.ShowDialog() == DialogResult.OK )
             {
+                if( m_pcResultRaw16 != null )
+                {
+                    m_pcResultRaw16.Dispose();
+                }
                 m_pcResultRaw16 = CameraCaller.LoadRaw16( openFileDialog.FileName );
                 if( m_pcResultRaw16 == null )
                 {
