@@ -57,6 +57,51 @@ namespace CameraLevel.Tests
             }
         }
 
+        [Fact]
+        public void MindVisionRowsStayApartAtAWidthNotAMultipleOfFour()
+        {
+            CameraMgr.Environment mgr = Station.Set("[MindVision]MV0001");
+            Assert.True(mgr.initCamera(0), mgr.LastError);
+            CameraMgr.CameraParams param = new CameraMgr.CameraParams();
+            try
+            {
+                Assert.True(mgr.getParam(0, ref param), mgr.LastError);
+                param.m_pcROI = new Rectangle(0, 0, 638, 480);
+                param.m_bFlipH = param.m_bFlipV = false;
+                Assert.True(mgr.setParam(0, param), mgr.LastError);
+                Assert.True(mgr.startCamera(0), mgr.LastError);
+                Bitmap bmp = null;
+                uint index = 0;
+                mgr.triggerCamera(0);
+                Assert.True(mgr.fetchImage(0, ref bmp, ref index, 2000), mgr.LastError);
+                Assert.Equal(638, bmp.Width);
+                // the sensor's ramp rises by 2 a row
+                Assert.Equal((bmp.GetPixel(0, 0).R + 2) & 0xFF, bmp.GetPixel(0, 1).R);
+            }
+            finally
+            {
+                param.m_pcROI = new Rectangle(0, 0, 640, 480);
+                mgr.setParam(0, param);
+                mgr.stopCamera(0);
+                mgr.uninitCamera(0);
+            }
+        }
+
+        [Fact]
+        public void HikVisionReportsAnAddressWhoseLastNumberIsHigh()
+        {
+            Station.Set("[HikVision]HK0001");
+            HikVisionCameraCaller.CameraCaller cam = HikVisionCameraCaller.CameraCaller.getInstanceByID("HK0001");
+            Assert.True(cam.GigeNetInfo(out string before, out _, out _));
+            try
+            {
+                Assert.True(cam.GigeForceIP("192.168.1.200", "255.255.255.0", "192.168.1.1"));
+                Assert.True(cam.GigeNetInfo(out string address, out _, out _));
+                Assert.Equal("192.168.1.200", address);
+            }
+            finally { cam.GigeForceIP(before, "255.255.255.0", "192.168.1.1"); }
+        }
+
         [Theory]
         [InlineData("Dahua", "NOSUCHCAM")]
         [InlineData("HikVision", "NOSUCHCAM")]

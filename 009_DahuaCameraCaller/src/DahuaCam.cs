@@ -71,6 +71,7 @@ namespace DahuaCameraCaller
             {
                 // The connection-lost handler is attached before opening. If the open fails, the
                 // device is disposed and cleared so the next init enumerates again.
+                m_pcDev.ConnectionLost -= OnConnectLoss;  //重新打开时不重复挂接
                 m_pcDev.ConnectionLost += OnConnectLoss;  //设置相机设备连接丢失事件
                 if (!m_pcDev.Open())
                 {
@@ -196,6 +197,7 @@ namespace DahuaCameraCaller
                  m_pcDev.StreamGrabber.ImageGrabbed += OnImageGrabbed;
                 if (!m_pcDev.GrabUsingGrabLoopThread())
                 {
+                    m_pcDev.StreamGrabber.ImageGrabbed -= OnImageGrabbed;
                     LastError = "开启码流失败";
                     return false;
                 }
@@ -509,6 +511,7 @@ namespace DahuaCameraCaller
             catch (System.Exception e)
             {
                 LastError = e.Message;
+                return false;
             }
 
             return true;
@@ -566,21 +569,21 @@ namespace DahuaCameraCaller
                 
                 BitmapData pcBmpData = pcBmp.LockBits(new System.Drawing.Rectangle(0, 0, pcBmp.Width, pcBmp.Height), ImageLockMode.ReadWrite, pcBmp.PixelFormat);
 
-                // Take the current frame by swapping it with the third buffer. The copy into the
-                // bitmap then runs outside the lock, and the grab callback can keep swapping its
-                // own two buffers without touching the one being read.
+                // Take the current frame by swapping it with the third buffer, and copy it under
+                // the same lock, so the grab callback cannot free or regrow the buffer being read;
+                // it keeps swapping its own two buffers otherwise.
                 lock (m_pcLockerForBmp)
                 {
                     //交换BMP
                     IntPtr pcPtr = m_pcCurBmp;
                     m_pcCurBmp = m_pcCurBmpTmp1;
                     m_pcCurBmpTmp1 = pcPtr;
-                }
 
-                // The copy length is the bitmap's stride times its height. GDI+ pads strides to 4
-                // bytes, so this equals the dwLine * height size the callback used for the same
-                // width and format, and it stays within the allocated buffer.
-                memcpy(pcBmpData.Scan0, m_pcCurBmpTmp1, (UInt32)(pcBmpData.Stride * pcBmpData.Height));
+                    // The copy length is the bitmap's stride times its height. GDI+ pads strides to 4
+                    // bytes, so this equals the dwLine * height size the callback used for the same
+                    // width and format, and it stays within the allocated buffer.
+                    memcpy(pcBmpData.Scan0, m_pcCurBmpTmp1, (UInt32)(pcBmpData.Stride * pcBmpData.Height));
+                }
 
                 pcBmp.UnlockBits(pcBmpData);
                 if (StaticDefine.YS8109105OpenCV)
@@ -658,6 +661,7 @@ namespace DahuaCameraCaller
                 if (!Started)
                 {
                     System.Windows.Forms.MessageBox.Show(LastError);
+                    uninit();
                     return;
                 }
             }

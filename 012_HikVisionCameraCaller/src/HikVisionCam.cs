@@ -274,9 +274,9 @@ namespace HikVisionCameraCaller
                     }
                 }
 
-                // Copies width * height bytes. The source rows are unpadded, so this is the raw
-                // frame size, not nDstLength * height.
-                memcpy(m_pcCurBmpTmp, pData, m_nWidth * m_nHeight);
+                // Copies each unpadded source row of width bytes into its padded nDstLength row.
+                for (int y = 0; y < m_nHeight; y++)
+                    memcpy(m_pcCurBmpTmp + y * nDstLength, pData + y * (int)m_nWidth, m_nWidth);
             }
             else if (pFrameInfo.enPixelType == MyCamera.MvGvspPixelType.PixelType_Gvsp_Mono10 || pFrameInfo.enPixelType == MyCamera.MvGvspPixelType.PixelType_Gvsp_Mono12 || pFrameInfo.enPixelType == MyCamera.MvGvspPixelType.PixelType_Gvsp_Mono16)
             {
@@ -301,10 +301,11 @@ namespace HikVisionCameraCaller
                     }
                 }
 
-                // The 10- and 12-bit formats are copied at the padded 16-bit size and then widened
-                // in place. The Gray10/Gray12 calls rewrite the same buffer to 16-bit samples
+                // The 10- and 12-bit formats are copied row by row into the padded 16-bit rows and
+                // then widened in place. The Gray10/Gray12 calls rewrite the same buffer to 16-bit samples
                 // using that padded row length.
-                memcpy(m_pcCurBmpTmp, pData, (uint)(nDstLength * m_nHeight));
+                for (int y = 0; y < m_nHeight; y++)
+                    memcpy(m_pcCurBmpTmp + y * nDstLength, pData + y * (int)m_nWidth * 2, m_nWidth * 2);
                 if (pFrameInfo.enPixelType == MyCamera.MvGvspPixelType.PixelType_Gvsp_Mono10)
                 {
                     PictureFormatTransform.Instance.Gray10_To_Gray16(m_pcCurBmpTmp, nDstLength, (int)m_nWidth, (int)m_nHeight);
@@ -335,7 +336,8 @@ namespace HikVisionCameraCaller
                     }
                 }
 
-                memcpy(m_pcCurBmpTmp, pData, (uint)(nDstLength * m_nHeight));
+                for (int y = 0; y < m_nHeight; y++)
+                    memcpy(m_pcCurBmpTmp + y * nDstLength, pData + y * (int)m_nWidth * 2, m_nWidth * 2);
 
                 if (pFrameInfo.enPixelType == MyCamera.MvGvspPixelType.PixelType_Gvsp_BayerGR10 || pFrameInfo.enPixelType == MyCamera.MvGvspPixelType.PixelType_Gvsp_BayerRG10 || pFrameInfo.enPixelType == MyCamera.MvGvspPixelType.PixelType_Gvsp_BayerBG10 || pFrameInfo.enPixelType == MyCamera.MvGvspPixelType.PixelType_Gvsp_BayerGB10)
                 {
@@ -373,7 +375,8 @@ namespace HikVisionCameraCaller
                 {
                     case MyCamera.MvGvspPixelType.PixelType_Gvsp_RGB8_Packed:
                         {
-                            memcpy(m_pcCurBmpTmp, pData, (uint)(nDstLength * m_nHeight));
+                            for (int y = 0; y < m_nHeight; y++)
+                                memcpy(m_pcCurBmpTmp + y * nDstLength, pData + y * (int)m_nWidth * 3, m_nWidth * 3);
                             // The data is delivered in RGB order, while a Format24bppRgb bitmap
                             // stores B, G, R in memory. The R and B bytes are therefore swapped in
                             // place.
@@ -382,7 +385,8 @@ namespace HikVisionCameraCaller
                         break;
                     case MyCamera.MvGvspPixelType.PixelType_Gvsp_BGR8_Packed:
                         {
-                            memcpy(m_pcCurBmpTmp, pData, (uint)(nDstLength * m_nHeight));
+                            for (int y = 0; y < m_nHeight; y++)
+                                memcpy(m_pcCurBmpTmp + y * nDstLength, pData + y * (int)m_nWidth * 3, m_nWidth * 3);
                         }
                         break;
                     case MyCamera.MvGvspPixelType.PixelType_Gvsp_BayerGB8:
@@ -537,16 +541,15 @@ namespace HikVisionCameraCaller
                         {
                             // The device reports addresses as host-order integers, and IPAddress
                             // expects the bytes in network order, so they are swapped.
-                            IPAddress ipaddress = new IPAddress(IPAddress.HostToNetworkOrder((Int32)(stGigEDeviceInfo.nCurrentIp)));
+                            IPAddress ipaddress = new IPAddress((uint)IPAddress.HostToNetworkOrder((Int32)(stGigEDeviceInfo.nCurrentIp)));
                             strAddress = ipaddress.ToString();
 
-                            ipaddress = new IPAddress(IPAddress.HostToNetworkOrder((int)stGigEDeviceInfo.nCurrentSubNetMask));
+                            ipaddress = new IPAddress((uint)IPAddress.HostToNetworkOrder((int)stGigEDeviceInfo.nCurrentSubNetMask));
                             strSubNet = ipaddress.ToString();
 
                             var ip = IPAddress.HostToNetworkOrder((int)stGigEDeviceInfo.nDefultGateWay);
-                            // A gateway whose top bit is set becomes negative as an int after the
-                            // swap, and is shown as 0.0.0.0.
-                            ipaddress = new IPAddress(ip < 0 ? 0 : ip);
+                            // Taken as unsigned, so a last octet of 128 or more stays positive.
+                            ipaddress = new IPAddress((uint)ip);
                             strDefaultGateWay = ipaddress.ToString();
 
                             return true;
@@ -629,19 +632,19 @@ namespace HikVisionCameraCaller
                 }
 
                 BitmapData bmpData = pcBmp.LockBits(new Rectangle(0, 0, pcBmp.Width, pcBmp.Height), ImageLockMode.ReadWrite, pcBmp.PixelFormat);
-                // Takes the newest frame out of m_pcCurBmp by swapping it into m_pcCurBmpTmp1. The
-                // grab thread swaps only m_pcCurBmp and m_pcCurBmpTmp, so the copy below reads a
-                // buffer the callback does not write to.
+                // Takes the newest frame out of m_pcCurBmp by swapping it into m_pcCurBmpTmp1, and
+                // copies it under the same lock, so the grab thread cannot free or regrow the
+                // buffer being read; it swaps only m_pcCurBmp and m_pcCurBmpTmp otherwise.
                 lock (m_pcLockerForBmp)
                 {
                     IntPtr pcTmp = m_pcCurBmp;
                     m_pcCurBmp = m_pcCurBmpTmp1;
                     m_pcCurBmpTmp1 = pcTmp;
+                    // Copies Stride * Height bytes, and this relies on the native buffer using the
+                    // same 4-byte-aligned row length as the Bitmap. For example, 8bpp at width 1001
+                    // gives a stride of 1004, and the buffer holds 1004 * height bytes.
+                    memcpy(bmpData.Scan0, m_pcCurBmpTmp1, (uint)(bmpData.Stride * bmpData.Height));
                 }
-                // Copies Stride * Height bytes, and this relies on the native buffer using the
-                // same 4-byte-aligned row length as the Bitmap. For example, 8bpp at width 1001
-                // gives a stride of 1004, and the buffer holds 1004 * height bytes.
-                memcpy(bmpData.Scan0, m_pcCurBmpTmp1, (uint)(bmpData.Stride * bmpData.Height));
                 pcBmp.UnlockBits(bmpData);
 
                 if (Params.m_bFlipH || Params.m_bFlipV)

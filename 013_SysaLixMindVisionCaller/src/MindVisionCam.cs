@@ -117,11 +117,8 @@ namespace SysaLix.MindVisionCaller
                     // with the actual ROI size through loadParam.
                     m_nWidth = (uint)this.tCameraCapability.sResolutionRange.iWidthMax;
                     m_nHeight = (uint)this.tCameraCapability.sResolutionRange.iHeightMax;
-                    // 判断是否为黑白相机
-                    if (this.tCameraCapability.sIspCapacity.bMonoSensor != 0)
-                    {
-                        MVSDK.MvApi.CameraSetIspOutFormat(m_hCamera, (uint)MVSDK.emSdkFrameFormat.CAMERA_MEDIA_TYPE_MONO8);
-                    }
+                    // 黑白和彩色相机都输出8位灰度, 回调只拷贝8位灰度图
+                    MVSDK.MvApi.CameraSetIspOutFormat(m_hCamera, (uint)MVSDK.emSdkFrameFormat.CAMERA_MEDIA_TYPE_MONO8);
 
                     // 设置抓图回调函数
                     m_CaptureCallback = new MVSDK.CAMERA_SNAP_PROC(ImageCaptureCallback);
@@ -187,7 +184,9 @@ namespace SysaLix.MindVisionCaller
             byte* byBuffer = (byte*)m_ImageBuffer.ToPointer();
             // m_pcCurBmpTmp is only written by this thread, so it is filled outside the lock.
             // After the swap below it becomes m_pcCurBmp.
-            memcpy(m_pcCurBmpTmp, new IntPtr(byBuffer), m_nWidth * m_nHeight);
+            // Each packed row of width bytes goes into its padded row of tmpLen bytes.
+            for (int y = 0; y < m_nHeight; y++)
+                memcpy(m_pcCurBmpTmp + y * tmpLen, new IntPtr(byBuffer + y * m_nWidth), m_nWidth);
 
             // After this swap m_pcCurBmp holds the newest complete frame. The buffer it replaced
             // becomes the next write target.
@@ -230,6 +229,8 @@ namespace SysaLix.MindVisionCaller
                 //相机反初始化。释放资源。
                 MVSDK.MvApi.CameraUnInit(m_hCamera);
                 m_hCamera = 0;
+                Marshal.FreeHGlobal(m_ImageBuffer);
+                m_ImageBuffer = IntPtr.Zero;
             }
             catch (Exception ex)
             {
@@ -359,17 +360,18 @@ namespace SysaLix.MindVisionCaller
                 }
                 BitmapData bmpData = pcBmp.LockBits(new Rectangle(0, 0, pcBmp.Width, pcBmp.Height), ImageLockMode.ReadWrite, pcBmp.PixelFormat);
                 // The newest frame is taken into m_pcCurBmpTmp1, which the callback never writes,
-                // so the copy below runs outside the lock. m_pcCurBmp now holds the previous read
+                // and copied under the same lock, so a callback regrowing the buffers cannot free
+                // it meanwhile. m_pcCurBmp now holds the previous read
                 // buffer until the callback swaps in a new frame.
                 lock (m_pcLockerForBmp)
                 {
                     IntPtr p = m_pcCurBmp;
                     m_pcCurBmp = m_pcCurBmpTmp1;
                     m_pcCurBmpTmp1 = p;
+                    // Stride*Height equals the padded buffer length computed in the callback for the
+                    // same width and height.
+                    memcpy(bmpData.Scan0, m_pcCurBmpTmp1, (uint)(bmpData.Stride * bmpData.Height));
                 }
-                // Stride*Height equals the padded buffer length computed in the callback for the
-                // same width and height.
-                memcpy(bmpData.Scan0, m_pcCurBmpTmp1, (uint)(bmpData.Stride * bmpData.Height));
                 pcBmp.UnlockBits(bmpData);
                 if (Params.m_bFlipH || Params.m_bFlipV)
                 {
