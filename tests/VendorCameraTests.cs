@@ -88,6 +88,29 @@ namespace CameraLevel.Tests
         }
 
         [Fact]
+        public void PointGrayWhiteBalanceModeReachesTheCamera()
+        {
+            CameraMgr.Environment mgr = Station.Set("[PointGray]10001");
+            Assert.True(mgr.initCamera(0), mgr.LastError);
+            CameraMgr.CameraParams param = new CameraMgr.CameraParams();
+            try
+            {
+                Assert.True(mgr.getParam(0, ref param), mgr.LastError);
+                param.m_strWhiteBalanceAuto = "On";
+                Assert.True(mgr.setParam(0, param), mgr.LastError);
+                CameraMgr.CameraParams back = new CameraMgr.CameraParams();
+                Assert.True(mgr.getParam(0, ref back), mgr.LastError);
+                Assert.Equal("On", back.m_strWhiteBalanceAuto);
+            }
+            finally
+            {
+                param.m_strWhiteBalanceAuto = "Off";
+                mgr.setParam(0, param);
+                mgr.uninitCamera(0);
+            }
+        }
+
+        [Fact]
         public void HikVisionReportsAnAddressWhoseLastNumberIsHigh()
         {
             Station.Set("[HikVision]HK0001");

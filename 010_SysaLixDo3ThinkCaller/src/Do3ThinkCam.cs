@@ -212,8 +212,8 @@ namespace SysaLix.Do3ThinkCaller
                 return 0;
             }
 
-            // The format defaults to 8bpp before each frame, so an unhandled frame format still
-            // swaps buffers and signals, but with an 8bpp format.
+            // The format defaults to 8bpp before each frame; an unhandled frame format is dropped
+            // with LastError set, like a frame of the wrong size.
             m_pcCurFmt = PixelFormat.Format8bppIndexed;
             m_GrabTime = DateTime.Now;
             switch (refframe.format)
@@ -246,11 +246,9 @@ namespace SysaLix.Do3ThinkCaller
                             }
                         }
                         byte* pcBuf = (byte*)pbuffer.ToPointer();
-                        // Copies width * height bytes without row padding, so if the width is not
-                        // a multiple of 4 the rows land shifted relative to the padded Bitmap
-                        // stride. The buffer is large enough, because nlen * height is at least
-                        // width * height.
-                        memcpy(m_pcCurBmpTmp, new IntPtr(pcBuf), m_nWidth * m_nHeight);
+                        // Each unpadded row of width bytes goes into its padded row of nlen bytes.
+                        for (int y = 0; y < m_nHeight; y++)
+                            memcpy(m_pcCurBmpTmp + y * nlen, new IntPtr(pcBuf + y * m_nWidth), m_nWidth);
                     }
                     break;
                 case dvpImageFormat.FORMAT_RGB24:
@@ -278,9 +276,13 @@ namespace SysaLix.Do3ThinkCaller
                         }
 
                         byte* pcBuf = (byte*)pbuffer.ToPointer();
-                        memcpy(m_pcCurBmpTmp, new IntPtr(pcBuf), (uint)(nlen * m_nHeight));
+                        for (int y = 0; y < m_nHeight; y++)
+                            memcpy(m_pcCurBmpTmp + y * nlen, new IntPtr(pcBuf + y * m_nWidth * 3), m_nWidth * 3);
                     }
                     break;
+                default:
+                    LastError = "不支持的像素格式.";
+                    return 0;
             }
             lock (m_pcLockerForBmp)
             {

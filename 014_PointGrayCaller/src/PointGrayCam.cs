@@ -81,6 +81,9 @@ namespace PointGrayCaller
 				if ((object)guid == null)
 				{
 					LastError = "相机初始化失败,检查相机是否存在或IP是否和网卡处于同一网段.";
+					// Discarded, so the next init looks for the camera on the bus again.
+					cam.Dispose();
+					cam = null;
 					return false;
 				}
 			}
@@ -274,6 +277,11 @@ namespace PointGrayCaller
 				LastError = "Error auto forcing IP";
 				return false;
 			}
+			catch (FormatException ex)
+			{
+				LastError = ex.Message;
+				return false;
+			}
 			return true;
 		}
 
@@ -376,6 +384,7 @@ namespace PointGrayCaller
 			catch(Exception e)
 			{
 				LastError = e.Message;
+				return false;
 			}
 			return true;
 		}
@@ -461,7 +470,7 @@ namespace PointGrayCaller
                     // When the row length matches, one block copy is enough. Otherwise each row is
                     // copied separately, because GDI+ pads each bitmap row to a multiple of 4
                     // bytes. For example, a width of 1278 gives a row stride of 1280.
-                    if (rawImage.cols == pcBmp.Width)
+                    if (rawImage.stride == d.Stride)
                     {
                         memcpy(d.Scan0, new IntPtr(ptrImage), rawImage.receivedDataSize);
                     }
@@ -493,12 +502,13 @@ namespace PointGrayCaller
                     switch (rawImage.pixelFormat)
                     {
                         // The camera delivers RGB while a 24bpp bitmap stores BGR, so after the
-                        // copy the red and blue bytes are swapped in place. This block copy
-                        // assumes the row stride has no padding.
+                        // copy the red and blue bytes are swapped in place. Rows are copied one
+                        // by one, as the bitmap pads each to a multiple of 4 bytes.
                         case PixelFormat.PixelFormatRgb8:  // 0x08000000
                             {
                                 byte* ptrImage = rawImage.data;
-                                memcpy(d.Scan0, new IntPtr(ptrImage), rawImage.receivedDataSize);
+                                for (int y = 0; y < d.Height; y++)
+                                    memcpy(d.Scan0 + y * d.Stride, new IntPtr(ptrImage + y * rawImage.stride), (uint)d.Width * 3);
                                 PictureFormatTransform.Instance.Exg_RB(d.Scan0, d.Width, d.Height);
                             }
                             bRet = true;
@@ -911,16 +921,17 @@ namespace PointGrayCaller
                         if (prop.present)
                         {
                             prop.autoManualMode = false;
-                            // Only the "Off" case sends its change to the camera. For "OnePush"
-                            // and "On", prop is modified but not set.
+                            // Each case sends its change to the camera.
                             switch (Params.m_strWhiteBalanceAuto)
                             {
                                 case "OnePush":
                                     prop.onePush = true;
                                     prop.onOff = false;
+                                    cam.SetProperty(prop);
                                     break;
                                 case "On":
                                     prop.onOff = true;
+                                    cam.SetProperty(prop);
                                     break;
                                 case "Off":
                                     prop.onOff = false;
