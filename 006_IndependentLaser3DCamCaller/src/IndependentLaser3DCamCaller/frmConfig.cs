@@ -588,7 +588,8 @@ namespace IndependentLaser3DCamCaller
             if( this.m_pcRunner != null )
             {
                 this.m_bStopRunner = true;
-                while( !this.m_pcRunner.Join( 10 ) )
+                Thread pcRunner = this.m_pcRunner;
+                while( !pcRunner.Join( 10 ) )
                 {
                     Application.DoEvents();
                 }
