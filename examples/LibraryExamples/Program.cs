@@ -1,9 +1,9 @@
 /*
  * One short example per library, chosen by the first argument (see README, "Library examples"):
- *   calibrate x1 y1 X1 Y1 x2 y2 X2 Y2 x3 y3 X3 Y3 px py   001: translation calibration, pixel -> physical
- *   barcode <8-bit gray image>                             003: BarCodeArithm.scan
- *   objects <8-bit gray image> | rect <x_y_w_h>            005: object centres, StringMethod rectangle
- *   laser3d <ID>                                           006: its frmConfig on a LocalFile camera
+ *   calibrate x1 y1 X1 Y1 x2 y2 X2 Y2 x3 y3 X3 Y3 px py   CalibrationArithmCaller: translation calibration, pixel -> physical
+ *   barcode <8-bit gray image>                             BarCodeCaller: BarCodeArithm.scan
+ *   objects <8-bit gray image> | rect <x_y_w_h>            CommonMethod: object centres, StringMethod rectangle
+ *   laser3d <ID>                                           IndependentLaser3DCamCaller: its frmConfig on a LocalFile camera
  */
 using System;
 using System.Drawing;

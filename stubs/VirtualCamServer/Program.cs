@@ -1,5 +1,5 @@
 /*
- * Stand-in for the image server the virtual camera (004_Definer) talks to, which can't be had here.
+ * Stand-in for the image server the virtual camera (VirtualCamCaller) talks to, which can't be had here.
  * Usage: mono VirtualCamServer.exe <port> <folder>. It listens on that port of this machine and
  * answers each "N:FetchImage" with "BMP:<full path>" of the folder's .bmp files in turn (the
  * folder is read again on every request), "ERR:..." when the folder holds none or for any other
