@@ -71,7 +71,6 @@ namespace GarvaNex
 
         private void tsbRun_Click(object sender, EventArgs e)
         {
-            string[] files = new string[0];
             if (m_bRunning)
             {
                 GlobalVal.StopTaskClicked = true;
@@ -175,8 +174,8 @@ namespace GarvaNex
                 {
                     if (pbView.Image != null)
                     {
-                        ratiow = (float)pbView.Image.Width / (float)pbView.Width;
-                        ratioh = (float)pbView.Image.Height / (float)pbView.Height;
+                        ratiow = (float)pbView.Image.Width / pbView.Width;
+                        ratioh = (float)pbView.Image.Height / pbView.Height;
                     }
                 })
                 );
@@ -243,8 +242,8 @@ namespace GarvaNex
                         break;
                     }
                     Rectangle rt = aROIs[i];
-                    PointF[] ptsOut = new PointF[0];
-                    PointF[] ptsOut2 = new PointF[0];
+                    PointF[] ptsPhyOut = new PointF[0];
+                    PointF[] ptsPixOut = new PointF[0];
 
                     int x = (int)(rt.X * ratiow);
                     int y = (int)(rt.Y * ratioh);
@@ -282,13 +281,13 @@ namespace GarvaNex
                     }
 
                     Bitmap bmpClip = bmp.Clone(new Rectangle(x, y, w, h), bmp.PixelFormat);
-                    if (CalibrationArithmCaller.CalibrationArithm.countPosWithQRFast(bmpClip, ref ptsOut, ref ptsOut2, 5, true) >= 1)
+                    if (CalibrationArithmCaller.CalibrationArithm.countPosWithQRFast(bmpClip, ref ptsPhyOut, ref ptsPixOut, 5, true) >= 1)
                     {
-                        pts[i] = ptsOut[0];
+                        pts[i] = ptsPhyOut[0];
                         // The detector works on the clip, so the ROI origin is added back to get
                         // full-image pixels.
-                        ptPix[i].X = ptsOut2[0].X + x;
-                        ptPix[i].Y = ptsOut2[0].Y + y;
+                        ptPix[i].X = ptsPixOut[0].X + x;
+                        ptPix[i].Y = ptsPixOut[0].Y + y;
                     }
                     if (bmpClip != null)
                     {
@@ -369,7 +368,7 @@ namespace GarvaNex
         /// </summary>
         private PointF[] getAvgPixPos()
         {
-            int nConted = 0;
+            int nCounted = 0;
             PointF[] pts = new PointF[4];
             for (int i = 0; i < 10; ++i)
             {
@@ -377,7 +376,7 @@ namespace GarvaNex
                 {
                     continue;
                 }
-                nConted++;
+                nCounted++;
                 for (int j = 0; j < 4; ++j)
                 {
                     pts[j].X += m_apcPix[i, j].X;
@@ -385,12 +384,12 @@ namespace GarvaNex
                 }
             }
 
-            if (nConted > 0)
+            if (nCounted > 0)
             {
                 for (int i = 0; i < 4; ++i)
                 {
-                    pts[i].X /= nConted;
-                    pts[i].Y /= nConted;
+                    pts[i].X /= nCounted;
+                    pts[i].Y /= nCounted;
                 }
             }
             return pts;
@@ -435,8 +434,8 @@ namespace GarvaNex
 
             // This is the inverse of the runner's ratios: image pixels to control pixels for
             // drawing.
-            float fXRatio = (float)pbView.Width / (float)pbView.Image.Width;
-            float fYRatio = (float)pbView.Height / (float)pbView.Image.Height;
+            float fXRatio = (float)pbView.Width / pbView.Image.Width;
+            float fYRatio = (float)pbView.Height / pbView.Image.Height;
 
             float[] fDists = new float[4];
             float[] fSizes = new float[4];
@@ -464,12 +463,12 @@ namespace GarvaNex
                     // 先计算物理距离
                     float vx = m_apcPhy[i].X - m_apcPhy[j].X;
                     float vy = m_apcPhy[i].Y - m_apcPhy[j].Y;
-                    float fPhySize = (float)(Math.Sqrt(vx * vx + vy * vy));
+                    float fPhySize = (float)Math.Sqrt(vx * vx + vy * vy);
 
                     // 再计算像素距离
                     vx = pcAvgPixes[i].X - pcAvgPixes[j].X;
                     vy = pcAvgPixes[i].Y - pcAvgPixes[j].Y;
-                    float fPixSize = (float)(Math.Sqrt(vx * vx + vy * vy));
+                    float fPixSize = (float)Math.Sqrt(vx * vx + vy * vy);
 
                     if (fPixSize <= acfDist[0])
                     {
@@ -488,10 +487,10 @@ namespace GarvaNex
                 fDists[i] = (acfDist[0] + acfDist[1]) / 2;
             }
 
-            float fPixSizeSum = (fSizes[0] + fSizes[1] + fSizes[2] + fSizes[3]) / 4;
-            float fDistSum = (fDists[0] + fDists[1] + fDists[2] + fDists[3]) / 4;
+            float fPhySizeAvg = (fSizes[0] + fSizes[1] + fSizes[2] + fSizes[3]) / 4;
+            float fPixDistAvg = (fDists[0] + fDists[1] + fDists[2] + fDists[3]) / 4;
 
-            if (Math.Abs(fDistSum) < float.Epsilon)
+            if (Math.Abs(fPixDistAvg) < float.Epsilon)
             {
                 return;
             }
@@ -501,11 +500,10 @@ namespace GarvaNex
             // corner looks larger and so is nearer the camera. For example, physical sides are 50
             // and the mean pixel side is 100, so fRatio=0.5. A corner with 102 px sides gives
             // 51-50=1, shown as 1/0.5=2 pixels.
-            float fRatio = fPixSizeSum / fDistSum;
+            float fRatio = fPhySizeAvg / fPixDistAvg;
             for (int i = 0; i < 4; ++i)
             {
-                float fX0 = fDists[i] * fRatio;
-                fDists[i] = fX0 - fSizes[i];
+                fDists[i] = fDists[i] * fRatio - fSizes[i];
             }
 
 
