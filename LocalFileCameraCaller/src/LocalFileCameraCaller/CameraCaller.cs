@@ -46,17 +46,16 @@ namespace LocalFileCameraCaller
             CameraCaller pcCamera = null;
             if (strID.Length > 0)
             {
-                string strSN = strID;
                 lock (s_pcLockerForIns)
                 {
-                    if (s_pcCamInstances.ContainsKey(strSN))
+                    if (s_pcCamInstances.ContainsKey(strID))
                     {
-                        pcCamera = s_pcCamInstances[strSN];
+                        pcCamera = s_pcCamInstances[strID];
                     }
                     else
                     {
                         pcCamera = getInstanceByIDEx(strID);
-                        s_pcCamInstances.Add(strSN, pcCamera);
+                        s_pcCamInstances.Add(strID, pcCamera);
                     }
                 }
             }

@@ -212,9 +212,8 @@ namespace LocalFileCameraCaller
                                 {
                                     pcBmp.Dispose();
                                 }
-                                Bitmap tmp = bmp;
                                 pcBmp = bmp.Clone(new Rectangle(0, 0, bmp.Width, bmp.Height), PixelFormat.Format24bppRgb);
-                                tmp.Dispose();
+                                bmp.Dispose();
                             }
                         }
                         else

@@ -15,7 +15,7 @@ namespace LocalFileCameraCaller
     partial class frmConfig : Form
     {
         private LocalFileCam m_pcCamera;
-        private Thread m_pcTread;
+        private Thread m_pcThread;
         private bool m_bExit;
         private bool m_bExited;
         private bool m_bIgnorePixfmtChange;
@@ -27,9 +27,9 @@ namespace LocalFileCameraCaller
         {
             this.InitializeComponent();
             this.m_pcCamera = pcCamera;
-            foreach (string append in m_pcCamera.Params.m_astrBmps)
+            foreach (string strFile in m_pcCamera.Params.m_astrBmps)
             {
-                lbFiles.Items.Add(append);
+                lbFiles.Items.Add(strFile);
             }
             // Combo index 0 stands for 8-bit grey and index 1 for 24-bit colour, matching the item
             // order Gray then DIB.
