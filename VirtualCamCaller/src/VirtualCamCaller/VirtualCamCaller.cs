@@ -32,25 +32,24 @@ namespace VirtualCamCaller
         /// <returns></returns>
         public static CameraCaller getInstanceByID(string strID)
         {
-            CameraCaller ic = null;
+            CameraCaller pcCamera = null;
             // An empty ID creates nothing and returns null with LastError set. Any non-empty
             // string gets an instance, including one that is not in getCameraIDs.
             if (strID.Length > 0)
             {
-                string strSN = strID;
                 lock (s_pcLockerForIns)
                 {
                     // The lock makes the check and the add one step, so two threads asking for the
                     // same ID share one object. That object's constructor reads the settings file
                     // and sets up a TCP client.
-                    if (!s_pcCamInstances.ContainsKey(strSN))
+                    if (!s_pcCamInstances.ContainsKey(strID))
                     {
-                        ic = CameraCaller.getInstanceByIDEx(strID);
-                        s_pcCamInstances.Add(strSN, ic);
+                        pcCamera = getInstanceByIDEx(strID);
+                        s_pcCamInstances.Add(strID, pcCamera);
                     }
                     else
                     {
-                        ic = (CameraCaller)s_pcCamInstances[strSN];
+                        pcCamera = s_pcCamInstances[strID];
                     }
                 }
             }
@@ -58,7 +57,7 @@ namespace VirtualCamCaller
             {
                 LastError = "相机ID未指定或ID不存在";
             }
-            return ic;
+            return pcCamera;
         }
 
         /// <summary>
@@ -425,10 +424,10 @@ namespace VirtualCamCaller
             string strID = "";
             // The ID list is rebuilt on each call. A position is just the index into it, so
             // VirtualCam05 is position 5.
-            string[] strAchIds = getCameraIDs();
-            if (nPos >= 0 && nPos < strAchIds.Length)
+            string[] astrIDs = getCameraIDs();
+            if (nPos >= 0 && nPos < astrIDs.Length)
             {
-                strID = strAchIds[nPos];
+                strID = astrIDs[nPos];
             }
             return strID;
         }
@@ -439,10 +438,10 @@ namespace VirtualCamCaller
         public static int getPosByID(string strID)
         {
             int nPos = -1;
-            string[] strAchIds = getCameraIDs();
-            for (int i = 0; i < strAchIds.Length; i++)
+            string[] astrIDs = getCameraIDs();
+            for (int i = 0; i < astrIDs.Length; i++)
             {
-                if (strAchIds[i] == strID)
+                if (astrIDs[i] == strID)
                 {
                     nPos = i;
                     break;
@@ -650,7 +649,7 @@ namespace VirtualCamCaller
         [DllImport("ntdll.dll", EntryPoint = "memcpy", CallingConvention = CallingConvention.Cdecl)]
         protected static extern IntPtr memcpy(IntPtr dest, IntPtr src, UInt32 _Size);
 
-        private Semaphore m_pcSemaphore = new Semaphore((int)0, (int)3);
+        private Semaphore m_pcSemaphore = new Semaphore(0, 3);
         /// <summary>
         /// Pack-mode client. With the header flag and maximum size set in the constructor, the
         /// server must use the same header flag and a message may not exceed 4096 bytes. Each
@@ -963,15 +962,15 @@ namespace VirtualCamCaller
                                             if (Params.m_bGrayOrDIB)
                                             {
                                                 pcBmp = new Bitmap(pcBmpTemp.Width, pcBmpTemp.Height, System.Drawing.Imaging.PixelFormat.Format8bppIndexed);
-                                                System.Drawing.Imaging.ColorPalette mypal = pcBmp.Palette;
+                                                System.Drawing.Imaging.ColorPalette palette = pcBmp.Palette;
                                                 // A new 8bpp bitmap has a 256-entry palette. Setting
                                                 // entry i to (i, i, i) makes each pixel byte its own
                                                 // gray level, so byte 128 shows as mid gray. The
                                                 // Palette property returns a copy, so it must be
                                                 // assigned back to take effect.
-                                                for (int i = 0; i < mypal.Entries.Length; i++)
-                                                    mypal.Entries[i] = Color.FromArgb(i, i, i);
-                                                pcBmp.Palette = mypal;
+                                                for (int i = 0; i < palette.Entries.Length; i++)
+                                                    palette.Entries[i] = Color.FromArgb(i, i, i);
+                                                pcBmp.Palette = palette;
                                             }
                                             else
                                             {
