@@ -43,9 +43,9 @@ namespace Definer
         {
             // Example: ID "FileCam01" gives FileCam01-CameraSetting.txt. Any colon becomes a dash,
             // so "A:B" maps to A-B-CameraSetting.txt.
-            string strArg = string.Format("{0}-CameraSetting.txt", strID);
-            strArg = strArg.Replace(':', '-');
-            string path = s_strSettingBasePath + strArg;
+            string strFileName = string.Format("{0}-CameraSetting.txt", strID);
+            strFileName = strFileName.Replace(':', '-');
+            string path = s_strSettingBasePath + strFileName;
             if (!File.Exists(path))
             {
                 // A camera with no saved file gets an empty string, which CameraParams.formString
@@ -57,17 +57,17 @@ namespace Definer
                 string strRes = "";
                 using (StreamReader reader = new StreamReader(path, System.Text.Encoding.GetEncoding("GB2312")))
                 {
-                    string str3 = "";
+                    string strLine = "";
                     // Lines are rejoined with CRLF and no trailing line break is added, so the
                     // result matches the stored text except for line-ending style and a final
                     // newline.
-                    while ((str3 = reader.ReadLine()) != null)
+                    while ((strLine = reader.ReadLine()) != null)
                     {
                         if (strRes.Length > 0)
                         {
                             strRes += "\r\n";
                         }
-                        strRes += str3;
+                        strRes += strLine;
                     }
                 }
                 return strRes;
@@ -91,9 +91,9 @@ namespace Definer
                 {
                 }
             }
-            string strArg = string.Format("{0}-CameraSetting.txt", strID);
-            strArg = strArg.Replace(':', '-');
-            string path = s_strSettingBasePath + strArg;
+            string strFileName = string.Format("{0}-CameraSetting.txt", strID);
+            strFileName = strFileName.Replace(':', '-');
+            string path = s_strSettingBasePath + strFileName;
             try
             {
                 // false overwrites the whole file, using the same GB2312 encoding the reader uses.
