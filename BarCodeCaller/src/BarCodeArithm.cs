@@ -40,7 +40,7 @@ namespace BarCodeCaller
                 LastError = "图片不是8位灰度图片";
                 return false;
             }
-            BitmapData d = Gray8.LockBits(new Rectangle(0, 0, Gray8.Width, Gray8.Height), ImageLockMode.ReadWrite,
+            BitmapData pcData = Gray8.LockBits(new Rectangle(0, 0, Gray8.Width, Gray8.Height), ImageLockMode.ReadWrite,
                 Gray8.PixelFormat);
             // The result buffer holds 10240 bytes and its size is passed to the native call;
             // PtrToStringAnsi reads up to the first zero byte.
@@ -50,16 +50,16 @@ namespace BarCodeCaller
                 IntPtr pFormat = Marshal.StringToHGlobalAnsi(Format);
                 // scan, unlike scanDPM, receives Stride, so the locked bits are passed as they are
                 // without repacking.
-                scanDll(d.Scan0, d.Width, d.Stride, d.Height, MultiCode, TryHard, pFormat, pResult, 10240);
+                scanDll(pcData.Scan0, pcData.Width, pcData.Stride, pcData.Height, MultiCode, TryHard, pFormat, pResult, 10240);
                 Marshal.FreeHGlobal(pFormat);
             }
             else
-                scanDll(d.Scan0, d.Width, d.Stride, d.Height, MultiCode, TryHard, IntPtr.Zero, pResult, 10240);
+                scanDll(pcData.Scan0, pcData.Width, pcData.Stride, pcData.Height, MultiCode, TryHard, IntPtr.Zero, pResult, 10240);
             Result = Marshal.PtrToStringAnsi(pResult);
             Marshal.FreeHGlobal(pResult);
             // Unlocking comes after the native call and the result copy so the pixel memory stays
             // pinned throughout.
-            Gray8.UnlockBits(d);
+            Gray8.UnlockBits(pcData);
             return true;
         }
 
@@ -71,31 +71,31 @@ namespace BarCodeCaller
                 LastError = "图片不是8位灰度图片";
                 return false;
             }
-            BitmapData d = Gray8.LockBits(new Rectangle(0, 0, Gray8.Width, Gray8.Height), ImageLockMode.ReadWrite,
+            BitmapData pcData = Gray8.LockBits(new Rectangle(0, 0, Gray8.Width, Gray8.Height), ImageLockMode.ReadWrite,
                 Gray8.PixelFormat);
             IntPtr pResult = Marshal.AllocHGlobal(10240);
             #region 解决32字节对齐问题
-            IntPtr pGray=d.Scan0;
+            IntPtr pGray=pcData.Scan0;
             // The native DPM reader takes no stride, so rows padded past Width must be packed into
             // a tight Width*Height copy first; passing Scan0 directly would skew every row after
             // the first.
-            if (d.Width != d.Stride)
+            if (pcData.Width != pcData.Stride)
             {
-                pGray = Marshal.AllocHGlobal(d.Width * d.Height);
-                GrayAligned2GrayDll(d.Scan0, pGray, d.Width, d.Height);
+                pGray = Marshal.AllocHGlobal(pcData.Width * pcData.Height);
+                GrayAligned2GrayDll(pcData.Scan0, pGray, pcData.Width, pcData.Height);
             }
             #endregion
             // The native flag means single-code, so MultiCode is inverted here.
-            scanDPMDll(pGray, d.Width, d.Height, bFast, !MultiCode, pResult, 10240);
+            scanDPMDll(pGray, pcData.Width, pcData.Height, bFast, !MultiCode, pResult, 10240);
             // The packed copy exists only when Width differs from Stride, so the same test decides
             // whether to free it; Scan0 belongs to the locked bitmap and must not be freed here.
-            if (d.Width != d.Stride)
+            if (pcData.Width != pcData.Stride)
             {
                 Marshal.FreeHGlobal(pGray);
             }
             Result = Marshal.PtrToStringAnsi(pResult);
             Marshal.FreeHGlobal(pResult);
-            Gray8.UnlockBits(d);
+            Gray8.UnlockBits(pcData);
             return true;
         }
     }
