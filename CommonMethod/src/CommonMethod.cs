@@ -524,7 +524,6 @@ namespace CommonMethod
                 return null;
             }
             int[] data = new int[pcBmp.Width * pcBmp.Height];
-            Bitmap pcBmp24 = new Bitmap(pcBmp.Width, pcBmp.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
             System.Drawing.Imaging.BitmapData bmpData = pcBmp.LockBits(new Rectangle(0, 0, pcBmp.Width, pcBmp.Height), System.Drawing.Imaging.ImageLockMode.ReadWrite, pcBmp.PixelFormat);
             IntPtr bmpPtr = bmpData.Scan0;
             byte* pcGraydata = (byte*)bmpPtr;
@@ -539,7 +538,6 @@ namespace CommonMethod
                 }
             }
             pcBmp.UnlockBits(bmpData);
-            pcBmp24.Dispose();
             return data;
         }
         //8bpp to 24 bpp
