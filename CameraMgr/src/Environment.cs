@@ -64,7 +64,7 @@ namespace CameraMgr
                 // Counts only cameras whose driver lookup succeeded in the last refresh, not every
                 // "<Cam>" entry in the settings. Every index-based method checks nPos against this
                 // count.
-                return s_lstCameras.Count;
+                return m_lstCameras.Count;
             }
         }
         // 创建一个相机管理器
@@ -108,7 +108,7 @@ namespace CameraMgr
         // 变量
         private string m_strID = "";
         // 相机列表
-        private List<CameraInfo> s_lstCameras = new List<CameraInfo>();
+        private List<CameraInfo> m_lstCameras = new List<CameraInfo>();
 
         // 构造方法
         private Environment(string strID)
@@ -184,14 +184,14 @@ namespace CameraMgr
         {
             // The list is cleared first, so an entry that now fails lookup drops out. Positions of
             // later cameras shift down by one.
-            s_lstCameras.Clear();
-            string strTmp = StaticDefine.Instance.getCameras(m_strID);
-            // Each pass consumes one "<Cam>...</Cam>" block from strTmp. The loop stops when
+            m_lstCameras.Clear();
+            string strCameras = StaticDefine.Instance.getCameras(m_strID);
+            // Each pass consumes one "<Cam>...</Cam>" block from strCameras. The loop stops when
             // extraction returns "".
             while (true)
             {
                 // 提取"<Cam>"与"</Cam>"中间的内容
-                string strDev = getAndRemoveBody(ref strTmp, "<Cam>", "</Cam>");
+                string strDev = getAndRemoveBody(ref strCameras, "<Cam>", "</Cam>");
                 // 再提取"["与"]"中间内容，检测品牌
                 if (strDev.Length == 0)
                 {
@@ -217,7 +217,7 @@ namespace CameraMgr
                         CameraInfo pcInfo = new CameraInfo();
                         pcInfo.brand = CameraBrand.Basler;
                         pcInfo.ID = strDev;
-                        s_lstCameras.Add(pcInfo);
+                        m_lstCameras.Add(pcInfo);
                     }
                 }
                 else if (strBrand.CompareTo(DahuaCameraCaller.CameraCaller.Brand) == 0)
@@ -229,7 +229,7 @@ namespace CameraMgr
                         CameraInfo pcInfo = new CameraInfo();
                         pcInfo.brand = CameraBrand.DaHua;
                         pcInfo.ID = strDev;
-                        s_lstCameras.Add(pcInfo);
+                        m_lstCameras.Add(pcInfo);
                     }
                 }
                 else if (strBrand.CompareTo(LocalFileCameraCaller.CameraCaller.Brand) == 0)
@@ -241,7 +241,7 @@ namespace CameraMgr
                         CameraInfo pcInfo = new CameraInfo();
                         pcInfo.brand = CameraBrand.LocalFiles;
                         pcInfo.ID = strDev;
-                        s_lstCameras.Add(pcInfo);
+                        m_lstCameras.Add(pcInfo);
                     }
                 }
                 else if (strBrand.CompareTo(VirtualCamCaller.CameraCaller.Brand) == 0)
@@ -253,7 +253,7 @@ namespace CameraMgr
                         CameraInfo pcInfo = new CameraInfo();
                         pcInfo.brand = CameraBrand.VirtualCam;
                         pcInfo.ID = strDev;
-                        s_lstCameras.Add(pcInfo);
+                        m_lstCameras.Add(pcInfo);
                     }
                 } 
                 else if (strBrand.CompareTo(HikVisionCameraCaller.CameraCaller.Brand) == 0)
@@ -265,7 +265,7 @@ namespace CameraMgr
                         CameraInfo pcInfo = new CameraInfo();
                         pcInfo.brand = CameraBrand.HikVision;
                         pcInfo.ID = strDev;
-                        s_lstCameras.Add(pcInfo);
+                        m_lstCameras.Add(pcInfo);
                     }
                 }
                 else if (strBrand.CompareTo(PointGrayCaller.CameraCaller.Brand) == 0)
@@ -277,7 +277,7 @@ namespace CameraMgr
                         CameraInfo pcInfo = new CameraInfo();
                         pcInfo.brand = CameraBrand.PtGrey;
                         pcInfo.ID = strDev;
-                        s_lstCameras.Add(pcInfo);
+                        m_lstCameras.Add(pcInfo);
                     }
                 }
                 else if (strBrand.CompareTo(SpinnakerCaller.CameraCaller.Brand) == 0)
@@ -289,7 +289,7 @@ namespace CameraMgr
                         CameraInfo pcInfo = new CameraInfo();
                         pcInfo.brand = CameraBrand.Spinnaker;
                         pcInfo.ID = strDev;
-                        s_lstCameras.Add(pcInfo);
+                        m_lstCameras.Add(pcInfo);
                     }
                 }else if (strBrand.CompareTo(SysaLix.Do3ThinkCaller.CameraCaller.Brand) == 0){
                     SysaLix.Do3ThinkCaller.CameraCaller pcCam = SysaLix.Do3ThinkCaller.CameraCaller.getInstanceByID(strDev);
@@ -299,7 +299,7 @@ namespace CameraMgr
                         CameraInfo pcInfo = new CameraInfo();
                         pcInfo.brand = CameraBrand.Do3Think;
                         pcInfo.ID = strDev;
-                        s_lstCameras.Add(pcInfo);
+                        m_lstCameras.Add(pcInfo);
                     }
                 }
                 else if (strBrand.CompareTo(SysaLix.MindVisionCaller.CameraCaller.Brand) == 0)
@@ -311,7 +311,7 @@ namespace CameraMgr
                         CameraInfo pcInfo = new CameraInfo();
                         pcInfo.brand = CameraBrand.MindVision;
                         pcInfo.ID = strDev;
-                        s_lstCameras.Add(pcInfo);
+                        m_lstCameras.Add(pcInfo);
                     }
                 }
             }
@@ -323,9 +323,9 @@ namespace CameraMgr
             // An out-of-range nPos, including a negative one, returns "" rather than throwing.
             string strSN = "";
             if (nPos >= 0 &&
-                nPos < s_lstCameras.Count)
+                nPos < m_lstCameras.Count)
             {
-                strSN = s_lstCameras[nPos].ID;
+                strSN = m_lstCameras[nPos].ID;
             }
             return strSN;
         }
@@ -335,9 +335,9 @@ namespace CameraMgr
         {
             CameraInfo pcCam = null;
             if (nPos >= 0 &&
-                nPos < s_lstCameras.Count)
+                nPos < m_lstCameras.Count)
             {
-                pcCam = s_lstCameras[nPos];
+                pcCam = m_lstCameras[nPos];
             }
             // Starts true, so a brand with no case below returns true without calling any driver.
             bool bSuccess = true;
@@ -530,9 +530,9 @@ namespace CameraMgr
         {
             CameraInfo pcCam = null;
             if (nPos >= 0 &&
-                nPos < s_lstCameras.Count)
+                nPos < m_lstCameras.Count)
             {
-                pcCam = s_lstCameras[nPos];
+                pcCam = m_lstCameras[nPos];
             }
             // An invalid index or a null driver lookup is ignored without any error. Nothing is
             // returned or recorded in LastError.
@@ -629,9 +629,9 @@ namespace CameraMgr
         {
             CameraInfo pcCam = null;
             if (nPos >= 0 &&
-                nPos < s_lstCameras.Count)
+                nPos < m_lstCameras.Count)
             {
-                pcCam = s_lstCameras[nPos];
+                pcCam = m_lstCameras[nPos];
             }
             bool bSuccess = true;
             if (pcCam != null)
@@ -819,9 +819,9 @@ namespace CameraMgr
         {
             CameraInfo pcCam = null;
             if (nPos >= 0 &&
-                nPos < s_lstCameras.Count)
+                nPos < m_lstCameras.Count)
             {
-                pcCam = s_lstCameras[nPos];
+                pcCam = m_lstCameras[nPos];
             }
             bool bSuccess = true;
             if (pcCam != null)
@@ -1010,9 +1010,9 @@ namespace CameraMgr
             bool bSuccess = true;
             CameraInfo pcCam = null;
             if (nPos >= 0 &&
-                nPos < s_lstCameras.Count)
+                nPos < m_lstCameras.Count)
             {
-                pcCam = s_lstCameras[nPos];
+                pcCam = m_lstCameras[nPos];
             }
             if (pcCam != null)
             {
@@ -1350,9 +1350,9 @@ namespace CameraMgr
             bool bSuccess = true;
             CameraInfo pcCam = null;
             if (nPos >= 0 &&
-                nPos < s_lstCameras.Count)
+                nPos < m_lstCameras.Count)
             {
-                pcCam = s_lstCameras[nPos];
+                pcCam = m_lstCameras[nPos];
             }
             if (pcCam != null)
             {
@@ -1685,9 +1685,9 @@ namespace CameraMgr
             bool bSuccess = true;
             CameraInfo pcCam = null;
             if (nPos >= 0 &&
-                nPos < s_lstCameras.Count)
+                nPos < m_lstCameras.Count)
             {
-                pcCam = s_lstCameras[nPos];
+                pcCam = m_lstCameras[nPos];
             }
             if (pcCam != null)
             {
@@ -1833,9 +1833,9 @@ namespace CameraMgr
         public bool fetchImage(int nPos, ref Bitmap pcBmp, ref uint nFrameIdx, uint nTimeOutMS)
         {
             CameraInfo pcCam = null;
-            if (nPos >= 0 && nPos < s_lstCameras.Count)
+            if (nPos >= 0 && nPos < m_lstCameras.Count)
             {
-                pcCam = s_lstCameras[nPos];
+                pcCam = m_lstCameras[nPos];
             }
             // Starts false, unlike init, start and stop. An invalid index, an unlisted brand or a
             // null lookup returns false without touching LastError.
@@ -1971,9 +1971,9 @@ namespace CameraMgr
         public bool triggerCamera(int nPos)
         {
             CameraInfo pcCam = null;
-            if (nPos >= 0 && nPos < s_lstCameras.Count)
+            if (nPos >= 0 && nPos < m_lstCameras.Count)
             {
-                pcCam = s_lstCameras[nPos];
+                pcCam = m_lstCameras[nPos];
             }
             // This follows the same rule as fetchImage: false with no LastError when the index or
             // lookup fails.
@@ -2107,9 +2107,9 @@ namespace CameraMgr
         public bool IsStarted(int nPos)
         {
             CameraInfo pcCam = null;
-            if (nPos >= 0 && nPos < s_lstCameras.Count)
+            if (nPos >= 0 && nPos < m_lstCameras.Count)
             {
-                pcCam = s_lstCameras[nPos];
+                pcCam = m_lstCameras[nPos];
             }
             // This reports false both for a stopped camera and for one that cannot be reached, so
             // callers cannot tell the two apart.
@@ -2207,9 +2207,9 @@ namespace CameraMgr
         public bool IsInited(int nPos)
         {
             CameraInfo pcCam = null;
-            if (nPos >= 0 && nPos < s_lstCameras.Count)
+            if (nPos >= 0 && nPos < m_lstCameras.Count)
             {
-                pcCam = s_lstCameras[nPos];
+                pcCam = m_lstCameras[nPos];
             }
             // Like IsStarted, this reports false for an invalid index or an unavailable driver.
             bool bInited = false;
@@ -2310,9 +2310,9 @@ namespace CameraMgr
             string[] pasFormats = new string[] {  };
             CameraInfo pcCam = null;
             if (nPos >= 0 &&
-                nPos < s_lstCameras.Count)
+                nPos < m_lstCameras.Count)
             {
-                pcCam = s_lstCameras[nPos];
+                pcCam = m_lstCameras[nPos];
             }
             if (pcCam != null)
             {
@@ -2392,9 +2392,9 @@ namespace CameraMgr
             string[] pasTriggerSource = new string[] { };
             CameraInfo pcCam = null;
             if (nPos >= 0 &&
-                nPos < s_lstCameras.Count)
+                nPos < m_lstCameras.Count)
             {
-                pcCam = s_lstCameras[nPos];
+                pcCam = m_lstCameras[nPos];
             }
             if (pcCam != null)
             {
@@ -2474,9 +2474,9 @@ namespace CameraMgr
             string[] pasWhiteBalance = new string[] { };
             CameraInfo pcCam = null;
             if (nPos >= 0 &&
-                nPos < s_lstCameras.Count)
+                nPos < m_lstCameras.Count)
             {
-                pcCam = s_lstCameras[nPos];
+                pcCam = m_lstCameras[nPos];
             }
             if (pcCam != null)
             {
@@ -2558,7 +2558,7 @@ namespace CameraMgr
             getAndRemoveBody(ref strID, strTag, "]");
             // Only the first camera with a matching ID is configured. Every case returns, so later
             // duplicates are never reached.
-            foreach (CameraInfo pcInfo in s_lstCameras)
+            foreach (CameraInfo pcInfo in m_lstCameras)
             {
                 // The match is an exact CompareTo. An ID not in the current list does nothing and
                 // reports nothing.

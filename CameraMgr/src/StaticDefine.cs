@@ -85,7 +85,7 @@ namespace CameraMgr
 
             try
             {
-                string stringCnts = "";
+                string strContent = "";
                 using (StreamReader sr = new StreamReader(fileFullPath, Encoding.GetEncoding("GB2312")))
                 {
                     String line;
@@ -93,14 +93,14 @@ namespace CameraMgr
                     // as "A\r\nB".
                     while ((line = sr.ReadLine()) != null)
                     {
-                        if (stringCnts.Length > 0)
+                        if (strContent.Length > 0)
                         {
-                            stringCnts += "\r\n";
+                            strContent += "\r\n";
                         }
-                        stringCnts += line;
+                        strContent += line;
                     }
                 }
-                return stringCnts;
+                return strContent;
             }
             catch (Exception e)
             {
@@ -139,11 +139,11 @@ namespace CameraMgr
                     }
                 }
                 // Overwrites the whole file in GB2312, the same encoding getCameras reads with.
-                using (System.IO.StreamWriter scw = new System.IO.StreamWriter(fileFullPath, false, System.Text.Encoding.GetEncoding("GB2312")))
+                using (System.IO.StreamWriter writer = new System.IO.StreamWriter(fileFullPath, false, System.Text.Encoding.GetEncoding("GB2312")))
                 {
-                    scw.Write(strCams);
-                    scw.Close();
-                    scw.Dispose();
+                    writer.Write(strCams);
+                    writer.Close();
+                    writer.Dispose();
                 }
             }
             catch (Exception e)
