@@ -383,9 +383,9 @@ namespace IndependentLaser3DCamCaller
                         Byte[] data = new Byte[file_stream.Length];
                         file_stream.Read(data, 0, data.Length);
                         String strInfo = Encoding.Default.GetString(data);
-                        String[] strSs = strInfo.Split(',');
-                        nWidth = Int32.Parse(strSs[0]);
-                        nHeight = Int32.Parse(strSs[1]);
+                        String[] astrSize = strInfo.Split(',');
+                        nWidth = Int32.Parse(astrSize[0]);
+                        nHeight = Int32.Parse(astrSize[1]);
                     }
                 }
                 else

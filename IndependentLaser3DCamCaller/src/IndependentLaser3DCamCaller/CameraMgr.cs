@@ -83,11 +83,11 @@ namespace IndependentLaser3DCamCaller
         /// </summary>
         private string m_strID = "";
         /// <summary>
-        /// Ordered camera entries for this manager only, despite the s_ prefix. The list is cleared
+        /// Ordered camera entries for this manager only. The list is cleared
         /// and refilled only inside the lock. The public methods read it only inside the lock, by
         /// index or by ID.
         /// </summary>
-        private List<CameraInfo> s_lstCameras = new List<CameraInfo>();
+        private List<CameraInfo> m_lstCameras = new List<CameraInfo>();
 
         /// <summary>
         /// Only stores the key. The list stays empty until refresh runs, which getCam does straight
@@ -140,34 +140,34 @@ namespace IndependentLaser3DCamCaller
             {
                 // The list is cleared before parsing. Positions used before a refresh may point to
                 // a different camera, or to none, afterwards.
-                s_lstCameras.Clear();
+                m_lstCameras.Clear();
 
-                string strTotalStuff = Definer.StaticDefine.getCameras(m_strID);//加载此Computer包含的相机
-                string camStuff;
+                string strCameras = Definer.StaticDefine.getCameras(m_strID);//加载此Computer包含的相机
+                string strCam;
 
-                // Each round removes one block from strTotalStuff. The loop ends once no further
+                // Each round removes one block from strCameras. The loop ends once no further
                 // head and tail pair can be found.
                 while (true)
                 {
-                    camStuff = getAndRemoveBody(ref strTotalStuff, "<Cam>", "</Cam>");//一部部从总剧情截取来读取
+                    strCam = getAndRemoveBody(ref strCameras, "<Cam>", "</Cam>");//一部部从总剧情截取来读取
                     // An empty result also comes from an empty <Cam></Cam> block. That stops
                     // parsing, so blocks after it are not read.
-                    if (camStuff.Length == 0)
+                    if (strCam.Length == 0)
                     {
                         break;
                     }
 
                     // The brand is cut out of the block, and what remains becomes the ID. Example:
-                    // "[B]c1" gives brand "B" and camStuff "c1". If the brackets sit in the
+                    // "[B]c1" gives brand "B" and strCam "c1". If the brackets sit in the
                     // middle, the text on both sides is joined to form the ID.
-                    var brand = getAndRemoveBody(ref camStuff, "[", "]");//根据[]区分品牌
+                    var brand = getAndRemoveBody(ref strCam, "[", "]");//根据[]区分品牌
 
                     // The brand must equal a library's Brand value exactly under CompareTo. A
                     // block whose brand matches none of them adds no entry and does not stop the
                     // loop.
                     if (brand.CompareTo(BaslerCameraCaller.CameraCaller.Brand) == 0)
                     {
-                        var camID = camStuff;
+                        var camID = strCam;
                         //提前获取相机配置
                         var cam = BaslerCameraCaller.CameraCaller.getInstanceByID(camID);
                         // An ID for which the library returns no instance is skipped. Later blocks
@@ -179,12 +179,12 @@ namespace IndependentLaser3DCamCaller
                             var ci = new CameraInfo();
                             ci.brand = CameraBrand.Basler;//记录品牌
                             ci.ID = camID;//获取ID
-                            s_lstCameras.Add(ci);//List记录下来
+                            m_lstCameras.Add(ci);//List记录下来
                         }
                     }
                     else if (brand.CompareTo(DahuaCameraCaller.CameraCaller.Brand) == 0)
                     {
-                        var camID = camStuff;
+                        var camID = strCam;
                         var cam = DahuaCameraCaller.CameraCaller.getInstanceByID(camID);
                         if (cam != null)
                         {
@@ -192,36 +192,36 @@ namespace IndependentLaser3DCamCaller
                             ci.brand = CameraBrand.DaHua;
                             ci.ID = camID;
 
-                            s_lstCameras.Add(ci);
+                            m_lstCameras.Add(ci);
                         }
                     }
                     else if (brand.CompareTo(LocalFileCameraCaller.CameraCaller.Brand) == 0)
                     {
-                        var camID = camStuff;
+                        var camID = strCam;
                         var cam = LocalFileCameraCaller.CameraCaller.getInstanceByID(camID);
                         if (cam != null)
                         {
                             var ci = new CameraInfo();
                             ci.brand = CameraBrand.LocalFiles;
                             ci.ID = camID;
-                            s_lstCameras.Add(ci);
+                            m_lstCameras.Add(ci);
                         }
                     }
                     else if (brand.CompareTo(HikVisionCameraCaller.CameraCaller.Brand) == 0)
                     {
-                        var camID = camStuff;
+                        var camID = strCam;
                         var cam = HikVisionCameraCaller.CameraCaller.getInstanceByID(camID);
                         if (cam != null)
                         {
                             var ci = new CameraInfo();
                             ci.brand = CameraBrand.HikVision;
                             ci.ID = camID;
-                            s_lstCameras.Add(ci);
+                            m_lstCameras.Add(ci);
                         }
                     }
                     else if (brand.CompareTo(PointGrayCaller.CameraCaller.Brand) == 0)
                     {
-                        var camID = camStuff;
+                        var camID = strCam;
                         var cam = PointGrayCaller.CameraCaller.getInstanceByID(camID);
                         if (cam != null)
                         {
@@ -229,19 +229,19 @@ namespace IndependentLaser3DCamCaller
                             ci.brand = CameraBrand.PtGrey;
                             ci.ID = camID;
 
-                            s_lstCameras.Add(ci);
+                            m_lstCameras.Add(ci);
                         }
                     }
                     else if (brand.CompareTo(SpinnakerCaller.CameraCaller.Brand) == 0)
                     {
-                        var camID = camStuff;
+                        var camID = strCam;
                         var cam = SpinnakerCaller.CameraCaller.getInstanceByID(camID);
                         if (cam != null)
                         {
                             var ci = new CameraInfo();
                             ci.brand = CameraBrand.Spinnaker;
                             ci.ID = camID;
-                            s_lstCameras.Add(ci);
+                            m_lstCameras.Add(ci);
                         }
                     }
 
@@ -261,9 +261,9 @@ namespace IndependentLaser3DCamCaller
             lock (s_pcLocker)
             {
                 //n更据相机位置取得相机
-                if (nPos >= 0 && nPos < s_lstCameras.Count)
+                if (nPos >= 0 && nPos < m_lstCameras.Count)
                 {
-                    ci = s_lstCameras[nPos];
+                    ci = m_lstCameras[nPos];
                 }
             }
 
@@ -349,9 +349,9 @@ namespace IndependentLaser3DCamCaller
             CameraInfo ci = null;
             lock (s_pcLocker)
             {
-                if (nPos >= 0 && nPos < s_lstCameras.Count)
+                if (nPos >= 0 && nPos < m_lstCameras.Count)
                 {
-                    ci = s_lstCameras[nPos];
+                    ci = m_lstCameras[nPos];
                 }
             }
             if (ci != null)
@@ -409,9 +409,9 @@ namespace IndependentLaser3DCamCaller
             CameraInfo ci = null;
             lock (s_pcLocker)
             {
-                if (nPos >= 0 && nPos < s_lstCameras.Count)
+                if (nPos >= 0 && nPos < m_lstCameras.Count)
                 {
-                    ci = s_lstCameras[nPos];
+                    ci = m_lstCameras[nPos];
                 }
             }
 
@@ -494,9 +494,9 @@ namespace IndependentLaser3DCamCaller
             CameraInfo ci = null;
             lock (s_pcLocker)
             {
-                if (nPos >= 0 && nPos < s_lstCameras.Count)
+                if (nPos >= 0 && nPos < m_lstCameras.Count)
                 {
-                    ci = s_lstCameras[nPos];
+                    ci = m_lstCameras[nPos];
                 }
 
             }
@@ -581,9 +581,9 @@ namespace IndependentLaser3DCamCaller
             CameraInfo ci = null;
             lock (s_pcLocker)
             {
-                if (nPos >= 0 && nPos < s_lstCameras.Count)
+                if (nPos >= 0 && nPos < m_lstCameras.Count)
                 {
-                    ci = s_lstCameras[nPos];
+                    ci = m_lstCameras[nPos];
                 }
             }
             bool bOK = false;
@@ -667,9 +667,9 @@ namespace IndependentLaser3DCamCaller
             CameraInfo ci = null;
             lock (s_pcLocker)
             {
-                if (nPos >= 0 && nPos < s_lstCameras.Count)
+                if (nPos >= 0 && nPos < m_lstCameras.Count)
                 {
-                    ci = s_lstCameras[nPos];
+                    ci = m_lstCameras[nPos];
                 }
             }
             bool bOK = false;
@@ -748,9 +748,9 @@ namespace IndependentLaser3DCamCaller
             CameraInfo ci = null;
             lock (s_pcLocker)
             {
-                if (nPos >= 0 && nPos < s_lstCameras.Count)
+                if (nPos >= 0 && nPos < m_lstCameras.Count)
                 {
-                    ci = s_lstCameras[nPos];
+                    ci = m_lstCameras[nPos];
                 }
             }
 
@@ -830,9 +830,9 @@ namespace IndependentLaser3DCamCaller
             CameraInfo ci = null;
             lock (s_pcLocker)
             {
-                if (nPos >= 0 && nPos < s_lstCameras.Count)
+                if (nPos >= 0 && nPos < m_lstCameras.Count)
                 {
-                    ci = s_lstCameras[nPos];
+                    ci = m_lstCameras[nPos];
                 }
             }
 
@@ -922,10 +922,9 @@ namespace IndependentLaser3DCamCaller
             {
                 // The first entry with an equal ID wins. With a duplicated ID, the dialog opens
                 // for the earliest position.
-                foreach (var c in s_lstCameras)
+                foreach (var c in m_lstCameras)
                 {
-                    var strC =c.ID;
-                    if (strC.CompareTo(strID) == 0)
+                    if (c.ID.CompareTo(strID) == 0)
                     {
                         ci = c;
                         break;

@@ -19,14 +19,14 @@ namespace IndependentLaser3DCamCaller
         {
             while (!m_bStop)
             {
-                BmpInfo pcBmpInfo = popPreparead();
+                BmpInfo pcBmpInfo = popPrepared();
                 if (pcBmpInfo == null)
                 {
-                    m_pcSeamphore.WaitOne(100);
+                    m_pcSemaphore.WaitOne(100);
                     continue;
                 }
                 LineInfo pcLine = null;
-                lock (m_pcLockerForIdelLine)
+                lock (m_pcLockerForIdleLine)
                 {
                     if (m_lstIdleLine.Count > 0)
                     {
@@ -40,7 +40,7 @@ namespace IndependentLaser3DCamCaller
                 countLine(pcBmpInfo.bmp, pcBmpInfo.cam_pos, pcLine);
                 pushIdle(pcBmpInfo);
                 bool bFetching;
-                lock (m_pcLockerForPreparedlLine)
+                lock (m_pcLockerForPreparedLine)
                 {
                     // a line finished after its fetch has ended belongs to no image
                     bFetching = m_pcStartEvent.WaitOne(0);
@@ -49,13 +49,13 @@ namespace IndependentLaser3DCamCaller
                 }
                 if (!bFetching)
                 {
-                    lock (m_pcLockerForIdelLine)
+                    lock (m_pcLockerForIdleLine)
                         m_lstIdleLine.Add(pcLine);
                     continue;
                 }
                 try
                 {
-                    m_pcSeamphoreLine.Release();
+                    m_pcSemaphoreLine.Release();
                 }
                 catch (Exception)
                 {

@@ -103,11 +103,11 @@ namespace IndependentLaser3DCamCaller
         /// them; a Release while already signalled throws and is swallowed in pushPrepared. Both
         /// semaphores are replaced in startEx.
         /// </summary>
-        Semaphore m_pcSeamphore = new Semaphore(0, 1);
+        Semaphore m_pcSemaphore = new Semaphore(0, 1);
         /// <summary>
         /// fetchImageExt waits on this for up to 100 ms whenever no prepared line is queued.
         /// </summary>
-        Semaphore m_pcSeamphoreLine = new Semaphore(0, 1);
+        Semaphore m_pcSemaphoreLine = new Semaphore(0, 1);
 
         /// <summary>
         /// Set by fetchImageExt for the length of one fetch. Capture threads grab frames only while
@@ -125,25 +125,25 @@ namespace IndependentLaser3DCamCaller
         /// same camera.
         /// </summary>
         Dictionary<int, List<BmpInfo>> m_mapCCDIdleBmp = new Dictionary<int, List<BmpInfo>>();
-        object m_pcLockerForIdelBmp = new object();
+        object m_pcLockerForIdleBmp = new object();
 
         /// <summary>
         /// FIFO of captured frames; its lock also guards the m_anCurLine update in pushPrepared.
         /// </summary>
-        List<BmpInfo> m_lstCCDPrepareadBmp = new List<BmpInfo>();
+        List<BmpInfo> m_lstCCDPreparedBmp = new List<BmpInfo>();
         object m_pcLockerForPreparedBmp = new object();
 
         /// <summary>
         /// Spent LineInfo objects; fetchImageExt adds each line here after painting it.
         /// </summary>
         List<LineInfo> m_lstIdleLine = new List<LineInfo>();
-        object m_pcLockerForIdelLine = new object();
+        object m_pcLockerForIdleLine = new object();
 
         /// <summary>
         /// FIFO of height lines waiting to be painted by fetchImageExt.
         /// </summary>
         List<LineInfo> m_lstPreparedLine = new List<LineInfo>();
-        object m_pcLockerForPreparedlLine = new object();
+        object m_pcLockerForPreparedLine = new object();
 
         public IndependentLaser3DCam(string strID)
         {
@@ -299,11 +299,11 @@ namespace IndependentLaser3DCamCaller
 
             // Takes any leftover signal from the previous run, then replaces the semaphore with a
             // fresh unsignalled one.
-            m_pcSeamphore.WaitOne(0);
-            m_pcSeamphore = new Semaphore(0, 1);
+            m_pcSemaphore.WaitOne(0);
+            m_pcSemaphore = new Semaphore(0, 1);
 
-            m_pcSeamphoreLine.WaitOne(0);
-            m_pcSeamphoreLine = new Semaphore(0, 1);
+            m_pcSemaphoreLine.WaitOne(0);
+            m_pcSemaphoreLine = new Semaphore(0, 1);
            
             // Capture threads get positions 0 to N-1, which they use as camera indices; processing
             // threads continue the numbering from N.
@@ -354,7 +354,7 @@ namespace IndependentLaser3DCamCaller
             // list, so a later start reuses them.
             while(true)
             {
-                BmpInfo bmpInfo = popPreparead();
+                BmpInfo bmpInfo = popPrepared();
                 if (bmpInfo == null)
                     break;
                 pushIdle(bmpInfo);
@@ -362,9 +362,9 @@ namespace IndependentLaser3DCamCaller
 
             // Takes the idle-line lock before the prepared-line lock, the same order clearResource
             // uses.
-            lock(m_pcLockerForIdelLine)
+            lock(m_pcLockerForIdleLine)
             {
-                lock(m_pcLockerForPreparedlLine)
+                lock(m_pcLockerForPreparedLine)
                 {
                     while (m_lstPreparedLine.Count > 0)
                     {
@@ -386,7 +386,7 @@ namespace IndependentLaser3DCamCaller
         /// </summary>
         BmpInfo popIdle(int CCDPos)
         {
-            lock (m_pcLockerForIdelBmp)
+            lock (m_pcLockerForIdleBmp)
             {
                 if (!m_mapCCDIdleBmp.ContainsKey(CCDPos))
                     m_mapCCDIdleBmp.Add(CCDPos, new List<BmpInfo>());
@@ -402,7 +402,7 @@ namespace IndependentLaser3DCamCaller
         /// </summary>
         void pushIdle(BmpInfo bi)
         {
-            lock (m_pcLockerForIdelBmp)
+            lock (m_pcLockerForIdleBmp)
             {
                 if (!m_mapCCDIdleBmp.ContainsKey(bi.cam_pos))
                     m_mapCCDIdleBmp.Add(bi.cam_pos, new List<BmpInfo>());
@@ -413,15 +413,15 @@ namespace IndependentLaser3DCamCaller
         /// <summary>
         /// Returns the oldest prepared frame, or null when the queue is empty.
         /// </summary>
-        BmpInfo popPreparead()
+        BmpInfo popPrepared()
         {
             BmpInfo pcBi = null;
             lock (m_pcLockerForPreparedBmp)
             {
-                if (m_lstCCDPrepareadBmp.Count>0)
+                if (m_lstCCDPreparedBmp.Count>0)
                 {
-                    pcBi = m_lstCCDPrepareadBmp[0];
-                    m_lstCCDPrepareadBmp.RemoveAt(0);
+                    pcBi = m_lstCCDPreparedBmp[0];
+                    m_lstCCDPreparedBmp.RemoveAt(0);
                 }
             }
             return pcBi;
@@ -442,13 +442,13 @@ namespace IndependentLaser3DCamCaller
                     return;
                 }
                 bi.line_pos = m_anCurLine[bi.cam_pos]++;
-                m_lstCCDPrepareadBmp.Add(bi);
+                m_lstCCDPreparedBmp.Add(bi);
             }
             // Because the semaphore is capped at 1, a release while it is already signalled throws
             // and is ignored, so several queued frames can share one signal.
             try
             {
-                m_pcSeamphore.Release();
+                m_pcSemaphore.Release();
             }
             catch(Exception ex)
             {
@@ -464,18 +464,18 @@ namespace IndependentLaser3DCamCaller
         {
             // The count is read without the lock only as a quick skip; the loop re-checks it under
             // both locks.
-            if(m_lstCCDPrepareadBmp.Count>0)
+            if(m_lstCCDPreparedBmp.Count>0)
             {
                 lock(m_pcLockerForPreparedBmp)
                 {
                     // Takes the prepared lock before the idle lock; any code taking both must keep
                     // this order.
-                    lock(m_pcLockerForIdelBmp)
+                    lock(m_pcLockerForIdleBmp)
                     {
-                        while(m_lstCCDPrepareadBmp.Count>0)
+                        while(m_lstCCDPreparedBmp.Count>0)
                         {
-                            BmpInfo pcBi = m_lstCCDPrepareadBmp[0];
-                            m_lstCCDPrepareadBmp.RemoveAt(0);
+                            BmpInfo pcBi = m_lstCCDPreparedBmp[0];
+                            m_lstCCDPreparedBmp.RemoveAt(0);
                             if(!m_mapCCDIdleBmp.ContainsKey(pcBi.cam_pos))
                                 m_mapCCDIdleBmp.Add(pcBi.cam_pos, new List<BmpInfo>());
                             m_mapCCDIdleBmp[pcBi.cam_pos].Add(pcBi);
@@ -485,9 +485,9 @@ namespace IndependentLaser3DCamCaller
             }
             if(m_lstPreparedLine.Count>0)
             {
-                lock(m_pcLockerForIdelLine)
+                lock(m_pcLockerForIdleLine)
                 {
-                    lock(m_pcLockerForPreparedlLine)
+                    lock(m_pcLockerForPreparedLine)
                     {
                         while (m_lstPreparedLine.Count > 0)
                         {
@@ -517,7 +517,7 @@ namespace IndependentLaser3DCamCaller
             int nCCDPos = (int)nPos;
 
             string camID = ID;
-            uint framID = 0;
+            uint nFrameIndex = 0;
             BmpInfo curBmpInfo = null;
             Bitmap bmpRGB = null;
             while (!m_bStop)
@@ -533,7 +533,7 @@ namespace IndependentLaser3DCamCaller
                 // bmp is passed by reference, so the camera layer can fill the pooled bitmap or
                 // hand back another one. A successful call that leaves it null keeps the object
                 // for the next try.
-                if(CameraMgr.getCam(camID).fetchImage(nCCDPos, ref curBmpInfo.bmp, ref framID, 1000)!=false)
+                if(CameraMgr.getCam(camID).fetchImage(nCCDPos, ref curBmpInfo.bmp, ref nFrameIndex, 1000)!=false)
                 {
                     if (curBmpInfo.bmp != null)
                     {
@@ -628,7 +628,7 @@ namespace IndependentLaser3DCamCaller
                     memset(bmData.Scan0, 0, (uint)(bmData.Stride * bmData.Height));
                     int nDoneCnt = 0;
                     byte* scan0 = (byte*)bmData.Scan0.ToPointer();
-                    DateTime nStart = DateTime.Now;
+                    DateTime dtStart = DateTime.Now;
                     // One line per row is expected from every camera; 1000 rows and 3 cameras need
                     // 3000 lines.
                     int nNeedCnt = bmData.Height * m_lstCams.Count;
@@ -639,7 +639,7 @@ namespace IndependentLaser3DCamCaller
                         {
                             bFound = true;
                             LineInfo pcLine = null;
-                            lock(m_pcLockerForPreparedlLine)
+                            lock(m_pcLockerForPreparedLine)
                             {
                                 pcLine = m_lstPreparedLine[0];
                                 m_lstPreparedLine.RemoveAt(0);
@@ -667,7 +667,7 @@ namespace IndependentLaser3DCamCaller
                                 if (val > *(pLine + i))
                                     *(pLine + i) = val;
                             }
-                            lock (m_pcLockerForIdelLine)
+                            lock (m_pcLockerForIdleLine)
                             {
                                 m_lstIdleLine.Add(pcLine);
                             }
@@ -676,7 +676,7 @@ namespace IndependentLaser3DCamCaller
                         else
                         {
                             // Waits up to 100 ms for a line instead of spinning.
-                            m_pcSeamphoreLine.WaitOne(100);
+                            m_pcSemaphoreLine.WaitOne(100);
                         }
 
                         if(nNeedCnt == nDoneCnt)
@@ -688,11 +688,11 @@ namespace IndependentLaser3DCamCaller
                         // in total.
                         if (bFound)
                         {
-                            nStart = DateTime.Now;
+                            dtStart = DateTime.Now;
                         }
                         else
                         {
-                            TimeSpan ts = DateTime.Now - nStart;
+                            TimeSpan ts = DateTime.Now - dtStart;
                             if ( ts.TotalMilliseconds > nFetchTimeOutMS)
                             {
                                 // Only a fetch that received no line at all fails; a partial image

@@ -29,12 +29,12 @@ namespace IndependentLaser3DCamCaller
             bmp.UnlockBits(d8);
             // Palette returns a copy, so it is edited and then assigned back. The ramp maps index
             // i to gray level i; for example, 128 maps to RGB(128,128,128).
-            ColorPalette p = bmp.Palette;
-            for (int i = 0; i < p.Entries.Length; i++)
+            ColorPalette palette = bmp.Palette;
+            for (int i = 0; i < palette.Entries.Length; i++)
             {
-                p.Entries[i] = Color.FromArgb(i, i, i);
+                palette.Entries[i] = Color.FromArgb(i, i, i);
             }
-            bmp.Palette = p;
+            bmp.Palette = palette;
             return bmp;
         }
     }

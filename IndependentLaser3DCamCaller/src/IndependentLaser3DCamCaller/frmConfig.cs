@@ -681,12 +681,12 @@ namespace IndependentLaser3DCamCaller
             pcBmp.UnlockBits( data16 );
             pcBmp8.UnlockBits( data8 );
 
-            ColorPalette pallete = pcBmp8.Palette;
-            for( int i = 0; i < pallete.Entries.Length; i++ )
+            ColorPalette palette = pcBmp8.Palette;
+            for( int i = 0; i < palette.Entries.Length; i++ )
             {
-                pallete.Entries[i] = Color.FromArgb( i, i, i );
+                palette.Entries[i] = Color.FromArgb( i, i, i );
             }
-            pcBmp8.Palette = pallete;
+            pcBmp8.Palette = palette;
 
 
 
