@@ -245,7 +245,7 @@ namespace VirtualCamCaller
         /// <param name="fnCallBack">为null的话则不启动取图线程，为非null则启动取图线程并通过回调送出图像</param>
         /// <param name="nFetchTimeOutMS"></param>
         /// <returns></returns>
-        public bool start(ImageArrived fnCallBack = null, uint nFetchTimeOutMS = (uint)1E3)
+        public bool start(ImageArrived fnCallBack = null, uint nFetchTimeOutMS = 1000)
         {
             if (Started)
             {
@@ -263,8 +263,7 @@ namespace VirtualCamCaller
             }
 
             // The timeout and callback are stored only after startEx connects, so a failed start
-            // keeps the previous values and starts no thread. The default timeout, (uint)1E3, is
-            // 1000 ms.
+            // keeps the previous values and starts no thread.
             if (startEx())
             {
                 m_nTimeOutMS = nFetchTimeOutMS;
@@ -341,7 +340,7 @@ namespace VirtualCamCaller
         /// </summary>
         /// <param name="pcBmp"></param>
         /// <returns></returns>
-        public bool fetchImage(ref Bitmap pcBmp, ref uint nFrameIndex, uint nFetchTimeOutMS = (uint)1E3)
+        public bool fetchImage(ref Bitmap pcBmp, ref uint nFrameIndex, uint nFetchTimeOutMS = 1000)
         {
             lock (m_pcLockerForFetch)
             {
