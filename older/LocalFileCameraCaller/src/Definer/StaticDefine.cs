@@ -58,12 +58,12 @@ namespace Definer
                 String strTxt = "";
                 // Files are read and written as GB2312, so both sides must keep the same encoding
                 // or non-ASCII paths will not round-trip.
-                using (StreamReader L_pSR = new StreamReader(strFilePath, Encoding.GetEncoding("GB2312")))
+                using (StreamReader reader = new StreamReader(strFilePath, Encoding.GetEncoding("GB2312")))
                 {
                     String line = "";
                     // Lines are rejoined with CRLF and no trailing newline; any original final
                     // newline is dropped.
-                    while ((line = L_pSR.ReadLine()) != null)
+                    while ((line = reader.ReadLine()) != null)
                     {
                         if (strTxt.Length > 0)
                             strTxt += "\r\n";
@@ -107,9 +107,9 @@ namespace Definer
             {
                 // The file is overwritten, not appended, so each save replaces all earlier
                 // settings.
-                using (StreamWriter L_pSW = new StreamWriter(strFilePath, false, Encoding.GetEncoding("GB2312")))
+                using (StreamWriter writer = new StreamWriter(strFilePath, false, Encoding.GetEncoding("GB2312")))
                 {
-                    L_pSW.Write(strSettingTxt);
+                    writer.Write(strSettingTxt);
                 }//using
             }
             catch (Exception ex)

@@ -411,18 +411,17 @@ namespace LocalFileCameraCaller
             CameraCaller pcCam = null;
             if (strID.Length > 0)
             {
-                String strIns = strID;
                 lock (s_pcLockerForIns)
                 {
-                    if (!s_pcCamInstances.ContainsKey(strIns))
+                    if (!s_pcCamInstances.ContainsKey(strID))
                     {
                         pcCam = getInstanceByIDEx(strID);
                         // The new instance is cached even if it is null.
-                        s_pcCamInstances.Add(strIns, pcCam);
+                        s_pcCamInstances.Add(strID, pcCam);
                     }
                     else
                     {
-                        pcCam = s_pcCamInstances[strIns];
+                        pcCam = s_pcCamInstances[strID];
                     }
                 }
             }
@@ -821,9 +820,8 @@ namespace LocalFileCameraCaller
                                 {
                                     pcBmp.Dispose();
                                 }
-                                Bitmap bmpD = bmp;
                                 pcBmp = bmp.Clone(new Rectangle(0, 0, bmp.Width, bmp.Height), PixelFormat.Format24bppRgb);
-                                bmpD.Dispose();
+                                bmp.Dispose();
                             }
                         }
                         else
@@ -860,9 +858,9 @@ namespace LocalFileCameraCaller
         /// </summary>
         public override void showConfigWindow()
         {
-            frmConfig d = new frmConfig(this);
+            frmConfig frm = new frmConfig(this);
             // Settings are written to disk only when the dialog returns OK.
-            if (d.ShowDialog() == DialogResult.OK)
+            if (frm.ShowDialog() == DialogResult.OK)
             {
                 StaticDefine.setCameraSetting(m_strID, Params.toString());
             }
