@@ -55,18 +55,16 @@ namespace VirtualCamCaller
 
             if (strID.Length > 0)
             {
-                string strLockerID = strID;
-
                 lock (s_pcLockerForIns)
                 {
-                    if (!s_pcCamInstances.ContainsKey(strLockerID))
+                    if (!s_pcCamInstances.ContainsKey(strID))
                     {
                         pcCamera = getInstanceByIDEx(strID);
-                        s_pcCamInstances.Add(strLockerID, pcCamera);
+                        s_pcCamInstances.Add(strID, pcCamera);
                     }
                     else
                     {
-                        pcCamera = s_pcCamInstances[strLockerID];
+                        pcCamera = s_pcCamInstances[strID];
                     }
                 }
             }
