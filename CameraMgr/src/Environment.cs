@@ -1028,7 +1028,7 @@ namespace CameraMgr
                                 // The driver's current settings string is parsed into the brand's
                                 // own parameter type, then copied field by field into the shared
                                 // CameraParams.
-                                pcDahuaParam.formString(pcCamCaller.getSetting());
+                                pcDahuaParam.fromString(pcCamCaller.getSetting());
                                 // 传递参数到接口对象
                                 for (int i = 0; i < pcParam.m_afGamma.Length; i ++)
                                 {
@@ -1076,7 +1076,7 @@ namespace CameraMgr
                             {
                                 // 获取相机参数
                                 BaslerCameraCaller.CameraParams pcBaslerParam = new BaslerCameraCaller.CameraParams();
-                                pcBaslerParam.formString(pcCamCaller.getSetting());
+                                pcBaslerParam.fromString(pcCamCaller.getSetting());
                                 // 传递参数到接口对象
                                 for (int i = 0; i < pcParam.m_afGamma.Length; i++)
                                 {
@@ -1119,7 +1119,7 @@ namespace CameraMgr
                             {
                                 // 获取相机参数
                                 HikVisionCameraCaller.CameraParams pcHikVisionParam = new HikVisionCameraCaller.CameraParams();
-                                pcHikVisionParam.formString(pcCamCaller.getSetting());
+                                pcHikVisionParam.fromString(pcCamCaller.getSetting());
                                 // 传递参数到接口对象
                                 for (int i = 0; i < pcParam.m_afGamma.Length; i++)
                                 {
@@ -1167,7 +1167,7 @@ namespace CameraMgr
                             {
                                 // 获取相机参数
                                 PointGrayCaller.CameraParams pcPointGrayParam = new PointGrayCaller.CameraParams();
-                                pcPointGrayParam.formString(pcCamCaller.getSetting());
+                                pcPointGrayParam.fromString(pcCamCaller.getSetting());
                                 // 传递参数到接口对象
                                 for (int i = 0; i < pcParam.m_afGamma.Length; i++)
                                 {
@@ -1210,7 +1210,7 @@ namespace CameraMgr
                             {
                                 // 获取相机参数
                                 SpinnakerCaller.CameraParams pcSpinnakerParam = new SpinnakerCaller.CameraParams();
-                                pcSpinnakerParam.formString(pcCamCaller.getSetting());
+                                pcSpinnakerParam.fromString(pcCamCaller.getSetting());
                                 // 传递参数到接口对象
                                 for (int i = 0; i < pcParam.m_afGamma.Length; i++)
                                 {
@@ -1253,7 +1253,7 @@ namespace CameraMgr
                         {
                             // 获取相机参数
                             SysaLix.Do3ThinkCaller.CameraParams pcDo3ThinkParam = new SysaLix.Do3ThinkCaller.CameraParams();
-                            pcDo3ThinkParam.formString(pcCamCaller.getSetting());
+                            pcDo3ThinkParam.fromString(pcCamCaller.getSetting());
                             // 传递参数到接口对象
                             for (int i = 0; i < pcParam.m_afGamma.Length; i++)
                             {
@@ -1296,7 +1296,7 @@ namespace CameraMgr
                         {
                             // 获取相机参数
                             SysaLix.MindVisionCaller.CameraParams pcMindVisionParam = new SysaLix.MindVisionCaller.CameraParams();
-                            pcMindVisionParam.formString(pcCamCaller.getSetting());
+                            pcMindVisionParam.fromString(pcCamCaller.getSetting());
                             // 传递参数到接口对象
                             for (int i = 0; i < pcParam.m_afGamma.Length; i++)
                             {

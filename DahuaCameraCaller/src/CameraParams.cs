@@ -1,6 +1,6 @@
 /*
  * One Dahua camera's settings and their text form, e.g.
- * <Exposure>10000</Exposure><Gain>1</Gain>...<ROI>0,0,0,0</ROI>. formString leaves a value whose
+ * <Exposure>10000</Exposure><Gain>1</Gain>...<ROI>0,0,0,0</ROI>. fromString leaves a value whose
  * tag is missing or unreadable as it was.
  */
 using System;
@@ -24,7 +24,7 @@ namespace DahuaCameraCaller
         public string m_strTriggerSource = "";
         public string m_strWhiteBalanceAuto = "";
 
-        public void formString(string str)
+        public void fromString(string str)
         {
             m_afGamma = readFloats(ref str, "Gamma", m_afGamma);
             m_afWhiteBalance = readFloats(ref str, "WhiteBalance", m_afWhiteBalance);

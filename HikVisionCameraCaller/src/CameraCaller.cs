@@ -69,7 +69,7 @@ namespace HikVisionCameraCaller
                 return true;
             }
             // The saved settings are loaded first, so initExt applies them to the device.
-            Params.formString(HikVisionCameraCaller.Definer.StaticDefine.getCameraSetting(m_strID));
+            Params.fromString(HikVisionCameraCaller.Definer.StaticDefine.getCameraSetting(m_strID));
             if (initExt())
             {
                 m_bInited = true;
@@ -185,7 +185,7 @@ namespace HikVisionCameraCaller
         }
         public void setSetting(string strSetting)
         {
-            Params.formString(strSetting);
+            Params.fromString(strSetting);
             updateCameraSetting();
         }
         public abstract bool GigeForceIP(string strAddress, string strSubNet, string strDefaultGateWay);

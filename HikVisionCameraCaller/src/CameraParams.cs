@@ -1,6 +1,6 @@
 /*
  * One HikVision camera's settings and their text form, e.g.
- * <Exposure>10000</Exposure><Gain>1</Gain>...<ROI>0,0,0,0</ROI>. formString leaves a value whose
+ * <Exposure>10000</Exposure><Gain>1</Gain>...<ROI>0,0,0,0</ROI>. fromString leaves a value whose
  * tag is missing or unreadable as it was.
  */
 using System;
@@ -34,7 +34,7 @@ namespace HikVisionCameraCaller
         public uint StrobeLineDuration;
         public uint StrobeLineDelay;
 
-        public void formString(string str)
+        public void fromString(string str)
         {
             m_afGamma = readFloats(ref str, "Gamma", m_afGamma);
             m_afWhiteBalance = readFloats(ref str, "WhiteBalance", m_afWhiteBalance);

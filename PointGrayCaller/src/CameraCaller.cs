@@ -67,7 +67,7 @@ namespace PointGrayCaller
                 return true;
             }
             // The saved settings are loaded first, so initExt applies them to the device.
-            Params.formString(Definer.StaticDefine.getCameraSetting(m_strID));
+            Params.fromString(Definer.StaticDefine.getCameraSetting(m_strID));
             if (initExt())
             {
                 m_bInited = true;
@@ -169,7 +169,7 @@ namespace PointGrayCaller
         }
         public void setSetting(string strSetting)
         {
-            Params.formString(strSetting);
+            Params.fromString(strSetting);
             updateCameraSetting();
         }
         public abstract bool GigeForceIP(string strAddress, string strSubNet, string strDefaultGateWay);

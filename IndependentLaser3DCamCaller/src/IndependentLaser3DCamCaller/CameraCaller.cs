@@ -102,7 +102,7 @@ namespace IndependentLaser3DCamCaller
         internal CameraParams Params { get { return m_pcCameraParams; } }
 
         /// <summary>
-        /// Returns the settings as tagged text in the format that formString parses.
+        /// Returns the settings as tagged text in the format that fromString parses.
         /// </summary>
         public String getSetting()
         {
@@ -111,10 +111,10 @@ namespace IndependentLaser3DCamCaller
         /// <summary>
         /// Parses the text into the settings and then calls updateCameraSetting so the subclass can
         /// apply the new values. Text that fails to parse partway leaves the later fields
-        /// unchanged; see formString.
+        /// unchanged; see fromString.
         /// </summary>
         public void setSetting(String str) {
-            m_pcCameraParams.formString(str); 
+            m_pcCameraParams.fromString(str); 
             updateCameraSetting();
         }
         
@@ -170,7 +170,7 @@ namespace IndependentLaser3DCamCaller
         public Boolean init()
         {
             if (Inited) return true;
-            Params.formString(StaticDefine.getCameraSetting(m_strID));
+            Params.fromString(StaticDefine.getCameraSetting(m_strID));
             if (initExt())
             {
                 m_bInited = true;

@@ -1,6 +1,6 @@
 /*
  * Holds scan settings with defaults and converts them to and from tagged text such as
- * <LineNum>500</LineNum>. toString writes one tag per field, and formString pulls each tag's body
+ * <LineNum>500</LineNum>. toString writes one tag per field, and fromString pulls each tag's body
  * out with getAndRemoveBody and converts the bodies in a fixed order.
  */
 using System;
@@ -23,7 +23,7 @@ namespace IndependentLaser3DCamCaller
         /// Example: text without &lt;LaserW&gt; gives an empty string, which throws on conversion,
         /// so CTW and CTH update while LaserW through ThreadNum stay as they were.
         /// </summary>
-        public void formString(String str)
+        public void fromString(String str)
         {
             try
             {
@@ -66,7 +66,7 @@ namespace IndependentLaser3DCamCaller
             }
         }
         /// <summary>
-        /// Values are formatted with the current culture. Tag order does not matter to formString,
+        /// Values are formatted with the current culture. Tag order does not matter to fromString,
         /// because it searches for each tag by name.
         /// </summary>
         public String toString()

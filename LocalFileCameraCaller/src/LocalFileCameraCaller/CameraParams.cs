@@ -1,7 +1,7 @@
 /*
  * Holds one camera's playback options and converts them to and from a flat tag string such as
  * <Loop>1</Loop><Trigger>0</Trigger><Gray>1</Gray><Files>a.bmp|b.bmp</Files>. toString writes that
- * form, and formString reads it back by cutting out each tagged value in turn.
+ * form, and fromString reads it back by cutting out each tagged value in turn.
  */
 using System;
 
@@ -16,7 +16,7 @@ namespace LocalFileCameraCaller
         public string[] m_astrBmps = new string[0];
         public bool m_bLoop;
         public bool m_bTrigger;
-        public void formString(string str)
+        public void fromString(string str)
         {
             // The three flags share one try block. A value is true only when it parses to 1, and
             // the first absent or non-numeric tag throws, leaving that flag and any later ones at

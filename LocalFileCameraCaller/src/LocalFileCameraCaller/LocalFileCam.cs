@@ -24,7 +24,7 @@ namespace LocalFileCameraCaller
         public LocalFileCam(string strID)
         {
             m_strID = strID;
-            Params.formString(StaticDefine.getCameraSetting(m_strID));
+            Params.fromString(StaticDefine.getCameraSetting(m_strID));
         }
 
         protected override bool initExt()

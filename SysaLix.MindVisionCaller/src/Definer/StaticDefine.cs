@@ -44,7 +44,7 @@ namespace SysaLix.Definer
             string path = s_strSettingBasePath + strFileName;
             if (!File.Exists(path))
             {
-                // A camera with no saved file gets an empty string, which CameraParams.formString
+                // A camera with no saved file gets an empty string, which CameraParams.fromString
                 // turns into default parameters.
                 return "";
             }

@@ -52,7 +52,7 @@ namespace Definer
             // because Windows file names cannot contain them.
             strConfigFileName = strConfigFileName.Replace(':', '-');
             string strConfigFile = s_strSettingBasePath + strConfigFileName;
-            // A missing file returns "", and CameraParams.formString then keeps all defaults.
+            // A missing file returns "", and CameraParams.fromString then keeps all defaults.
             if (!File.Exists(strConfigFile))
             {
                 return "";

@@ -525,7 +525,7 @@ namespace VirtualCamCaller
     }
     /// <summary>
     /// Settings of one camera: gray or colour output, server address and port, and the two flip
-    /// switches. toString writes them as tagged text and formString parses that text back.
+    /// switches. toString writes them as tagged text and fromString parses that text back.
     /// </summary>
     class CameraParams
     {
@@ -535,7 +535,7 @@ namespace VirtualCamCaller
         public bool m_bHerFlip = false;
         public bool m_bVerFlip = false;
 
-        public void formString(string str)
+        public void fromString(string str)
         {
             try
             {
@@ -671,7 +671,7 @@ namespace VirtualCamCaller
             // Settings are read here, before any connection, so startEx already uses the stored IP
             // and port. A custom settings directory has to be set before the first instance is
             // created to apply to it.
-            Params.formString(StaticDefine.getCameraSetting(m_strID));
+            Params.fromString(StaticDefine.getCameraSetting(m_strID));
 
             try
             {

@@ -477,7 +477,7 @@ namespace LocalFileCameraCaller
 
 
     /// <summary>
-    /// In-memory camera settings; formString parses the tagged text that toString writes.
+    /// In-memory camera settings; fromString parses the tagged text that toString writes.
     /// </summary>
     internal class CameraParams
     {
@@ -489,7 +489,7 @@ namespace LocalFileCameraCaller
         /// <summary>
         /// Each tag is parsed independently; an unparsable value leaves that field as it was.
         /// </summary>
-        public void formString(String str)
+        public void fromString(String str)
         {
             // The three flags share one try, so a failure on Loop also skips Trigger and Gray; an
             // empty body makes Convert.ToInt32 throw.
@@ -547,10 +547,10 @@ namespace LocalFileCameraCaller
             catch (System.Exception ex)
             {
             }
-        }//formString()
+        }//fromString()
 
         /// <summary>
-        /// The output format must stay in step with formString; paths containing '|' would split
+        /// The output format must stay in step with fromString; paths containing '|' would split
         /// into separate entries.
         /// </summary>
         public String toString()
@@ -617,7 +617,7 @@ namespace LocalFileCameraCaller
             m_strID = strID;
             // Settings are loaded once, when the instance is created; file edits made later are
             // not seen by a cached instance.
-            Params.formString(StaticDefine.getCameraSetting(m_strID));
+            Params.fromString(StaticDefine.getCameraSetting(m_strID));
         }
         protected override bool initExt()
         {

@@ -314,7 +314,7 @@ namespace VirtualCamCaller
         public ushort m_nPort = 2016;
         public bool m_bHerFlip = false;
         public bool m_bVerFlip = false;
-        public void formString(string str)
+        public void fromString(string str)
         {
             try
             {
@@ -387,7 +387,7 @@ namespace VirtualCamCaller
         {
             m_strID = strID;
             //根据ID指定的相机序号读取对应的字符串并解析
-            Params.formString(Definer.StaticDefine.getCameraSetting(m_strID));
+            Params.fromString(Definer.StaticDefine.getCameraSetting(m_strID));
 
             try
             {
