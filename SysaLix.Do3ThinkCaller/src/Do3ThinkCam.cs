@@ -722,10 +722,10 @@ namespace SysaLix.Do3ThinkCaller
             {
                 // Only the first gamma entry is used. It is clamped to the integer range, then
                 // truncated to int.
-                float nVal = Params.m_afGamma[0];
-                if (nVal < pcDesc.iMin) nVal = pcDesc.iMin;
-                if (nVal > pcDesc.iMax) nVal = pcDesc.iMax;
-                dvpSetGamma(_handle, (int)nVal);
+                float fVal = Params.m_afGamma[0];
+                if (fVal < pcDesc.iMin) fVal = pcDesc.iMin;
+                if (fVal > pcDesc.iMax) fVal = pcDesc.iMax;
+                dvpSetGamma(_handle, (int)fVal);
             }
 
             dvpSetTriggerState(_handle, Params.m_bTrigger);
@@ -734,12 +734,12 @@ namespace SysaLix.Do3ThinkCaller
                 // Source and delay are applied only when triggering is enabled, so a disabled
                 // trigger keeps the device's current source and delay.
                 dvpSetTriggerSource(_handle, (dvpTriggerSource)Enum.Parse(typeof(dvpTriggerSource), "TRIGGER_SOURCE_" + Params.m_strTriggerSource));
-                dvpDoubleDescr pcDD = new dvpDoubleDescr();
-                if (dvpGetTriggerDelayDescr(_handle, ref pcDD) == dvpStatus.DVP_STATUS_OK)
+                dvpDoubleDescr pcDescDelay = new dvpDoubleDescr();
+                if (dvpGetTriggerDelayDescr(_handle, ref pcDescDelay) == dvpStatus.DVP_STATUS_OK)
                 {
                     double dfVal = Params.m_nTriggerDelayUs;
-                    if (dfVal < pcDD.fMin) dfVal = pcDD.fMin;
-                    if (dfVal > pcDD.fMax) dfVal = pcDD.fMax;
+                    if (dfVal < pcDescDelay.fMin) dfVal = pcDescDelay.fMin;
+                    if (dfVal > pcDescDelay.fMax) dfVal = pcDescDelay.fMax;
                     dvpSetTriggerDelay(_handle, dfVal);
                 }
             }
@@ -748,29 +748,29 @@ namespace SysaLix.Do3ThinkCaller
             dvpFloatDescr pcDescF = new dvpFloatDescr();
             if (dvpGetAnalogGainDescr(_handle, ref pcDescF) == dvpStatus.DVP_STATUS_OK)
             {
-                float nVal = Params.m_fGain;
-                if (nVal < pcDescF.fMin) nVal = pcDescF.fMin;
-                if (nVal > pcDescF.fMax) nVal = pcDescF.fMax;
-                dvpSetAnalogGain(_handle, nVal);
+                float fVal = Params.m_fGain;
+                if (fVal < pcDescF.fMin) fVal = pcDescF.fMin;
+                if (fVal > pcDescF.fMax) fVal = pcDescF.fMax;
+                dvpSetAnalogGain(_handle, fVal);
             }
 
-            dvpFloatDescr f = new dvpFloatDescr();
-            if (dvpGetBlackLevelDescr(_handle, ref f) == dvpStatus.DVP_STATUS_OK)
+            dvpFloatDescr pcDescBlackLevel = new dvpFloatDescr();
+            if (dvpGetBlackLevelDescr(_handle, ref pcDescBlackLevel) == dvpStatus.DVP_STATUS_OK)
             {
-                float nVal = Params.m_fBlackLevel;
-                if (nVal < f.fMin) nVal = f.fMin;
-                if (nVal > f.fMax) nVal = f.fMax;
+                float fVal = Params.m_fBlackLevel;
+                if (fVal < pcDescBlackLevel.fMin) fVal = pcDescBlackLevel.fMin;
+                if (fVal > pcDescBlackLevel.fMax) fVal = pcDescBlackLevel.fMax;
                 dvpSetBlackLevelState(_handle, true);
-                dvpSetBlackLevel(_handle, nVal);
+                dvpSetBlackLevel(_handle, fVal);
             }
 
             dvpDoubleDescr pcDescD = new dvpDoubleDescr();
             if (dvpGetExposureDescr(_handle, ref pcDescD) == dvpStatus.DVP_STATUS_OK)
             {
-                double nVal = Params.m_nExposureUs;
-                if (nVal < pcDescD.fMin) nVal = pcDescD.fMin;
-                if (nVal > pcDescD.fMax) nVal = pcDescD.fMax;
-                dvpSetExposure(_handle, nVal);
+                double dfVal = Params.m_nExposureUs;
+                if (dfVal < pcDescD.fMin) dfVal = pcDescD.fMin;
+                if (dfVal > pcDescD.fMax) dfVal = pcDescD.fMax;
+                dvpSetExposure(_handle, dfVal);
             }
 
 
