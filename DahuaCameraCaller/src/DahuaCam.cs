@@ -1153,19 +1153,19 @@ namespace DahuaCameraCaller
                 {
                     if (null != pWidth)
                     {
-                        Int32 dVal = (Int32)pWidth.GetMaximum();
+                        Int32 nVal = (Int32)pWidth.GetMaximum();
                         // The maximum width is rounded down to a multiple of 4, then reduced by 4
                         // at most four times until the device accepts it, e.g. max 1283 is tried
                         // as 1280.
-                        dVal = (dVal >> 2) << 2;
+                        nVal = (nVal >> 2) << 2;
                         for (Int32 i = 0; i < 4; i++)
                         {
-                            pWidth.SetValue(dVal);
-                            if (pWidth.GetValue() == dVal)
+                            pWidth.SetValue(nVal);
+                            if (pWidth.GetValue() == nVal)
                             {
                                 break;
                             }
-                            dVal -= 4;
+                            nVal -= 4;
                         }
                         m_nWidth = (uint)pWidth.GetValue();
                         Params.m_pcROI.Width = (Int32)m_nWidth;
