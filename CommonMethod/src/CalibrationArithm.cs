@@ -323,7 +323,7 @@ namespace CommonMethod
 						rectiry4_3(x1[0], y1[0], leftGageX, leftGageY, rightGageX, rightGageY, len,
 							px, py);
 						movePixel = (float)xx[0];
-						moveAngle = (float)angle;
+						moveAngle = angle;
 					}
 				}
 			}

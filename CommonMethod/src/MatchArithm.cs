@@ -1078,7 +1078,7 @@ namespace CommonMethod
         /// </summary>
         public int NeedModifyROIDirection(Bitmap pcGray, Point[] pcROIVerts, Point pcStart, Point pcEnd, int nThreshold, bool bInvert, bool bMoreMain)
         {
-            int bResult = 0;
+            int nResult = 0;
             int nPixCount = pcROIVerts.Length;
             if (nPixCount >= 3)
             {
@@ -1110,7 +1110,7 @@ namespace CommonMethod
                             // the flattened vertex array.
                             if (NeedModifyROIDirectionDll(destPtr, pcGray.Width, pcGray.Height, nThreshold, bInvert, bMoreMain, pcStart.X, pcStart.Y, pcEnd.X, pcEnd.Y, ptrVerts, nPixCount))
                             {
-                                bResult = 1;
+                                nResult = 1;
                             }
                         }
                     }
@@ -1122,17 +1122,17 @@ namespace CommonMethod
                 }
                 else
                 {
-                    bResult =-1;
+                    nResult =-1;
                     LastError = "图像必须为8位灰度";
                 }
             }
             else
             {
-                bResult = -1;
+                nResult = -1;
                 LastError = "ROI顶点数量不得少于3个";
             }
 
-            return bResult;
+            return nResult;
         }
         /// <summary>
         /// Applies the native gamma and histogram adjustment to pcGray in place. It returns true
