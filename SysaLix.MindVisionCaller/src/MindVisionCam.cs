@@ -552,14 +552,14 @@ namespace SysaLix.MindVisionCaller
                     uSecExposureTime = tExpose.uiExposeTimeMax;
                 MVSDK.MvApi.CameraSetExposureTime(m_hCamera, uSecExposureTime);
             }
-            MVSDK.tSdkResolutionRange sor = this.tCameraCapability.sResolutionRange;
+            MVSDK.tSdkResolutionRange tResolutionRange = this.tCameraCapability.sResolutionRange;
             //写入参数后加载参数
             if (Params.m_pcROI.Width <= 0 || Params.m_pcROI.Height <= 0)
             {
                 MVSDK.tSdkImageResolution tSdkImageResolution = new MVSDK.tSdkImageResolution()
                 {
-                    iWidth = sor.iWidthMax,
-                    iHeight = sor.iHeightMax,
+                    iWidth = tResolutionRange.iWidthMax,
+                    iHeight = tResolutionRange.iHeightMax,
                     iHOffsetFOV = 0,
                     iVOffsetFOV = 0
                 };
@@ -569,22 +569,22 @@ namespace SysaLix.MindVisionCaller
             {
                 // Each ROI field is clamped to the sensor limits and written back into Params. The
                 // offset is clamped only against the maximum size, not against offset plus width.
-                if (Params.m_pcROI.Width < sor.iWidthMin)
-                    Params.m_pcROI.Width = sor.iWidthMin;
-                if (Params.m_pcROI.Width > sor.iWidthMax)
-                    Params.m_pcROI.Width = sor.iWidthMax;
-                if (Params.m_pcROI.Height < sor.iHeightMin)
-                    Params.m_pcROI.Height = sor.iHeightMin;
-                if (Params.m_pcROI.Height > sor.iHeightMax)
-                    Params.m_pcROI.Height = sor.iHeightMax;
+                if (Params.m_pcROI.Width < tResolutionRange.iWidthMin)
+                    Params.m_pcROI.Width = tResolutionRange.iWidthMin;
+                if (Params.m_pcROI.Width > tResolutionRange.iWidthMax)
+                    Params.m_pcROI.Width = tResolutionRange.iWidthMax;
+                if (Params.m_pcROI.Height < tResolutionRange.iHeightMin)
+                    Params.m_pcROI.Height = tResolutionRange.iHeightMin;
+                if (Params.m_pcROI.Height > tResolutionRange.iHeightMax)
+                    Params.m_pcROI.Height = tResolutionRange.iHeightMax;
                 if (Params.m_pcROI.X < 0)
                     Params.m_pcROI.X = 0;
-                if (Params.m_pcROI.X > sor.iWidthMax)
-                    Params.m_pcROI.X = sor.iWidthMax;
+                if (Params.m_pcROI.X > tResolutionRange.iWidthMax)
+                    Params.m_pcROI.X = tResolutionRange.iWidthMax;
                 if (Params.m_pcROI.Y < 0)
                     Params.m_pcROI.Y = 0;
-                if (Params.m_pcROI.Y > sor.iHeightMax)
-                    Params.m_pcROI.Y = sor.iHeightMax;
+                if (Params.m_pcROI.Y > tResolutionRange.iHeightMax)
+                    Params.m_pcROI.Y = tResolutionRange.iHeightMax;
 
 
                 // Index 0xff selects a custom resolution, so the crop on the sensor equals the
