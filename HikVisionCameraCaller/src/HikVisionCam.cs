@@ -479,8 +479,8 @@ namespace HikVisionCameraCaller
         /// </summary>
         public override bool GigeForceIP(string strAddress, string strSubNet, string strDefaultGateWay)
         {
-            IPAddress pc = IPAddress.Parse(strAddress);
-            uint nIP = (uint)(IPAddress.NetworkToHostOrder(pc.Address) >> 32);
+            IPAddress ipAddress = IPAddress.Parse(strAddress);
+            uint nIP = (uint)(IPAddress.NetworkToHostOrder(ipAddress.Address) >> 32);
 
             MyCamera.MV_CC_DEVICE_INFO_LIST stDevList = new MyCamera.MV_CC_DEVICE_INFO_LIST();
 
