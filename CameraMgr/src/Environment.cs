@@ -2552,10 +2552,9 @@ namespace CameraMgr
         // 根据相机ID配置相机
         internal void configCamera(string strID)
         {
-            string strTag = "[";
             // This strips the first "[...]" tag so strID matches the ID form stored by refresh.
             // "[B]123" becomes "123", and an ID without a tag is compared unchanged.
-            getAndRemoveBody(ref strID, strTag, "]");
+            getAndRemoveBody(ref strID, "[", "]");
             // Only the first camera with a matching ID is configured. Every case returns, so later
             // duplicates are never reached.
             foreach (CameraInfo pcInfo in m_lstCameras)
