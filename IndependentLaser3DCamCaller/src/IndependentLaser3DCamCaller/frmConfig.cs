@@ -788,7 +788,7 @@ namespace IndependentLaser3DCamCaller
 
                 // The raw 16-bit image, not the 8-bit copy, goes to the 3D view, scaled by
                 // m_fAltitudeRatio.
-                View3DCaller.Environment.getInstance( 0 ).showAltitudeGray16( (Bitmap)m_pcResultRaw16, m_fAltitudeRatio, 10 );
+                View3DCaller.Environment.getInstance( 0 ).showAltitudeGray16( m_pcResultRaw16, m_fAltitudeRatio, 10 );
                 return;
             }
 
@@ -1166,7 +1166,7 @@ namespace IndependentLaser3DCamCaller
         /// file have none), and also for an empty list;
         /// btnCalibration_Click checks for an empty list separately before calling it.
         /// </summary>
-        bool invalidateAltitudes()
+        bool validateAltitudes()
         {
             for( int i = 0; i < m_lstAltitude.Count; i++ )
             {
@@ -1189,7 +1189,7 @@ namespace IndependentLaser3DCamCaller
                 showMsg( "尚未生成激光线信息，请先执行'分析'功能" );
                 return;
             }
-            if( !invalidateAltitudes() )
+            if( !validateAltitudes() )
             {
                 showMsg( "存在生成失败的激光线信息，请重新执行'分析'功能" );
                 return;
@@ -1917,7 +1917,7 @@ namespace IndependentLaser3DCamCaller
                 }
                 this.pbResult.Image = bmp8;
 
-                View3DCaller.Environment.getInstance( 0 ).showAltitudeGray16( (Bitmap)m_pcResultRaw16, m_fAltitudeRatio, 10 );
+                View3DCaller.Environment.getInstance( 0 ).showAltitudeGray16( m_pcResultRaw16, m_fAltitudeRatio, 10 );
             }
         }
 
